@@ -1,0 +1,27 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class NotificationController : MonoBehaviour
+{
+    public Text title;
+    public Text message;
+    public GameObject okCancelButtons;
+    public GameObject okButtons;
+
+    public GameObject cameraInteraction;
+    public LanguageController lang;
+    public void showCameraInteraction()
+    {
+        cameraInteraction.SetActive(true);
+    }
+    /// <summary>
+    /// Both strings are translated before display, and the panel is shown only after its texts are
+    /// set.
+    /// </summary>
+    public void showNotification(string message,string title)
+    {
+        this.title.text = lang.translate(message);
+        this.message.text = lang.translate(title);
+        gameObject.SetActive(true);
+    }
+}
