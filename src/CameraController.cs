@@ -257,7 +257,7 @@ public class CameraController : MonoBehaviour
 
 
 
-    public void takeCameraScreenshot(int id,bool upload,bool share)
+    public void takeCameraScreenshot(int id,bool upload,bool share = false)
     {
         HiResScreenShoots analizer;
         // Needs HiResScreenShoots on this object. Its fields must be set before TakeHiResShot

@@ -33,6 +33,20 @@ public class ListaNavegacion
     }
 }
 
+/// <summary>
+/// The catalogue's products as the backend sends them in its "items" list.
+/// </summary>
+[Serializable]
+public class ListaElementos
+{
+    public System.Collections.Generic.List<Elemento3d> items;
+
+    public ListaElementos()
+    {
+        items = new System.Collections.Generic.List<Elemento3d>();
+    }
+}
+
 [Serializable]
 public class Elemento3d
 {

@@ -15,7 +15,7 @@ public class ModelLoadController : MonoBehaviour
     public LoadingController loadingController;
     /// <summary>
     /// Sends an authenticated GET for the company's app data with the token stored under
-    /// "api_token". The response is only logged; nothing is parsed or assigned here.
+    /// "api_token"; connectAndGetData fills the catalogue lists from the answer.
     /// </summary>
     public void loadData(int company_id) {
 
@@ -27,17 +27,7 @@ public class ModelLoadController : MonoBehaviour
                         EnableDebug = true
 
                     };
-        RestClient.Request(currentRequest)
-                    .Then(response =>
-                    {
-                        Debug.Log(response.StatusCode);
-                        Debug.Log(response.Text);
-
-                        
-                    })
-                    .Catch(err => {
-                        Debug.Log(err.Message);
-                     });
+        StartCoroutine(connectAndGetData(new WWW(currentRequest.Uri, null, currentRequest.Headers)));
 
     }
 
