@@ -354,6 +354,11 @@ public sealed class EditorScene
         Label("Text", zoom.panelText);
         zoom.lang = Language;
 
+        var materials = Make("MaterialsCatalogue", Canvas, false).AddComponent<MaterialsController>();
+        materials.main = Main;
+        materials.camControll = catalogueOrbit;
+        materials.menuPhotoItem = ItemTemplate("PhotoItem", Make("Content", materials));
+
         var logo = Make("Logo", Canvas, false);
         logo.AddComponent<Canvas>();
 

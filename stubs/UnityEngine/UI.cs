@@ -129,7 +129,8 @@ namespace UnityEngine.UI
             set { var v = value ?? ""; if (v == m_Text) return; m_Text = v; onValueChanged.Invoke(v); }
         }
         public bool isFocused => s_Focused == this && isActiveAndEnabled;
-        public void ActivateInputField() => s_Focused = this;
+        /// <summary>The field takes the focus at the next frame, as in the engine.</summary>
+        public void ActivateInputField() => EngineHost.RunOnMainThread(() => s_Focused = this);
         public void DeactivateInputField() { if (s_Focused == this) { s_Focused = null; onEndEdit.Invoke(m_Text); } }
     }
 

@@ -286,10 +286,10 @@ namespace UnityEngine
                 if (d.time <= Time.time + 1e-6f) { s_DestroyQueue.Remove(d); DestroyNow(d.obj); }
         }
 
+        /// <summary>Destroys the whole scene (OnDisable and OnDestroy run, so static events are left) and forgets pending work.</summary>
         internal static void Reset()
         {
-            foreach (var r in s_Roots.ToArray())
-                foreach (var g in Subtree(r, true)) { g.m_Destroyed = true; foreach (var c in g.m_Components) c.m_Destroyed = true; }
+            foreach (var r in s_Roots.ToArray()) DestroyNow(r);
             s_Roots.Clear(); s_Behaviours.Clear(); s_PendingStart.Clear(); s_DestroyQueue.Clear(); s_Coroutines.Clear();
             while (s_MainThread.TryDequeue(out _)) { }
         }

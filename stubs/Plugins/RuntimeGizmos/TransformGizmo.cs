@@ -96,6 +96,5 @@ namespace CommandUndoRedo
         public static void Insert(ICommand command) { s_Undo.Push(command); s_Redo.Clear(); }
         public static void Undo() { if (s_Undo.Count == 0) return; var c = s_Undo.Pop(); c.UnExecute(); s_Redo.Push(c); }
         public static void Redo() { if (s_Redo.Count == 0) return; var c = s_Redo.Pop(); c.Execute(); s_Undo.Push(c); }
-        public static void Clear() { s_Undo.Clear(); s_Redo.Clear(); }
     }
 }

@@ -1,0 +1,50 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+
+/// <summary>
+/// Each test gets a fresh engine world with its own persistentDataPath, the editor scene built by the
+/// start's EditorScene, Config as shipped, and the backend stand-in (one for the whole run).
+/// </summary>
+public abstract class SceneTest : IDisposable
+{
+    static readonly Lazy<Backend.BackendServer> s_Backend = new Lazy<Backend.BackendServer>(() => Backend.BackendServer.Start());
+    static readonly FieldInfo[] s_ConfigFields = typeof(Config).GetFields(BindingFlags.Public | BindingFlags.Static);
+    static readonly object[] s_ConfigDefaults = s_ConfigFields.Select(f => f.GetValue(null)).ToArray();
+
+    protected readonly EditorScene S;
+    protected readonly string DataPath;
+    protected static Backend.BackendServer Server => s_Backend.Value;
+
+    protected SceneTest()
+    {
+        for (int i = 0; i < s_ConfigFields.Length; i++) s_ConfigFields[i].SetValue(null, s_ConfigDefaults[i]);
+        Config.API_URL = Server.ApiUrl;
+        EngineHost.LogToConsole = false;
+        DataPath = Path.Combine(Path.GetTempPath(), "planner-tests", GetType().Name + "-" + Guid.NewGuid().ToString("N"));
+        EngineHost.Reset(DataPath);
+        S = EditorScene.Build();
+        EngineHost.Frame();
+    }
+
+    /// <summary>Runs frames until the condition holds; fails the test when it never does.</summary>
+    protected static void Until(Func<bool> condition, string what, int frames = 3000) =>
+        Assert.True(EngineHost.RunUntil(condition, frames), "never happened: " + what);
+
+    /// <summary>Signs in through the login panel and waits for the catalogue.</summary>
+    protected void SignIn(string user = "demo", string password = "demo123")
+    {
+        S.Login.user.text = user;
+        S.Login.password.text = password;
+        S.Login.login();
+        Until(() => S.Main.main_product_list.items.Count > 0, "catalogue loaded");
+    }
+
+    public void Dispose() => EngineHost.Reset(DataPath);
+}
