@@ -214,7 +214,9 @@ public sealed class EditorScene
         Notification = Notice("Notification");
         ExitNotification = Notice("ExitNotification");
         Btn("Exit", ExitNotification.okCancelButtons, "Salir", Main.salir);
-        Notification.cameraInteraction = ExitNotification.cameraInteraction = Make("CameraHint", Canvas, false);
+        var cameraHint = Make("CameraHint", Canvas, false);
+        Btn("Close", cameraHint, "Aceptar", cameraHint.AddComponent<switchVisivilityGameObject>().switchBtn);
+        Notification.cameraInteraction = ExitNotification.cameraInteraction = cameraHint;
 
         var loginPanel = Make("LoginPanel", Canvas);
         Login.user = Field("User", loginPanel);
@@ -225,7 +227,9 @@ public sealed class EditorScene
             tab.nextField = next;
             tab.loginController = Login;
         }
-        Btn("LoginButton", loginPanel, "Ingresar", Login.login);
+        var loginButton = Btn("LoginButton", loginPanel, "Ingresar", Login.login).gameObject;
+        loginButton.AddComponent<Image>();
+        loginButton.AddComponent<PaletteColorChanger>();
         Login.loginPanel = loginPanel;
         Login.modelLoadController = ModelLoad;
         Login.loadingController = Loading;
@@ -236,6 +240,7 @@ public sealed class EditorScene
         Main.menuCatalogue = Make("MenuCatalogue", Canvas, false);
         Btn("CatalogueButton", general, "Catálogo", () => { Main.menuCatalogue.SetActive(true); Main.loadMenu(0); });
         Btn("Back", Main.menuCatalogue, "Volver", Main.volverMenu);
+        Main.menuCatalogue.AddComponent<ScrollToTop>().scroll = Main.menuCatalogue.AddComponent<ScrollRect>();
         Main.menuItem = Btn("MenuItem", Make("Content", Main.menuCatalogue), "", null, false).gameObject;
         Main.menuPhotoCatalogue = Make("MenuPhotoCatalogue", Canvas, false);
         Label("Title", Main.menuPhotoCatalogue);
@@ -247,6 +252,8 @@ public sealed class EditorScene
         Field("Search", Main.menuMaterialPanel).onValueChanged.AddListener(Main.searchMaterials);
         var materialContent = Make("Content", Main.menuMaterialPanel);
         Main.menuMaterialButton = ItemTemplate("MaterialButton", materialContent);
+        Main.menuMaterialPanel.AddComponent<AutoScreenWidth>();
+        Main.menuMaterialPanel.AddComponent<ContentFitterRefresh>();
         var materialGrid = Main.menuMaterialPanel.AddComponent<materialGUIController>();
         materialGrid.grid = materialContent.AddComponent<GridLayoutGroup>();
         materialGrid.content = materialContent;
@@ -263,6 +270,7 @@ public sealed class EditorScene
         options.buttonLocate2 = Btn("Locate2", options, "Set").gameObject;
         options.buttonLocate3 = Btn("Locate3", options, "Set").gameObject;
         options.buttonMaterials = Btn("Materials", options, "Materiales", Main.openLastModelMaterials).gameObject;
+        Btn("Hide", options, "<", options.gameObject.AddComponent<PanelUIHidder>().openClose);
         Main.optionsModel = options;
 
         var wallPanel = Make("WallPanel", Canvas, false);
@@ -293,12 +301,17 @@ public sealed class EditorScene
         Main.labelText = Field("LabelText", general);
         Main.productDescText = Label("ProductDesc", general);
         Main.modelDesc = Label("ModelDesc", general);
-        Label("Version", general).gameObject.AddComponent<AppVersion>();
+        var version = Label("Version", general).gameObject;
+        version.AddComponent<AppVersion>();
+        version.AddComponent<PaletteColorChanger>().colorOption = PaletteColorChanger.colorPalette.SECONDARY;
+        Make("TouchControls", general).AddComponent<DisableForPC>();
         Canvas.AddComponent<ConsoleToGUI>();
 
         var projects = Make("ProjectsPanel", Canvas, false);
         LoadSave.projectName = Field("ProjectName", projects);
         Btn("Save", projects, "Guardar", LoadSave.saveProject);
+        var panels = Canvas.AddComponent<PanelController>();
+        Btn("ProjectsButton", general, "Proyectos", () => { panels.openPanel(projects); LoadSave.loadProjects(); });
         var projectItem = Make("ProjectItem", Make("Content", projects), false);
         Btn("Open", projectItem, "Abrir");
         Btn("Delete", projectItem, "Borrar");
@@ -334,6 +347,7 @@ public sealed class EditorScene
         Boundaries.widthFeet = Field("WidthFeet", roomPanel); Boundaries.depthFeet = Field("DepthFeet", roomPanel);
         Boundaries.widthInch = Field("WidthInch", roomPanel); Boundaries.depthInch = Field("DepthInch", roomPanel);
         Boundaries.kind = Make("Kind", roomPanel).AddComponent<Dropdown>();
+        Boundaries.kind.onValueChanged.AddListener(Boundaries.changeSystem);
         Boundaries.error = Label("Error", roomPanel);
         Boundaries.cam = topCam;
         Boundaries.cam2 = cam3d.GetComponent<Camera>();
@@ -350,7 +364,7 @@ public sealed class EditorScene
         var zoom = zoomObject.AddComponent<ZoomCameraController>();
         zoom.zoompanel = Make("ZoomPanel", Canvas, false).AddComponent<Canvas>();
         zoom.selector = Make("Selector", Canvas, false);
-        zoom.panelText = Make("PanelText", Canvas, false);
+        zoom.panelText = Make("PanelText", Canvas);
         Label("Text", zoom.panelText);
         zoom.lang = Language;
 
@@ -392,7 +406,9 @@ public sealed class EditorScene
         selection.cameraController = Cameras;
         selection.main = Main;
 
-        foreach (var (go, active) in m_Roots) go.SetActive(active);
+        // Each root is switched on once so its DontDestroy wakes and keeps it across a bundle's scene
+        // load; the views that start hidden are then switched off again.
+        foreach (var (go, active) in m_Roots) { go.SetActive(true); go.SetActive(active); }
         return this;
     }
 }

@@ -5,7 +5,10 @@
 //   press <object path>                                   a click on a UI button (its onClick)
 //   click <object path>                                   a click on an object in the view
 //   type <object path> <text>                             text typed into an input field (it gets the focus)
-//   key <KeyCode>                                         a key pressed and released
+//   key <KeyCode> [down|up]                               a key pressed and released (or held down / let go)
+//   mouse <x> <y> [down|up]                               the pointer moved to screen pixels (left button pressed / released)
+//   scroll <amount>                                       the mouse wheel turned for one frame
+//   touch <x> <y> <dx> <dy> ...                           fingers at screen pixels moved by (dx, dy) for one frame
 //   file <path> | file cancel                             the file chosen in the next file dialog
 //   list <object path>                                    prints the active children and their texts
 //   frames <n>                                            runs n frames
@@ -32,6 +35,9 @@ public static class Program
         {
             Config.API_URL = url ?? backend.ApiUrl;
             EngineHost.Reset(data);
+            // Screenshots go to the desktop: here the Desktop folder of the data folder.
+            Environment.SetEnvironmentVariable("HOME", data);
+            Directory.CreateDirectory(Path.Combine(data, "Desktop"));
             EditorScene.Build();
             Settle();
             string line;
@@ -80,7 +86,25 @@ public static class Program
                 field.ActivateInputField();
                 field.text = rest(2);
                 break;
-            case "key": EngineHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), parts[1])); break;
+            case "key":
+                var key = (KeyCode)Enum.Parse(typeof(KeyCode), parts[1]);
+                if (parts.Length > 2) EngineHost.SetKey(key, parts[2] == "down"); else EngineHost.PressKey(key);
+                break;
+            case "mouse":
+                EngineHost.SetMousePosition(new Vector3(Number(parts[1]), Number(parts[2])));
+                if (parts.Length > 3) EngineHost.SetMouseButton(0, parts[3] == "down");
+                break;
+            case "scroll": EngineHost.SetScroll(Number(parts[1])); break;
+            case "touch":
+                EngineHost.SetTouches(Enumerable.Range(0, (parts.Length - 1) / 4).Select(i => new Touch
+                {
+                    fingerId = i,
+                    position = new Vector2(Number(parts[1 + 4 * i]), Number(parts[2 + 4 * i])),
+                    deltaPosition = new Vector2(Number(parts[3 + 4 * i]), Number(parts[4 + 4 * i]))
+                }).ToArray());
+                EngineHost.Frame();
+                EngineHost.SetTouches();
+                break;
             case "file":
                 var choice = parts[1] == "cancel" ? null : new[] { rest(1) };
                 SFB.StandaloneFileBrowser.HostChoice = choice;
@@ -95,6 +119,8 @@ public static class Program
             default: throw new ArgumentException("unknown command " + parts[0]);
         }
     }
+
+    static float Number(string text) => float.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
 
     static object Argument(string text, Type type)
     {

@@ -1078,7 +1078,7 @@ public class MainController : MonoBehaviour
         //Verificación de configuraciones para construir los grupos anidados
         
 
-        if (locations != null)
+        if (locations != null && locations.objects != null && locations.objects.Count > 0)
         {
             if (locations.objects != null)
             {

@@ -9,5 +9,6 @@ public class PanelController : MonoBehaviour
     /// </summary>
     public void openPanel(GameObject p)
     {
+        p.SetActive(true);
     }
 }

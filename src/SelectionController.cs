@@ -82,8 +82,10 @@ public class SelectionController : MonoBehaviour
         ModelController[] objects = main.modelsGroup.GetComponentsInChildren<ModelController>();
         foreach (ModelController ob in objects)
         {
-            // Only an object's pivot point is tested against the box, not its bounds.
-            if (selectionRect.Contains(Camera.main.WorldToScreenPoint(ob.transform.position)))
+            // Only an object's pivot point is tested against the box, not its bounds. The box is
+            // in GUI coordinates, so the screen point's y is flipped to a top-left origin.
+            Vector3 screenPoint = Camera.main.WorldToScreenPoint(ob.transform.position);
+            if (selectionRect.Contains(new Vector2(screenPoint.x, Screen.height - screenPoint.y)))
             {
                 Debug.Log(ob.name);
 

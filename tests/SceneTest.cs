@@ -29,6 +29,8 @@ public abstract class SceneTest : IDisposable
         EngineHost.LogToConsole = false;
         DataPath = Path.Combine(Path.GetTempPath(), "planner-tests", GetType().Name + "-" + Guid.NewGuid().ToString("N"));
         EngineHost.Reset(DataPath);
+        Environment.SetEnvironmentVariable("HOME", DataPath);
+        Directory.CreateDirectory(Path.Combine(DataPath, "Desktop"));
         S = EditorScene.Build();
         EngineHost.Frame();
     }

@@ -385,7 +385,8 @@ namespace Backend
             string body = Encoding.UTF8.GetString(ReadBody(ctx.Request));
             JToken parsed = null;
             try { parsed = JToken.Parse(body); } catch (JsonException) { }
-            if (!(parsed is JArray))
+            // A quote without lines is refused, as a body that is not a list of lines is.
+            if (!(parsed is JArray lines) || lines.Count == 0)
             {
                 return WriteJson(ctx, 200, new JObject { ["success"] = false });
             }

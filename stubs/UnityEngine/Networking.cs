@@ -82,11 +82,13 @@ namespace UnityEngine.Networking
         UnityWebRequestAsyncOperation m_Operation;
 
         internal static int s_Pending;
+        int m_Generation;
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             m_Operation = new UnityWebRequestAsyncOperation { m_Request = this };
             Interlocked.Increment(ref s_Pending);
+            m_Generation = World.s_Generation;
             Task.Run(Send);
             return m_Operation;
         }
@@ -127,13 +129,15 @@ namespace UnityEngine.Networking
                 res = Result.ConnectionError;
                 err = e is OperationCanceledException ? "Request timeout" : "Cannot connect to destination host";
             }
+            // A reply to a request of a world the host has since reset is dropped.
+            Interlocked.Decrement(ref s_Pending);
             EngineHost.RunOnMainThread(() =>
             {
+                if (m_Generation != World.s_Generation) return;
                 responseCode = code; error = err; m_ResponseHeaders = headers;
                 downloadHandler.data = body;
                 result = res;
                 isDone = true;
-                Interlocked.Decrement(ref s_Pending);
                 m_Operation.RaiseCompleted();
             });
         }

@@ -129,6 +129,7 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(type, true);
             c.m_GameObject = this;
             m_Components.Add(c);
+            if (c is BoxCollider box && m_InScene) box.FitMesh();
             if (activeInHierarchy) World.Activate(c);
             return c;
         }

@@ -20,6 +20,13 @@ namespace UnityEngine
         public Vector3 center = Vector3.zero;
         public Vector3 size = Vector3.one;
         internal override Bounds LocalBounds => new Bounds(center, size);
+
+        /// <summary>A box added at run time fits the object's mesh, as the engine sizes a new box collider.</summary>
+        internal void FitMesh()
+        {
+            var mesh = GetComponent<MeshFilter>()?.sharedMesh;
+            if (mesh != null) { center = mesh.bounds.center; size = mesh.bounds.size; }
+        }
     }
 
     public sealed class MeshCollider : Collider
@@ -60,12 +67,13 @@ namespace UnityEngine
         internal static void Step()
         {
             var all = Active().ToList();
+            var boxes = all.Select(c => c.bounds).ToList();
             var now = new HashSet<(Collider, Collider)>();
             for (int i = 0; i < all.Count; i++)
                 for (int j = i + 1; j < all.Count; j++)
                 {
                     Collider a = all[i], b = all[j];
-                    if ((!a.isTrigger && !b.isTrigger) || Related(a.gameObject, b.gameObject) || !a.bounds.Intersects(b.bounds)) continue;
+                    if ((!a.isTrigger && !b.isTrigger) || !boxes[i].Intersects(boxes[j]) || Related(a.gameObject, b.gameObject)) continue;
                     now.Add((a, b));
                     if (s_Touching.Contains((a, b))) continue;
                     World.SendToObject(a.gameObject, "OnTriggerEnter", b);

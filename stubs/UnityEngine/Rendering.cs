@@ -283,7 +283,9 @@ namespace UnityEngine
     {
         public Color color = Color.white;
         public float range = 10f;
-        public LightType type = LightType.Point;
+        // Kept under m_Type: a field named "type" would clash with the component's "type" key of the hierarchy format.
+        [SerializeField] internal LightType m_Type = LightType.Point;
+        public LightType type { get => m_Type; set => m_Type = value; }
         public LightShadows shadows = LightShadows.None;
     }
 

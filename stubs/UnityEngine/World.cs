@@ -287,8 +287,11 @@ namespace UnityEngine
         }
 
         /// <summary>Destroys the whole scene (OnDisable and OnDestroy run, so static events are left) and forgets pending work.</summary>
+        internal static int s_Generation;
+
         internal static void Reset()
         {
+            s_Generation++;
             foreach (var r in s_Roots.ToArray()) DestroyNow(r);
             s_Roots.Clear(); s_Behaviours.Clear(); s_PendingStart.Clear(); s_DestroyQueue.Clear(); s_Coroutines.Clear();
             while (s_MainThread.TryDequeue(out _)) { }
