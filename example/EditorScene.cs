@@ -289,8 +289,9 @@ public sealed class EditorScene
         Btn("Accept", Main.sizePanel, "Aceptar", Main.setTentSize);
         Main.tentButton = Btn("TentButton", Make("TentParts", Canvas, false), "", null, false).gameObject;
 
-        Main.enable3dbtn = Btn("Btn3D", general, "3D", () => Main.switch3dMode(true), false).gameObject;
-        Main.disable3dbtn = Btn("Btn2D", general, "2D", () => Main.switch3dMode(false)).gameObject;
+        // enable3dbtn is the button shown while 3D is on (it switches to outlines), disable3dbtn the one shown in outline mode.
+        Main.enable3dbtn = Btn("Btn2D", general, "2D", () => Main.switch3dMode(false)).gameObject;
+        Main.disable3dbtn = Btn("Btn3D", general, "3D", () => Main.switch3dMode(true), false).gameObject;
         Main.lockBtn = Btn("LockButton", general, "Unlock", Main.unlockAll, false).gameObject;
         Main.bntOptions = Btn("OptionsButton", general, "Opciones", null, false).gameObject;
         Main.btnMaterials = Btn("MaterialsButton", general, "Materiales", Main.openLastModelMaterials, false).gameObject;
@@ -312,7 +313,7 @@ public sealed class EditorScene
         Btn("Save", projects, "Guardar", LoadSave.saveProject);
         var panels = Canvas.AddComponent<PanelController>();
         Btn("ProjectsButton", general, "Proyectos", () => { panels.openPanel(projects); LoadSave.loadProjects(); });
-        var projectItem = Make("ProjectItem", Make("Content", projects), false);
+        var projectItem = Make("ProjectItem", Make("Content", projects));
         Btn("Open", projectItem, "Abrir");
         Btn("Delete", projectItem, "Borrar");
         LoadSave.projetPanel = projectItem;
@@ -336,7 +337,9 @@ public sealed class EditorScene
         ModelSize.widthFeet = Field("WidthFeet", dims); ModelSize.depthFeet = Field("DepthFeet", dims); ModelSize.heightFeet = Field("HeightFeet", dims);
         ModelSize.widthInch = Field("WidthInch", dims); ModelSize.depthInch = Field("DepthInch", dims); ModelSize.heightInch = Field("HeightInch", dims);
         ModelSize.kind = Make("Kind", dims).AddComponent<Dropdown>();
+        ModelSize.kind.onValueChanged.AddListener(ModelSize.changeSystem);
         ModelSize.error = Label("Error", dims);
+        Btn("Accept", dims, "Aceptar", ModelSize.scale);
         ModelSize.lang = Language;
         Main.modelSizeController = ModelSize;
 

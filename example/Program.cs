@@ -1,9 +1,10 @@
 // The start: does the host's part. It starts the backend stand-in on a free loopback port (unless
-// --url names a backend), points Config.API_URL at it, builds the editor scene, runs the player loop
+// --url names a backend; --app sets Config.APP_NAME, e.g. Structure), points Config.API_URL at it, builds the editor scene, runs the player loop
 // and delivers the user's input read from standard input, one command a line:
 //   event <object path> <Component> <method> [argument]   a UI event, as a scene's UnityEvent holds it
 //   press <object path>                                   a click on a UI button (its onClick)
 //   click <object path>                                   a click on an object in the view
+//   select [object path]                                  a model picked with the selection gizmo of the view (none: cleared)
 //   type <object path> <text>                             text typed into an input field (it gets the focus)
 //   key <KeyCode> [down|up]                               a key pressed and released (or held down / let go)
 //   mouse <x> <y> [down|up]                               the pointer moved to screen pixels (left button pressed / released)
@@ -30,6 +31,7 @@ public static class Program
         {
             if (args[i] == "--url") url = args[i + 1];
             if (args[i] == "--data") data = args[i + 1];
+            if (args[i] == "--app") Config.APP_NAME = args[i + 1];
         }
         using (var backend = url == null ? Backend.BackendServer.Start() : null)
         {
@@ -81,6 +83,11 @@ public static class Program
                 break;
             case "press": Object(rest(1)).GetComponent<Button>().onClick.Invoke(); break;
             case "click": EngineHost.ClickObject(Object(rest(1))); break;
+            case "select":
+                var gizmo = Camera.main.GetComponent<RuntimeGizmos.TransformGizmo>();
+                gizmo.ClearTargets();
+                if (parts.Length > 1) gizmo.AddTarget(Object(rest(1)).transform);
+                break;
             case "type":
                 var field = Object(parts[1]).GetComponent<InputField>();
                 field.ActivateInputField();

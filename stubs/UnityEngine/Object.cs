@@ -85,6 +85,8 @@ namespace UnityEngine
         /// <summary>True for objects of the running scene; false for loaded assets and objects still being built.</summary>
         internal bool m_InScene;
         internal bool m_DontDestroy;
+        /// <summary>Made with the scene, before its first frame (not at run time).</summary>
+        internal readonly bool m_SceneObject = Time.frameCount == 0;
         string m_Tag = "Untagged";
         public int layer;
 
