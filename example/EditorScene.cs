@@ -257,6 +257,8 @@ public sealed class EditorScene
         var materialGrid = Main.menuMaterialPanel.AddComponent<materialGUIController>();
         materialGrid.grid = materialContent.AddComponent<GridLayoutGroup>();
         materialGrid.content = materialContent;
+        // The buttons that fill the material panel show it first, so the new buttons are active when their texts are set.
+        UnityAction openMaterials = () => { Main.menuMaterialPanel.SetActive(true); Main.openLastModelMaterials(); };
 
         var options = Make("OptionsPanel", Canvas, false).AddComponent<OptionsModelController>();
         options.titulo = Label("Title", options);
@@ -269,7 +271,7 @@ public sealed class EditorScene
         options.buttonLocate = Btn("Locate1", options, "Set").gameObject;
         options.buttonLocate2 = Btn("Locate2", options, "Set").gameObject;
         options.buttonLocate3 = Btn("Locate3", options, "Set").gameObject;
-        options.buttonMaterials = Btn("Materials", options, "Materiales", Main.openLastModelMaterials).gameObject;
+        options.buttonMaterials = Btn("Materials", options, "Materiales", openMaterials).gameObject;
         Btn("Hide", options, "<", options.gameObject.AddComponent<PanelUIHidder>().openClose);
         Main.optionsModel = options;
 
@@ -293,8 +295,8 @@ public sealed class EditorScene
         Main.enable3dbtn = Btn("Btn2D", general, "2D", () => Main.switch3dMode(false)).gameObject;
         Main.disable3dbtn = Btn("Btn3D", general, "3D", () => Main.switch3dMode(true), false).gameObject;
         Main.lockBtn = Btn("LockButton", general, "Unlock", Main.unlockAll, false).gameObject;
-        Main.bntOptions = Btn("OptionsButton", general, "Opciones", null, false).gameObject;
-        Main.btnMaterials = Btn("MaterialsButton", general, "Materiales", Main.openLastModelMaterials, false).gameObject;
+        Main.bntOptions = Btn("OptionsButton", general, "Opciones", () => { options.gameObject.SetActive(true); Main.openModelOptions(Main.lastModelOpened); }, false).gameObject;
+        Main.btnMaterials = Btn("MaterialsButton", general, "Materiales", openMaterials, false).gameObject;
         Main.btnText = Btn("TextButton", general, "Texto", null, false).gameObject;
         arCheck.liveBtn1 = Btn("LiveButton1", general, "Live").gameObject;
         arCheck.liveBtn2 = Btn("LiveButton2", general, "Live").gameObject;
@@ -352,6 +354,7 @@ public sealed class EditorScene
         Boundaries.kind = Make("Kind", roomPanel).AddComponent<Dropdown>();
         Boundaries.kind.onValueChanged.AddListener(Boundaries.changeSystem);
         Boundaries.error = Label("Error", roomPanel);
+        Btn("WallMaterials", roomPanel, "Materiales", () => { Main.menuMaterialPanel.SetActive(true); Main.loadWallMaterials(); });
         Boundaries.cam = topCam;
         Boundaries.cam2 = cam3d.GetComponent<Camera>();
         Boundaries.cam3photo = photo.GetComponent<Camera>();

@@ -1238,9 +1238,9 @@ public class MainController : MonoBehaviour
             }
             else
             {
-                closeTentGroup();
                 tentGroup.GetComponent<ModelController>().isTent = true;
                 tentButton.transform.parent.gameObject.SetActive(false);
+                closeTentGroup();
             }
         }
         
