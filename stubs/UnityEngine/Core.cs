@@ -21,13 +21,10 @@ namespace UnityEngine
 
     public enum KeyCode { None = 0, Tab = 9, Return = 13, Escape = 27, Space = 32, Delete = 127, LeftShift = 304, LeftControl = 306, Z = 122, Y = 121 }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-
     public struct Touch
     {
         public int fingerId;
         public Vector2 position, deltaPosition;
-        public TouchPhase phase;
     }
 
     public static class Input
@@ -123,7 +120,6 @@ namespace UnityEngine
         }
         public static void Log(object message) => Write(LogType.Log, message);
         public static void LogError(object message) => Write(LogType.Error, message);
-        public static void LogWarning(object message) => Write(LogType.Warning, message);
         public static void LogException(Exception e) => Write(LogType.Exception, e.GetType().Name + ": " + e.Message, e.StackTrace ?? "");
     }
 
@@ -147,7 +143,6 @@ namespace UnityEngine
             File.WriteAllText(FilePath, JsonConvert.SerializeObject(s_Values));
         }
         public static bool HasKey(string key) => s_Values.ContainsKey(key);
-        public static void DeleteKey(string key) { s_Values.Remove(key); Save(); }
         public static void SetString(string key, string value) => Set(key, value);
         public static void SetInt(string key, int value) => Set(key, (long)value);
         public static void SetFloat(string key, float value) => Set(key, (double)value);

@@ -18,7 +18,6 @@ namespace UnityEngine
         public float orthographicSize = 5f;
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
         public float[] layerCullDistances = new float[32];
         public RenderTexture targetTexture;
         public float aspect => (float)Screen.width / Screen.height;

@@ -92,7 +92,6 @@ namespace UnityEngine.UI
     public class Text : Graphic
     {
         [SerializeField] internal string m_Text = "";
-        public int fontSize = 14;
         public string text { get => m_Text; set => m_Text = value ?? ""; }
     }
 
@@ -101,10 +100,7 @@ namespace UnityEngine.UI
         public Sprite sprite;
     }
 
-    public class Selectable : UIBehaviour
-    {
-        public bool interactable = true;
-    }
+    public class Selectable : UIBehaviour { }
 
     public class Button : Selectable
     {
@@ -116,10 +112,8 @@ namespace UnityEngine.UI
     public class InputField : Selectable
     {
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [SerializeField] internal string m_Text = "";
         public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public SubmitEvent onEndEdit = new SubmitEvent();
         static InputField s_Focused;
 
         /// <summary>Setting the text raises onValueChanged when it changes, as typing does.</summary>
@@ -131,7 +125,6 @@ namespace UnityEngine.UI
         public bool isFocused => s_Focused == this && isActiveAndEnabled;
         /// <summary>The field takes the focus at the next frame, as in the engine.</summary>
         public void ActivateInputField() => EngineHost.RunOnMainThread(() => s_Focused = this);
-        public void DeactivateInputField() { if (s_Focused == this) { s_Focused = null; onEndEdit.Invoke(m_Text); } }
     }
 
     public class Dropdown : Selectable

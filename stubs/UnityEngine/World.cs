@@ -286,9 +286,10 @@ namespace UnityEngine
                 if (d.time <= Time.time + 1e-6f) { s_DestroyQueue.Remove(d); DestroyNow(d.obj); }
         }
 
-        /// <summary>Destroys the whole scene (OnDisable and OnDestroy run, so static events are left) and forgets pending work.</summary>
+        /// <summary>Counts resets, so that replies to requests of an earlier world are dropped.</summary>
         internal static int s_Generation;
 
+        /// <summary>Destroys the whole scene (OnDisable and OnDestroy run, so static events are left) and forgets pending work.</summary>
         internal static void Reset()
         {
             s_Generation++;

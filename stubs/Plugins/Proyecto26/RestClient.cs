@@ -25,19 +25,6 @@ namespace Proyecto26
     {
         public long StatusCode { get; internal set; }
         public string Text { get; internal set; }
-        public byte[] Data { get; internal set; }
-    }
-
-    public class RequestException : Exception
-    {
-        public long StatusCode { get; }
-        public bool IsHttpError => StatusCode >= 400;
-        public ResponseHelper Response { get; }
-        public RequestException(string message, long statusCode, ResponseHelper response) : base(message)
-        {
-            StatusCode = statusCode;
-            Response = response;
-        }
     }
 
     /// <summary>A promise settled once: Then runs on success, Catch on a failure or a throwing handler.</summary>
@@ -105,10 +92,10 @@ namespace Proyecto26
             if (options.EnableDebug) Debug.Log("RestClient: " + options.Method + " " + options.Uri);
             request.SendWebRequest().completed += _ =>
             {
-                var response = new ResponseHelper { StatusCode = request.responseCode, Data = request.downloadHandler.data, Text = request.downloadHandler.text };
+                var response = new ResponseHelper { StatusCode = request.responseCode, Text = request.downloadHandler.text };
                 if (options.EnableDebug) Debug.Log("RestClient: " + request.responseCode + " " + options.Uri);
                 if (request.result == UnityWebRequest.Result.Success) promise.Resolve(response);
-                else promise.Reject(new RequestException(request.error, request.responseCode, response));
+                else promise.Reject(new Exception(request.error));
             };
             return promise;
         }
