@@ -122,7 +122,7 @@ public class CatalogueTests : SceneTest
     }
 
     [Fact]
-    public void AThumbnailThatCannotBeDownloadedShowsTheBlankSprite()
+    public void TheOtherThumbnailLoadersCacheTooAndAFailedDownloadShowsTheBlankSprite()
     {
         var image = new GameObject("img").AddComponent<Image>();
         S.Main.StartCoroutine(S.Main.loadImageFromUrl(Server.BaseUrl + "/files/img/missing.png", image, "x"));
