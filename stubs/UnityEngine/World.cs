@@ -356,12 +356,18 @@ namespace UnityEngine
             for (int i = 0; i < count; i++) World.Frame(deltaTime);
         }
 
-        /// <summary>Runs frames until the condition holds (true) or the frames run out (false); real time passes between frames so network replies can arrive.</summary>
+        /// <summary>
+        /// Runs frames until the condition holds (true) or the frames run out (false); real time passes
+        /// between frames so network replies can arrive, and frames run while a request is pending
+        /// (for up to a minute) do not count.
+        /// </summary>
         public static bool RunUntil(Func<bool> condition, int maxFrames = 3000, float deltaTime = 1f / 60f)
         {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
             for (int i = 0; i < maxFrames; i++)
             {
                 if (condition()) return true;
+                if (PendingRequests > 0 && clock.Elapsed.TotalSeconds < 60) i--;
                 World.Frame(deltaTime);
                 System.Threading.Thread.Sleep(1);
             }
