@@ -48,5 +48,9 @@ public abstract class SceneTest : IDisposable
         Until(() => S.Main.main_product_list.items.Count > 0, "catalogue loaded");
     }
 
-    public void Dispose() => EngineHost.Reset(DataPath);
+    public void Dispose()
+    {
+        EngineHost.Reset(DataPath);
+        Directory.Delete(DataPath, true);
+    }
 }
