@@ -3,12 +3,11 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Pointer;
 
 /// <summary>Dressing placed products: materials, optional parts and locator slots, walls around a tent, tent groups.</summary>
 public class DressingTests : SceneTest
 {
-    Elemento3d Item(string id) => S.Main.main_product_list.items.First(i => i.id == id);
-
     int Requests(string file) => Server.Requests.Count(r => r.Contains(file));
 
     static string[] Texts(Transform content) => content.Cast<Transform>().Where(t => t.gameObject.activeSelf)
@@ -19,13 +18,6 @@ public class DressingTests : SceneTest
     static void Press(Transform button) => button.GetComponent<Button>().onClick.Invoke();
 
     void OpenMaterials() => Press(S.Main.btnMaterials.transform);
-
-    ModelController Place(string id)
-    {
-        S.Main.cargarProductoDesdeUrl(Item(id));
-        Until(() => S.ModelsGroup.transform.Find(id) != null && !S.Loading.loadingPanel.activeSelf, "product " + id + " placed");
-        return S.ModelsGroup.transform.Find(id).GetComponent<ModelController>();
-    }
 
     static Texture Texture(Renderer r) => r.sharedMaterial.mainTexture;
 
@@ -45,9 +37,6 @@ public class DressingTests : SceneTest
         Press(S.Main.tentButton.transform.parent.Find(name));
         Until(() => group.transform.childCount == parts && !S.Loading.loadingPanel.activeSelf, name + " added");
     }
-
-    static void Near(Vector3 expected, Vector3 actual) =>
-        Assert.True(Vector3.Distance(expected, actual) < 1e-3f, "expected " + expected + " got " + actual);
 
     [Fact]
     public void MaterialPanelListsTheMaterialsAndAChoiceDressesTheTaggedParts()

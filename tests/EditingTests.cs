@@ -10,16 +10,6 @@ using Xunit;
 /// <summary>Editing placed products: outline and 3D mode, locks, labels, resize, seats, background images, model queries.</summary>
 public class EditingTests : SceneTest
 {
-    Elemento3d Item(string id) => S.Main.main_product_list.items.First(i => i.id == id);
-
-    GameObject Load(Elemento3d product)
-    {
-        int before = S.ModelsGroup.transform.Cast<Transform>().Count(t => t.name == product.id);
-        S.Main.cargarProductoDesdeUrl(product);
-        Until(() => S.ModelsGroup.transform.Cast<Transform>().Count(t => t.name == product.id) > before && !S.Loading.loadingPanel.activeSelf, "product " + product.id + " placed");
-        return S.ModelsGroup.transform.Cast<Transform>().Last(t => t.name == product.id).gameObject;
-    }
-
     static Material Asset(string name) => Resources.Load<Material>(name);
     static Renderer Part(GameObject model, string path) => model.transform.Find(path).GetComponent<Renderer>();
     static ModelController Model(GameObject model) => model.GetComponent<ModelController>();

@@ -4,27 +4,12 @@ using System.Linq;
 using RuntimeGizmos;
 using UnityEngine;
 using Xunit;
+using static Pointer;
 
 /// <summary>Placing catalogue products (prefab, glb, asset bundle) in the room, selection, delete and undo.</summary>
 public class PlacementTests : SceneTest
 {
     TransformGizmo Gizmo => S.Cameras.currentCamera.GetComponent<TransformGizmo>();
-
-    Elemento3d Item(string id) => S.Main.main_product_list.items.First(i => i.id == id);
-
-    GameObject[] Placed(string id) =>
-        S.ModelsGroup.transform.Cast<Transform>().Where(t => t.name == id).Select(t => t.gameObject).ToArray();
-
-    /// <summary>Loads a product from the catalogue and waits until the given number of copies lies under modelsGroup.</summary>
-    GameObject Load(Elemento3d product, int count = 1)
-    {
-        S.Main.cargarProductoDesdeUrl(product);
-        Until(() => Placed(product.id).Length == count && !S.Loading.loadingPanel.activeSelf, "product " + product.id + " placed");
-        return Placed(product.id).Last();
-    }
-
-    static void Near(Vector3 expected, Vector3 actual) =>
-        Assert.True(Vector3.Distance(expected, actual) < 2e-3f, "expected " + expected + " got " + actual);
 
     /// <summary>Placed as the jobs require: trigger box from the renderers' bounds, Player tag, and selected only
     /// when the product has a config (an empty one parses to null, which keeps it unselected).</summary>
@@ -84,7 +69,7 @@ public class PlacementTests : SceneTest
         AssertPlaced(tent, new Bounds(new Vector3(-0.01485f, 1.25f, 0), new Vector3(3.0297f, 2.5f, 3f)), false);
 
         var written = File.GetLastWriteTimeUtc(cached);
-        var second = Load(Item("501"), 2);
+        var second = Load(Item("501"));
         Assert.NotSame(tent, second);
         Assert.Equal(1, Downloads());
         Assert.Equal("", S.Loading.msj.text);
@@ -230,7 +215,7 @@ public class PlacementTests : SceneTest
         {
             var first = Load(Item("101"));
             Assert.Equal(1f, Gizmo.moveSpeedMultiplier);
-            var second = Load(Item("101"), 2);
+            var second = Load(Item("101"));
             Until(() => Gizmo.moveSpeedMultiplier < 1, "slowed on touch");
             Assert.Equal(0.06f, Gizmo.moveSpeedMultiplier);
             float slowedAt = Time.time;

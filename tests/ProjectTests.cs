@@ -6,25 +6,15 @@ using Xunit;
 
 public class ProjectTests : SceneTest
 {
-    Elemento3d Item(string id) => S.Main.main_product_list.items.First(e => e.id == id);
-
     static ModelController[] Models(EditorScene scene, string id) =>
         scene.ModelsGroup.GetComponentsInChildren<ModelController>().Where(m => m.name == id).ToArray();
-
-    GameObject Place(string id)
-    {
-        int before = Models(S, id).Length;
-        S.Main.cargarProductoDesdeUrl(Item(id));
-        Until(() => Models(S, id).Length > before, "product " + id);
-        return Models(S, id).Last().gameObject;
-    }
 
     /// <summary>A table with a chair on each slot and its tablecloth off, and a chair dressed in grey fabric.</summary>
     void Furnish()
     {
         SignIn();
         S.Main.setProjectId(true);
-        var table = Place("201").GetComponent<ModelController>();
+        var table = Place("201");
         table.transform.position = new Vector3(2, 0, 1);
         S.Main.accionMenuFotoUbicacion("Chairs", "10", table);
         S.Main.cargarProductoDesdeUrl(Item("103"));

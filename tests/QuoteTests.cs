@@ -8,14 +8,6 @@ using Xunit;
 
 public class QuoteTests : SceneTest
 {
-    ModelController Place(string id)
-    {
-        int before = S.ModelsGroup.GetComponentsInChildren<ModelController>().Length;
-        S.Main.cargarProductoDesdeUrl(S.Main.main_product_list.items.First(e => e.id == id));
-        Until(() => S.ModelsGroup.GetComponentsInChildren<ModelController>().Length > before, "product " + id + " placed");
-        return S.ModelsGroup.GetComponentsInChildren<ModelController>().Last();
-    }
-
     static (int width, int height) PngSize(byte[] png)
     {
         var info = ImageInfo.FromStream(new MemoryStream(png)).Value;

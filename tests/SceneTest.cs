@@ -39,6 +39,22 @@ public abstract class SceneTest : IDisposable
     protected static void Until(Func<bool> condition, string what, int frames = 3000) =>
         Assert.True(EngineHost.RunUntil(condition, frames), "never happened: " + what);
 
+    protected Elemento3d Item(string id) => S.Main.main_product_list.items.First(i => i.id == id);
+
+    protected GameObject[] Placed(string id) =>
+        S.ModelsGroup.transform.Cast<Transform>().Where(t => t.name == id).Select(t => t.gameObject).ToArray();
+
+    /// <summary>Loads a product as its photo-list button does and waits until one more copy lies under modelsGroup, the loader hidden.</summary>
+    protected GameObject Load(Elemento3d product)
+    {
+        int before = Placed(product.id).Length;
+        S.Main.cargarProductoDesdeUrl(product);
+        Until(() => Placed(product.id).Length > before && !S.Loading.loadingPanel.activeSelf, "product " + product.id + " placed");
+        return Placed(product.id).Last();
+    }
+
+    protected ModelController Place(string id) => Load(Item(id)).GetComponent<ModelController>();
+
     /// <summary>Signs in through the login panel and waits for the catalogue.</summary>
     protected void SignIn(string user = "demo", string password = "demo123")
     {
