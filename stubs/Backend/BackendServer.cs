@@ -58,12 +58,6 @@ namespace Backend
         /// <summary>The folder uploaded files are written to; removed by <see cref="Dispose"/>.</summary>
         public string UploadDir { get; }
 
-        /// <summary>A copy of the bodies of the accepted proposals, in arrival order.</summary>
-        public List<string> Quotes
-        {
-            get { lock (gate) { return proposals.Select(p => p.Body).ToList(); } }
-        }
-
         /// <summary>A copy of the accepted proposals (id, Proposalid header, body), in arrival order.</summary>
         public List<ProposalRecord> Proposals
         {
