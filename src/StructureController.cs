@@ -38,7 +38,7 @@ public class StructureController : MonoBehaviour
     [SerializeField]
     ProfileModel perfil8x6 = new ProfileModel(43.547f, 305.43f, 250.41f, "6x8", 2607.22f, 1665.52f, 0, 1750, 1462);
     [SerializeField]
-    ProfileModel perfil10x6 = new ProfileModel(50, 424.53f, 297.53f, "6x10", 44555.19f, 2009.83f, 0, 1750, 1463);
+    ProfileModel perfil10x6 = new ProfileModel(50, 424.53f, 297.53f, "6x10", 4455.519f, 2009.83f, 0, 1750, 1463);
     [SerializeField]
     ProfileModel perfil12x6 = new ProfileModel(56.451f, 559.72f, 344.64f, "6x12", 6948.25f, 2354.09f, 0, 1750, 1464);
     #endregion
@@ -50,7 +50,7 @@ public class StructureController : MonoBehaviour
     private List<PlaneForceController> planesCycles;
     private GameObject profiles;
     private GameObject conections;
-    private Dictionary<int, StructureProfile> listProfiles;
+    private Dictionary<int, StructureProfile> listProfiles = new Dictionary<int, StructureProfile>();
     private Dictionary<NodeController, List<NodeController>> graph; 
     private void OnEnable()
     {

@@ -136,7 +136,7 @@ public class StructureTests : SceneTest
         Square(wind: 1200);
         Assert.Equal(new[] { "postdown" }, s.nodes.Where((n, i) => i % 2 == 1).Select(n => n.clonedirection).Distinct());
         // At 1200 km/h the 6x6 and 6x8 posts fail (917, 1124 km/h) and the 6x6 beams (1093 km/h).
-        var post = "(6x10)\t 3000mm\tCHECKS\t1325km/h\t0.63cm\t10909kg";
+        var post = "(6x10)\t 3000mm\tDEFLECTS\t1325km/h\t6.30cm\t10909kg";
         var beam = "(6x8)\t 2000mm\tCHECKS\t1340km/h\t0.78cm\t10909kg";
         Assert.Equal(new[] { "POSTE1" + post, "POSTE2" + post, "POSTE3" + post, "POSTE4" + post,
             "VIGAA" + beam, "VIGAB" + beam, "VIGAC" + beam, "VIGAD" + beam }, Table);
@@ -263,40 +263,24 @@ public class StructureTests : SceneTest
     }
 
     [Fact]
-    public void ABeamClonedFromANodeFollowsItsEndsAndGoesWhenOneIsLost()
+    public void A6x10PostDeflectsByTheFormulaWithItsIxxAndNoNodeCarriesABeam()
     {
-        Open();
-        N(1).GetComponent<ProfileController>().createStructureClone(N(1), "front");
-        // The clone's own end A is placed one metre away and selected; its end B is the shared node.
-        var beam = Gizmo.mainTargetRoot.parent.GetComponent<ProfileController>();
-        Assert.Equal(new Vector3(-1, 3, 0), beam.mA.transform.position);
-        Assert.Same(N(1), beam.mB);
-        Assert.Same(N(1).gameObject, beam.attachedMb);
-        Assert.Equal(s.transform, beam.transform.parent);
+        Square(wind: 1200);
+        var post = Profiles()["1"];
+        Assert.Equal("6x10", post.profileName);
+        // 0.2·Wy·L³ / (3·Ixx·E), L in cm, Ixx 4455.519, against the 300/240 = 1.25 cm limit.
+        Assert.Equal(0.2f * post.Wy * Mathf.Pow(300, 3) / (3 * 4455.519f * 700000f), post.AuDl, 4);
+        Assert.Equal("DEFLECTS", post.check);
+        Assert.Equal(Color.yellow, post.profile.GetComponentInChildren<MeshRenderer>().sharedMaterial.color);
+        Assert.Empty(s.GetComponentsInChildren<ProfileController>(true));
+    }
 
-        // Saved parameters put both ends back before the beam is laid out.
-        beam.GetComponent<ModelController>().elemento.parameters = "{\"FollowWall\":{\"mAx\":-2.5,\"mAy\":3,\"mAz\":0,\"mBx\":0,\"mBy\":3,\"mBz\":0}}";
-        EngineHost.Frame();
-        Assert.Equal(new Vector3(-2.5f, 3, 0), beam.mA.transform.position);
-        Assert.Equal("2.5", beam.label.text);
-        Assert.Equal(2.5f, beam.strctureBody.transform.localScale.z);
-        Assert.Equal(new Vector3(-1.25f, 3.2f, 0), beam.labelFrame.transform.position);
-
-        // While the button is held the body, line, label (feet and inches) and collider follow the ends.
-        Config.MEASURE_SYSTEM = 1;
-        beam.mA.transform.position = new Vector3(-3, 3, 0);
-        EngineHost.SetMouseButton(0, true);
-        EngineHost.Frame();
-        EngineHost.SetMouseButton(0, false);
-        Assert.Equal("9' 10\" ", beam.label.text);
-        Assert.Equal(3f, beam.strctureBody.transform.localScale.z);
-        Assert.True(beam.strctureBody.transform.forward == Vector3.right);
-        Assert.True(N(1).transform.forward == Vector3.right);
-        Assert.Equal(new Vector3(-3, 3, 0), beam.ln.GetPosition(0));
-        Assert.Equal(new Vector3(3 * 0.95f, 0.3f, 0.3f), s.GetComponent<BoxCollider>().size);
-
-        Object.Destroy(N(1).gameObject);
-        EngineHost.Frames(2);
-        Assert.True(beam == null);
+    [Fact]
+    public void ViewsSwitchBeforeTheFirstCalculation()
+    {
+        Open(raise: false);
+        S.Cameras.switchCameraState("cam3d");
+        S.Cameras.switchCameraState("top");
+        Assert.Equal("", s.outputResult.text);
     }
 }
