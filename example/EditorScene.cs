@@ -148,7 +148,8 @@ public sealed class EditorScene
         var deleted = Root("DeletedModels");
 
         var floor = Root("Boundaries");
-        Solid(floor, "plane", "floor").transform.localScale = Vector3.one;
+        // 1 unit per metre, as BoudariesController scales it: a tenth of the 10 x 10 plane.
+        Solid(Make("Floor", floor), "plane", "floor").transform.localScale = Vector3.one / 10;
         var walls = Make("Walls", floor);
         foreach (var side in new[] { "N", "S", "E", "W" })
         {
@@ -159,7 +160,7 @@ public sealed class EditorScene
         var grid = Root("Grid");
         var planeBase = Root("PlaneBase");
 
-        var session = Root("AR Session");
+        var session = Root("ARSession");
         session.AddComponent<ARSession>().enabled = false;
         var locator = session.AddComponent<ArLocator>();
         locator.aRRaycastManager = session.AddComponent<ARRaycastManager>();

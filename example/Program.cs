@@ -11,6 +11,7 @@
 //   scroll <amount>                                       the mouse wheel turned for one frame
 //   touch <x> <y> <dx> <dy> ...                           fingers at screen pixels moved by (dx, dy) for one frame
 //   file <path> | file cancel                             the file chosen in the next file dialog
+//   page <message>                                        a message from the in-app browser's page (its bridge's onJSCallback)
 //   list <object path>                                    prints the active children and their texts
 //   frames <n>                                            runs n frames
 //   quit
@@ -117,6 +118,7 @@ public static class Program
                 SFB.StandaloneFileBrowser.HostChoice = choice;
                 SimpleFileBrowser.FileBrowser.HostChoice = choice;
                 break;
+            case "page": UnityEngine.Object.FindObjectOfType<InAppBrowserBridge>().onJSCallback.Invoke(rest(1)); break;
             case "list":
                 foreach (Transform child in Object(rest(1)).transform)
                     if (child.gameObject.activeSelf)

@@ -30,6 +30,7 @@ public class Camera3DController : MonoBehaviour
     public Quaternion desiredRotation;
     float xDeg;
     float yDeg;
+    float appliedDistance;
 
     /// <summary>
     /// The saved orbit as (alpha, beta, radius); zero while it has not been set.
@@ -45,6 +46,7 @@ public class Camera3DController : MonoBehaviour
         {
             distance = Vector3.Distance(transform.position, target.position + targetOffset);
         }
+        appliedDistance = distance;
         xDeg = transform.eulerAngles.y;
         yDeg = transform.eulerAngles.x;
     }
@@ -98,7 +100,8 @@ public class Camera3DController : MonoBehaviour
                 radius = distance;
             }
         }
-        if (moved || distance < minDistance)
+        // A distance set from outside (as setCameraDistance does) moves the camera at once.
+        if (moved || distance < minDistance || distance != appliedDistance)
         {
             yDeg = Mathf.Clamp(yDeg, yMinLimit, yMaxLimit);
             distance = Mathf.Clamp(distance, minDistance, maxDistance);
@@ -106,6 +109,7 @@ public class Camera3DController : MonoBehaviour
             position = target.position + targetOffset - desiredRotation * Vector3.forward * distance;
             transform.rotation = desiredRotation;
             transform.position = position;
+            appliedDistance = distance;
         }
     }
 }

@@ -21,8 +21,9 @@ public class CloneGroupController : MonoBehaviour
     }
 
     /// <summary>
-    /// Rebuilds the row from scratch. Every child except mainModel is destroyed, then |rows| copies
-    /// are placed along x, each distRow apart.
+    /// Rebuilds the grid from scratch. Every child except mainModel is destroyed, then copies are
+    /// placed |rows| steps along x, each distRow apart, by |cols| steps along z, each distCol apart,
+    /// with mainModel at one corner.
     /// </summary>
     public void paintModels()
     {
@@ -34,17 +35,19 @@ public class CloneGroupController : MonoBehaviour
             }
         }
         
-        for (int r = 1; r <= Mathf.Abs(rows); r++)
+        for (int r = 0; r <= Mathf.Abs(rows); r++)
+        for (int c = 0; c <= Mathf.Abs(cols); c++)
         {
+            if (r == 0 && c == 0) continue;
             GameObject go = Instantiate(mainModel.gameObject, transform);
             go.transform.position = mainModel.transform.position;
             go.name = mainModel.name;
-            // rows / |rows| is integer division, giving +1 or -1. For example, rows = -3 with
-            // distRow 2 gives x offsets -2, -4 and -6. When rows is 0 the loop never runs.
+            // The sign of rows and cols gives the direction. For example, rows = -3 with distRow 2
+            // gives x offsets -2, -4 and -6.
             go.transform.position = new Vector3(
-                go.transform.position.x + r * distRow * (rows / Mathf.Abs(rows)),
+                go.transform.position.x + r * distRow * Mathf.Sign(rows),
                 go.transform.position.y,
-                go.transform.position.z
+                go.transform.position.z + c * distCol * Mathf.Sign(cols)
             );
         }
     }

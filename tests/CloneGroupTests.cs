@@ -30,5 +30,11 @@ public class CloneGroupTests
         EngineHost.Frame();
         Assert.Equal(new[] { model.transform }, group.transform.Cast<Transform>());
         Assert.All(copies, t => Assert.True(t == null));
+
+        group.addRows(-1);
+        group.addCols(2);
+        EngineHost.Frame();
+        Assert.Equal(new[] { (1f, 7f), (1f, 9f), (-1f, 5f), (-1f, 7f), (-1f, 9f) },
+            group.transform.Cast<Transform>().Skip(1).Select(t => (t.position.x, t.position.z)));
     }
 }

@@ -79,12 +79,14 @@ public class ViewTests : SceneTest
         Assert.Equal(9, Top.orthographicSize);
         Assert.True(C.photo.GetComponent<PostProcessLayer>().enabled);
 
+        C.switchCameraState("catalogue");
         C.setCameraDistance(2);
         Assert.Equal(4, catalogue.minDistance);
         EngineHost.Frames(58);
         Assert.Equal(4, catalogue.minDistance);
         EngineHost.Frames(4);
         Assert.Equal((6f, 2f), (catalogue.distance, catalogue.minDistance));
+        Assert.Equal(6, Vector3.Distance(catalogue.target.position, C.catalogue.transform.position), 3);
 
         C.postionCatalogueCamera(30, 0, 5);
         Assert.False(catalogue.changePosition);
@@ -201,7 +203,8 @@ public class ViewTests : SceneTest
         Assert.Equal(new Vector3(4, 1, 2.5f), room.transform.localScale);
         Near(cam3d + C.Cam3d.transform.forward * 2.5f, C.Cam3d.transform.position);
         Near(photo + C.photo.transform.forward * 3.75f, C.photo.transform.position);
-        Assert.Equal(25 / 2f * 1.1f, Top.orthographicSize, 3);
+        EngineHost.Frame();
+        Assert.Equal(2.5f / 2 * 1.1f, Top.orthographicSize, 3);
         Assert.Equal(new Vector3(0, 10, 0), C.top.transform.position);
         Assert.False(room.sizePanel.activeSelf);
 
@@ -210,7 +213,7 @@ public class ViewTests : SceneTest
         room.updateBoundaries();
         var size = new Vector3(6 / 39.37f + 20 / 3.281f, 1, 8 / 3.281f);
         Near(size, room.transform.localScale);
-        Assert.Equal(size.x * 10 / 2 * 9 / 16 * 1.1f, Top.orthographicSize, 3);
+        Assert.Equal(size.x / 2 * 9 / 16 * 1.1f, Top.orthographicSize, 3);
 
         room.depthFeet.text = "";
         room.updateBoundaries();
@@ -318,7 +321,7 @@ public class ViewTests : SceneTest
     {
         var general = EngineHost.FindPath("Canvas/GeneralUI").transform;
         Assert.False(S.Main.arCapableDevice || general.Find("LiveButton1").gameObject.activeSelf || general.Find("LiveButton2").gameObject.activeSelf);
-        var locator = EngineHost.FindPath("AR Session").GetComponent<ArLocator>();
+        var locator = EngineHost.FindPath("ARSession").GetComponent<ArLocator>();
         var models = S.ModelsGroup.transform;
         C.switchCameraLiveEnabled(true);
         locator.setLocator(true);
