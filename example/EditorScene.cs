@@ -298,6 +298,7 @@ public sealed class EditorScene
         Main.bntOptions = Btn("OptionsButton", general, "Opciones", () => { options.gameObject.SetActive(true); Main.openModelOptions(Main.lastModelOpened); }, false).gameObject;
         Main.btnMaterials = Btn("MaterialsButton", general, "Materiales", openMaterials, false).gameObject;
         Main.btnText = Btn("TextButton", general, "Texto", null, false).gameObject;
+        Btn("ResizeButton", general, "Redimensionar", Main.openModelSize);
         arCheck.liveBtn1 = Btn("LiveButton1", general, "Live").gameObject;
         arCheck.liveBtn2 = Btn("LiveButton2", general, "Live").gameObject;
         arCheck.main = Main;

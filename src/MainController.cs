@@ -837,6 +837,43 @@ public class MainController : MonoBehaviour
     {
         btnMaterials.SetActive(options);
     }
+
+    private void OnEnable()
+    {
+        TransformGizmo.OnAddedTarget += modelSelected;
+    }
+    private void OnDisable()
+    {
+        TransformGizmo.OnAddedTarget -= modelSelected;
+    }
+
+    /// <summary>
+    /// The model the gizmo selects becomes lastModelOpened, and the Options, Materials and Text
+    /// buttons show only for what it has.
+    /// </summary>
+    private void modelSelected(GameObject item, TransformGizmo gz)
+    {
+        ModelController mc = item.GetComponent<ModelController>();
+        if (mc != null)
+        {
+            lastModelOpened = mc;
+            setEnableBtnOptions(mc.hasSettings());
+            setEnableBtnMaterials(mc.hasMaterials());
+            setEnableBtnText(mc.isText());
+            if (mc.isText())
+            {
+                setLabelController(item);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Opens the resize panel with the models the current camera's gizmo has selected.
+    /// </summary>
+    public void openModelSize()
+    {
+        modelSizeController.showDimensionsPanel(cameraController.currentCamera.GetComponent<TransformGizmo>().selectedTargets());
+    }
     /// <summary>
     /// Turns a freshly loaded object into a placed ModelController: collider, parent, initial
     /// position, materials, light, selection, copies at locator slots, and tent group assembly.

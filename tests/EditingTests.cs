@@ -1,18 +1,28 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using SFB;
 using SimpleJSON;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Editing placed products: outline and 3D mode, locks, labels, resize, seats, background images, model queries.</summary>
+/// <summary>Editing placed products: outline and 3D mode, locks, labels, selection, resize, seats, background images, model queries.</summary>
 public class EditingTests : SceneTest
 {
     static Material Asset(string name) => Resources.Load<Material>(name);
     static Renderer Part(GameObject model, string path) => model.transform.Find(path).GetComponent<Renderer>();
     static ModelController Model(GameObject model) => model.GetComponent<ModelController>();
+    static void Press(string path) => EngineHost.FindPath(path).GetComponent<Button>().onClick.Invoke();
+
+    /// <summary>Picks a model with the view's gizmo, as the start's select does.</summary>
+    static void Select(GameObject model)
+    {
+        var gizmo = Camera.main.GetComponent<RuntimeGizmos.TransformGizmo>();
+        gizmo.ClearTargets();
+        gizmo.AddTarget(model.transform);
+    }
 
     /// <summary>A label product (a FollowCameraUI showing "Texto") placed as the loader places prefabs.</summary>
     GameObject PlaceLabel(string parameters)
@@ -109,7 +119,8 @@ public class EditingTests : SceneTest
         Assert.Equal("Entrada", text.text);
         Assert.Equal("Texto", PlaceLabel("{}").GetComponentInChildren<Text>().text);
 
-        S.Main.setLabelController(label);
+        Select(label);
+        Assert.True(S.Main.btnText.activeSelf);
         Assert.Equal("Entrada", S.Main.labelText.text);
         S.Main.labelText.text = "Salida";
         S.Main.setLabelText();
@@ -117,22 +128,44 @@ public class EditingTests : SceneTest
         var saved = Model(label).elemento.parameters;
         Assert.Equal("Salida", (string)JSON.Parse(saved)["label"]);
         Assert.Equal("Salida", PlaceLabel(saved).GetComponentInChildren<Text>().text);
-
-        S.Main.setEnableBtnOptions(true);
-        S.Main.setEnableBtnMaterials(true);
-        S.Main.setEnableBtnText(true);
-        Assert.True(S.Main.bntOptions.activeSelf && S.Main.btnMaterials.activeSelf && S.Main.btnText.activeSelf);
-        S.Main.setEnableBtnText(false);
-        Assert.False(S.Main.btnText.activeSelf);
     }
 
     [Fact]
-    public void ResizeShowsBothSystemsAndScalesEachAxisFromWhatIsTyped()
+    public void SelectingAModelWithTheGizmoShowsItsButtonsAndTheyOpenItsPanels()
     {
         SignIn();
         var chair = Load(Item("101"));
+        var folding = Load(Item("102"));
+        var lamp = Load(Item("301"));
+        Select(chair);
+        Assert.Same(Model(chair), S.Main.lastModelOpened);
+        Assert.Equal((true, true, false), (S.Main.bntOptions.activeSelf, S.Main.btnMaterials.activeSelf, S.Main.btnText.activeSelf));
+        Press("Canvas/GeneralUI/OptionsButton");
+        Assert.Equal("Silla Tiffany", S.Main.optionsModel.titulo.text);
+        Press("Canvas/GeneralUI/MaterialsButton");
+        Assert.Equal(new[] { "908", "909" }, S.Main.menuMaterialPanel.transform.Find("Content").Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name));
+
+        Select(lamp);
+        Assert.False(S.Main.bntOptions.activeSelf || S.Main.btnMaterials.activeSelf);
+        Select(folding);
+        Assert.Equal((false, true), (S.Main.bntOptions.activeSelf, S.Main.btnMaterials.activeSelf));
+        folding.transform.parent = lamp.transform;
+        Select(lamp);
+        Assert.True(S.Main.btnMaterials.activeSelf);
+        Model(chair).elemento.isGroup = true;
+        Select(chair);
+        Assert.False(S.Main.bntOptions.activeSelf || S.Main.btnMaterials.activeSelf);
+    }
+
+    [Fact]
+    public void ResizeOfTheSelectedModelShowsBothSystemsScalesEachAxisAndTheQuoteShowsTheNewSize()
+    {
+        SignIn();
+        var chair = Load(Item("101"));
+        Load(Item("201"));
         var size = S.ModelSize;
-        size.showDimensionsPanel(new List<Transform> { chair.transform });
+        Select(chair);
+        Press("Canvas/GeneralUI/ResizeButton");
         Assert.True(size.sizePanel.activeSelf);
         Assert.Equal(new[] { "0.45", "0.9", "0.45" }, new[] { size.width.text, size.height.text, size.depth.text });
         Assert.Equal(new[] { "1", "5.72", "2", "11.43" }, new[] { size.widthFeet.text, size.widthInch.text, size.heightFeet.text, size.heightInch.text });
@@ -145,13 +178,13 @@ public class EditingTests : SceneTest
         Assert.False(size.widthFeet.gameObject.activeSelf || size.depthInch.gameObject.activeSelf);
         size.width.text = "0,9";
         size.height.text = "1.8";
-        EngineHost.FindPath("Canvas/DimensionsPanel/Accept").GetComponent<Button>().onClick.Invoke();
+        Press("Canvas/DimensionsPanel/Accept");
         Assert.False(size.sizePanel.activeSelf);
         Assert.Equal(new Vector3(2, 2, 1), chair.transform.localScale);
         var element = Model(chair).elemento;
         Assert.Equal((0.9f, 1.8f, 0.45f), (element.ancho, element.alto, element.largo));
 
-        size.showDimensionsPanel(new List<Transform> { chair.transform });
+        Press("Canvas/GeneralUI/ResizeButton");
         size.width.text = "abc";
         size.scale();
         Assert.Equal("Invalid dimensions, please try again", size.error.text);
@@ -166,6 +199,10 @@ public class EditingTests : SceneTest
         Assert.Equal("0", size.widthInch.text);
         Assert.Equal(new Vector3(2.03f, 2, 1), chair.transform.localScale);
         Assert.Equal((0.91f, 1.8f, 0.45f), (element.ancho, element.alto, element.largo));
+        S.Main.sendQuote();
+        Until(() => EngineHost.OpenedUrls.Count == 1, "quote sent");
+        var quote = JArray.Parse(Server.Proposals.Last().Body).Single(l => (string)l["id"] == "101");
+        Assert.Equal("Dimensions: ( 2' 11\"  x 1' 5\"  x 5' 10\"  )", (string)quote["info"]);
 
         Assert.Equal("5' 2\" ", ModelSizeController.convertToFeetInch(1.6f));
         Config.MEASURE_SYSTEM = 0;
@@ -241,26 +278,11 @@ public class EditingTests : SceneTest
     }
 
     [Fact]
-    public void ModelQueriesReadSettingsMaterialsTextAndSize()
+    public void ModelQueriesReadSizeTaggedPartsAndMaterials()
     {
         SignIn();
         var chair = Load(Item("101"));
         var folding = Load(Item("102"));
-        var lamp = Load(Item("301"));
-        Assert.True(Model(chair).hasSettings());
-        Assert.False(Model(folding).hasSettings());
-        Assert.True(Model(folding).hasMaterials());
-        Assert.False(Model(lamp).hasMaterials());
-        folding.transform.parent = lamp.transform;
-        Assert.True(Model(lamp).hasMaterials());
-        Model(chair).elemento.isGroup = true;
-        Assert.False(Model(chair).hasSettings() || Model(chair).hasMaterials());
-
-        Assert.True(Model(PlaceLabel("{}")).isText());
-        Assert.False(Model(chair).isText());
-        Model(chair).elemento.referencia = "TAG";
-        Assert.True(Model(chair).isText());
-
         var box = chair.GetComponent<BoxCollider>();
         box.size = Vector3.one;
         Assert.Equal(Vector3.one, Model(chair).modelSize());

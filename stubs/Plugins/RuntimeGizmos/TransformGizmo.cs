@@ -30,6 +30,7 @@ namespace RuntimeGizmos
 
         public Transform mainTargetRoot => m_Targets.LastOrDefault(t => t != null);
         public int selectedSize() => m_Targets.Count(t => t != null);
+        public List<Transform> selectedTargets() => m_Targets.Where(t => t != null).ToList();
 
         public void AddTarget(Transform target, bool addCommand = true)
         {
