@@ -555,7 +555,7 @@ public class MainController : MonoBehaviour
             // Parses config again without the empty check above; an element with locator positions
             // is expected to carry a config with "localizador_elemento".
             var config = JSON.Parse(element.elemento.config);
-            optionsModel.buttonLocate.GetComponentInChildren<Text>().text = "Set " + config["localizador_elemento"]["name"];
+            optionsModel.buttonLocate.GetComponentInChildren<Text>(true).text = "Set " + config["localizador_elemento"]["name"];
             // AddListener adds to the existing listeners, so each opening of the panel stacks
             // another call on the same locate button.
             optionsModel.buttonLocate.GetComponent<Button>().onClick.AddListener(() => { accionMenuFotoUbicacion(config["localizador_elemento"]["name"],config["localizador_elemento"]["cat"],element); });
@@ -568,7 +568,7 @@ public class MainController : MonoBehaviour
         if (element.objectPositions2.Count > 0)
         {
             var config = JSON.Parse(element.elemento.config);
-            optionsModel.buttonLocate2.GetComponentInChildren<Text>().text = "Set " + config["localizador_elemento2"]["name"];
+            optionsModel.buttonLocate2.GetComponentInChildren<Text>(true).text = "Set " + config["localizador_elemento2"]["name"];
             optionsModel.buttonLocate2.GetComponent<Button>().onClick.AddListener(() => { accionMenuFotoUbicacion(config["localizador_elemento2"]["name"], config["localizador_elemento2"]["cat"], element); });
             optionsModel.buttonLocate2.SetActive(true);
         }
@@ -579,7 +579,7 @@ public class MainController : MonoBehaviour
         if (element.objectPositions3.Count > 0)
         {
             var config = JSON.Parse(element.elemento.config);
-            optionsModel.buttonLocate3.GetComponentInChildren<Text>().text = "Set " + config["localizador_elemento3"]["name"];
+            optionsModel.buttonLocate3.GetComponentInChildren<Text>(true).text = "Set " + config["localizador_elemento3"]["name"];
             optionsModel.buttonLocate3.GetComponent<Button>().onClick.AddListener(() => { accionMenuFotoUbicacion(config["localizador_elemento3"]["name"], config["localizador_elemento3"]["cat"], element); });
             optionsModel.buttonLocate3.SetActive(true);
         }
@@ -828,7 +828,7 @@ public class MainController : MonoBehaviour
             Debug.Log(element.name);
             controller = element;
         }
-        if (controller != null) {
+        if (controller != null && controller.gameObject != tentGroup) {
              Destroy(controller.gameObject);
         }
     }
@@ -1101,6 +1101,8 @@ public class MainController : MonoBehaviour
                         gmo.transform.localScale = locationObject.transform.localScale;
                         gmo.transform.parent = locationObject.transform;
                         gameObjects.Add(gmo);
+                        // The template's texture downloads end with it, so each copy loads its own.
+                        gmo.GetComponent<ModelController>().applyMaterials();
                         if (!mode3d)
                         {
                             gmo.GetComponent<ModelController>().modelToOutlines();
@@ -1413,8 +1415,8 @@ public class MainController : MonoBehaviour
         busqueda = busqueda.OrderBy(o => o.nombre).ToList();
         foreach (Elemento3d elem in busqueda)
         {
-            // Buttons get a trimmed copy of the catalogue element so loading one does not change
-            // the catalogue entry; parameters start as an empty JSON object.
+            // Buttons get a trimmed copy of the catalogue element, and each click loads its own copy
+            // of that, so no load changes another's record; parameters start as an empty JSON object.
             Elemento3d data = new Elemento3d();
             data.id = elem.id;
             data.link_assets = elem.link_assets;
@@ -1427,7 +1429,7 @@ public class MainController : MonoBehaviour
             itemMenuBack.name = data.id;
             itemMenuBack.SetActive(true);
             itemMenuBack.GetComponentInChildren<Text>().text = data.nombre.ToUpper();
-            itemMenuBack.GetComponent<Button>().onClick.AddListener(() => { cargarProductoDesdeUrl(data); });
+            itemMenuBack.GetComponent<Button>().onClick.AddListener(() => { cargarProductoDesdeUrl(JsonUtility.FromJson<Elemento3d>(JsonUtility.ToJson(data))); });
             StartCoroutine(loadImageFromUrl(data.link_imagen, itemMenuBack.transform.GetChild(3).GetComponent<Image>(), "producto" + data.id));
             itemMenuBack.tag = "btn_dynamic";
             
@@ -2204,8 +2206,8 @@ public class MainController : MonoBehaviour
                 actual.GetComponent<Button>().onClick.AddListener(() =>
                     {
                         // item is the foreach variable, captured per iteration, so each button
-                        // loads its own part.
-                        cargarProductoDesdeUrl(item);
+                        // loads its own part, each click a copy of its catalogue entry.
+                        cargarProductoDesdeUrl(JsonUtility.FromJson<Elemento3d>(JsonUtility.ToJson(item)));
                     }
                 );
                 buttons.Add(actual);

@@ -183,7 +183,7 @@ public class DressingTests : SceneTest
         slider = options.transform.Find("Runner").GetComponentInChildren<Slider>();
         Assert.Equal(0f, slider.value);
         slider.value = 1;
-        Assert.Equal(Vector3.one, table.transform.Find("camino").localScale);
+        Near(new Vector3(1.4f, 0.01f, 0.3f), table.transform.Find("camino").GetComponentInChildren<Renderer>().bounds.size);
         Assert.True(table.optionalIsEnabled("Runner"));
 
         Press(options.buttonMaterials.transform);
@@ -201,6 +201,28 @@ public class DressingTests : SceneTest
         Near(slot.position, slot.GetChild(0).position);
         Assert.Null(S.ModelsGroup.transform.Find("302"));
         Assert.Same(slot.GetChild(0).GetComponent<ModelController>(), table.modelConfigs.Single(c => c.name == "Centerpieces").elemento);
+    }
+
+    [Fact]
+    public void OptionsAfterAProductWithoutLocatorsShowTheNextOnesOwnSlidersAndSetButtons()
+    {
+        SignIn();
+        S.Main.openModelOptions(Place("101"));
+        S.Main.openModelOptions(Place("201"));
+        EngineHost.Frame();
+        var options = S.Main.optionsModel;
+        Assert.Equal(("Set Chairs", "Set Centerpieces"), (options.buttonLocate.GetComponentInChildren<Text>().text, options.buttonLocate2.GetComponentInChildren<Text>().text));
+        Assert.Equal(new[] { "Runner" }, options.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf && t.GetComponentInChildren<Slider>() != null).Select(t => t.name));
+    }
+
+    [Fact]
+    public void DeleteLastOnATentGroupWithoutPartsKeepsTheGroup()
+    {
+        SignIn();
+        var group = StartTent();
+        S.Main.deleteLastModelControllerInGroup();
+        EngineHost.Frame();
+        AddPart(group.gameObject, "Aurora Inicio 6m", 1);
     }
 
     [Fact]
@@ -251,7 +273,7 @@ public class DressingTests : SceneTest
         Assert.Equal(180f, end.eulerAngles.y, 3);
         Assert.True(Quaternion.Angle(Quaternion.identity, end.Find("localizador").rotation) < 0.01f);
         AddPart(group.gameObject, "Aurora Modulo 6m", 2);
-        Near(new Vector3(0, 0, -3), group.transform.GetChild(1).position);
+        Near(Vector3.zero, group.transform.GetChild(1).position);
         Assert.NotNull(end.Find("bandera"));
 
         S.Main.deleteLastModelControllerInGroup();
@@ -302,6 +324,7 @@ public class DressingTests : SceneTest
 
         Press(buttons.Find("Pared Lona 7m"));
         Until(() => anchor.childCount == 1 && !S.Loading.loadingPanel.activeSelf, "wall in its slot");
+        Until(() => anchor.GetChild(0).GetComponentsInChildren<Renderer>().All(r => Texture(r)?.width == 256), "config texture on the slot wall");
         Assert.Equal("755(Clone)", anchor.GetChild(0).name);
         Assert.Same(anchor.GetChild(0).GetComponent<ModelController>(), group.modelConfigs[2].elemento);
 

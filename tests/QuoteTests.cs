@@ -48,6 +48,24 @@ public class QuoteTests : SceneTest
     }
 
     [Fact]
+    public void TwoChairsFromOnePhotoButtonKeepTheirOwnRecordsSoOnlyTheDressedOneIsDressed()
+    {
+        SignIn();
+        S.Main.accionMenuDinamico(S.Main.main_navigation_list.navegacion.Single(n => n.id == 11));
+        Transform button = null;
+        Until(() => (button = S.Main.menuPhotoItem.transform.parent.Find("101")) != null, "photo list");
+        for (int i = 1; i <= 2; i++)
+        {
+            button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Until(() => Placed("101").Length == i && !S.Loading.loadingPanel.activeSelf, "chair " + i);
+        }
+        Placed("101")[1].GetComponent<ModelController>().changeTextureTag(Item("101").materiales.First(m => m.id == "908"));
+        S.Main.sendQuote();
+        Until(() => EngineHost.OpenedUrls.Count == 1, "proposal page opened");
+        Assert.Equal(new[] { "1:", "1:908" }, JArray.Parse(Server.Proposals.Last().Body).Select(l => l["cant"] + ":" + l["appliedMaterials"].SelectToken("tela.id")));
+    }
+
+    [Fact]
     public void AQuoteTheBackendRefusesOrCannotReachShowsItsError()
     {
         SignIn();
