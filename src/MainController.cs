@@ -237,8 +237,10 @@ public class MainController : MonoBehaviour
         }
         StandaloneFileBrowser.OpenFilePanelAsync(lang.translate("Seleccionar fondo"), "", extensions, false, (string[] paths) =>
         {
-            // Unlike PickImage there is no try/catch here, so a cancelled dialog leaves paths
-            // empty and indexing paths[0] throws inside the callback.
+            // As in loadFileCoroutine, camera control comes back whether or not a file was chosen;
+            // a cancelled dialog leaves paths empty and the model as it is.
+            cameraController.controlSetEnable(true);
+            if (paths.Length == 0) return;
             byte[] fileData = FileBrowserHelpers.ReadBytesFromFile(paths[0]);
 
             Texture2D texture = new Texture2D(2, 2);
@@ -1245,7 +1247,7 @@ public class MainController : MonoBehaviour
         }
         
         // A background image product with no stored image asks for a file and sizes itself to a
-        // tenth of the boundaries' scale; camera control stays off until the file is applied.
+        // tenth of the boundaries' scale; camera control stays off until the dialog closes.
         if (currentModel.elemento.referencia == "BACKGROUND_IMAGE" && currentModel.elemento.appliedmateriales.Count == 0)
         {
             cameraController.controlSetEnable(false);
@@ -1308,6 +1310,9 @@ public class MainController : MonoBehaviour
     IEnumerator to3dMode(bool mode3DSet)
     {
         List<Coroutine> coroutines = new List<Coroutine>();
+        disable3dbtn.SetActive(!mode3DSet);
+        enable3dbtn.SetActive(mode3DSet);
+        mode3d = mode3DSet;
 
         foreach (ModelController element in modelsGroup.GetComponentsInChildren<ModelController>())
         {
@@ -1315,16 +1320,10 @@ public class MainController : MonoBehaviour
             {
                 ModelController currentController = element.GetComponent<ModelController>();
                 coroutines.Add(StartCoroutine(currentController.AsyncTo3d()));
-                disable3dbtn.SetActive(false);
-                enable3dbtn.SetActive(true);
-                mode3d = mode3DSet;
             }
             else
             {
                 coroutines.Add(StartCoroutine(element.GetComponent<ModelController>().AsyncModelOutlines()));
-                disable3dbtn.SetActive(true);
-                enable3dbtn.SetActive(false);
-                mode3d = mode3DSet;
             }
         }
         foreach (Coroutine action in coroutines)

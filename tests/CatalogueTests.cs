@@ -20,8 +20,8 @@ public class CatalogueTests : SceneTest
         Assert.Equal(1, PlayerPrefs.GetInt("id_empresa"));
         Assert.Equal(Server.ApiUrl, PlayerPrefs.GetString("URL"));
         Assert.Equal(48, PlayerPrefs.GetString("api_token").Length);
-        Assert.Equal(19, S.Main.main_product_list.items.Count);
-        Assert.Equal(10, S.Main.main_navigation_list.navegacion.Count);
+        Assert.Equal(21, S.Main.main_product_list.items.Count);
+        Assert.Equal(11, S.Main.main_navigation_list.navegacion.Count);
         Assert.False(S.Login.loginPanel.activeSelf);
         Assert.False(S.Loading.loadingPanel.activeSelf);
         Assert.True(File.Exists(Path.Combine(DataPath, "PlayerPrefs.json")));
@@ -60,7 +60,7 @@ public class CatalogueTests : SceneTest
         SignIn();
         S.Main.loadMenu(0);
         EngineHost.Frame();
-        Assert.Equal(new[] { "MOBILIARIO", "DECORACIÓN", "PISOS", "CARPAS", "PAREDES", "ESTRUCTURAS" }, Buttons(MenuContent));
+        Assert.Equal(new[] { "MOBILIARIO", "DECORACIÓN", "PISOS", "CARPAS", "PAREDES", "ESTRUCTURAS", "ANOTACIONES" }, Buttons(MenuContent));
 
         MenuContent.transform.Find("btn_4").GetComponent<Button>().onClick.Invoke();
         EngineHost.Frame();
@@ -77,7 +77,7 @@ public class CatalogueTests : SceneTest
         Assert.Equal(new[] { "CARPA AURORA", "CARPA CAFÉ" }, Buttons(MenuContent));
         S.Main.volverMenu();
         EngineHost.Frame();
-        Assert.Equal(new[] { "MOBILIARIO", "DECORACIÓN", "PISOS", "CARPAS", "PAREDES", "ESTRUCTURAS" }, Buttons(MenuContent));
+        Assert.Equal(new[] { "MOBILIARIO", "DECORACIÓN", "PISOS", "CARPAS", "PAREDES", "ESTRUCTURAS", "ANOTACIONES" }, Buttons(MenuContent));
 
         S.Main.accionMenuDinamico(S.Main.main_navigation_list.navegacion.First(n => n.id == 2));
         Until(() => Buttons(PhotoContent).Length == 3, "decoration photo list");

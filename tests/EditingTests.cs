@@ -74,6 +74,16 @@ public class EditingTests : SceneTest
     }
 
     [Fact]
+    public void TwoDModeInAnEmptyRoomOutlinesTheProductsPlacedAfterwards()
+    {
+        SignIn();
+        S.Main.switch3dMode(false);
+        Until(() => !S.Loading.loadingPanel.activeSelf, "outline mode");
+        Assert.Equal((false, true), (S.Main.enable3dbtn.activeSelf, S.Main.disable3dbtn.activeSelf));
+        Assert.True(Place("101").isOutlined);
+    }
+
+    [Fact]
     public void LocksFollowNestedModelsAndUnlockAllLeavesTentPartsOut()
     {
         SignIn();
@@ -209,10 +219,11 @@ public class EditingTests : SceneTest
     }
 
     [Fact]
-    public void BackgroundImageAsksForAFileAndACancelledDialogLeavesItAsItIs()
+    public void BackgroundImageAsksForAFileGivesControlBackAndKeepsTheImageRatioACancelLeavesItAsItIs()
     {
         SignIn();
         S.Main.boundaries.transform.localScale = new Vector3(20, 1, 30);
+        var panZoom = S.Cameras.top.GetComponent<PanZoom>();
         var errors = new List<string>();
         Application.LogCallback log = (message, stack, type) => { if (type == LogType.Exception) errors.Add(message); };
         Application.logMessageReceived += log;
@@ -220,7 +231,8 @@ public class EditingTests : SceneTest
         {
             var cancelled = Load(Item("303"));
             EngineHost.Frames(2);
-            Assert.StartsWith("IndexOutOfRangeException", Assert.Single(errors));
+            Assert.Empty(errors);
+            Assert.True(panZoom.panZoomEnabled);
             Assert.Null(cancelled.GetComponent<Renderer>().sharedMaterial.mainTexture);
             Assert.Empty(Model(cancelled).elemento.appliedmateriales);
             Assert.False(S.Notification.gameObject.activeSelf);
@@ -228,13 +240,16 @@ public class EditingTests : SceneTest
         finally { Application.logMessageReceived -= log; }
 
         var file = Path.Combine(DataPath, "foto.png");
-        File.WriteAllBytes(file, new Texture2D(4, 3).EncodeToPNG());
+        File.WriteAllBytes(file, new Texture2D(64, 48).EncodeToPNG());
         StandaloneFileBrowser.HostChoice = new[] { file };
         var background = Load(Item("303"));
-        Assert.Equal(new Vector3(2, 0.1f, 3), background.transform.localScale);
         var renderer = background.GetComponent<Renderer>();
         Until(() => renderer.sharedMaterial.mainTexture != null, "image shown");
-        Assert.Equal((4, 3), (renderer.sharedMaterial.mainTexture.width, renderer.sharedMaterial.mainTexture.height));
+        Assert.True(panZoom.panZoomEnabled);
+        Assert.Equal((64, 48), (renderer.sharedMaterial.mainTexture.width, renderer.sharedMaterial.mainTexture.height));
+        // KeepRationImage: the depth is a tenth of the boundaries', the width follows the image's 4:3.
+        EngineHost.Frame();
+        Pointer.Near(new Vector3(4, 1, 3), background.transform.localScale);
         var applied = Model(background).elemento.appliedmateriales.Single();
         Assert.Equal(("BACKGROUND_IMAGE", file, "BACKGROUND_IMAGE"), (applied.Key, applied.Value.image_url, applied.Value.referencia));
         Assert.Contains("foto.png", Model(background).elemento.appliedmaterialsjson);

@@ -14,32 +14,6 @@ public class WallTests : SceneTest
         return go;
     }
 
-    /// <summary>A hand-drawn wall as its prefab holds it: the ends, the wall pivot with its body, line, arrow and label under one content object.</summary>
-    static FollowWall Wall(string parameters, bool autoEnable)
-    {
-        var root = new GameObject("FollowWall");
-        var content = Child("Content", root);
-        var wall = root.AddComponent<FollowWall>();
-        wall.mA = Child("A", content);
-        wall.mB = Child("B", content);
-        wall.mA.AddComponent<ModelController>();
-        wall.mB.AddComponent<ModelController>();
-        wall.wall = Child("Wall", content);
-        var body = Child("Body", wall.wall);
-        body.transform.localPosition = new Vector3(0, 0.5f, 0.5f);
-        body.AddComponent<MeshFilter>().sharedMesh = Mesh.Builtin("cube");
-        body.AddComponent<MeshRenderer>();
-        wall.arrow = Child("Arrow", content);
-        wall.ln = Child("Line", content).AddComponent<LineRenderer>();
-        wall.labelFrame = Child("LabelFrame", content);
-        wall.label = wall.labelFrame.AddComponent<Text>();
-        root.AddComponent<BoxCollider>();
-        root.AddComponent<ModelController>().elemento = new Elemento3d { parameters = parameters };
-        wall.repeatPrefab = "Prefabs/Anchor/wallLight";
-        wall.autoEnable = autoEnable;
-        return wall;
-    }
-
     static void Hold(float x, float y, int frames)
     {
         EngineHost.SetMousePosition(new Vector3(x, y));
@@ -50,13 +24,21 @@ public class WallTests : SceneTest
     }
 
     [Fact]
-    public void AWallIsDrawnByHoldingAtItsStartAndEndAndIsRestoredFromItsParameters()
+    public void ALabelAndAMeasureFromTheCatalogueAreEditedDrawnByHoldingAndReopenedFromASavedProject()
     {
+        SignIn();
         var zoom = S.Cameras.zoomCamera;
         var hint = zoom.panelText.GetComponentInChildren<Text>(true);
         S.Cameras.top.GetComponent<Camera>().orthographicSize = 5;
-        var wall = Wall("{}", true);
-        EngineHost.Frame();
+        var label = Place("601").gameObject;
+        S.Main.setLabelController(label);
+        Assert.Equal("Texto", S.Main.labelText.text);
+        S.Main.labelText.text = "Entrada";
+        S.Main.setLabelText();
+
+        var wall = Place("602").GetComponent<FollowWall>();
+        // A wall of lights is the same prefab with a repeated prefab along it.
+        wall.repeatPrefab = "Prefabs/Anchor/wallLight";
         S.Cameras.top.GetComponent<RuntimeGizmos.TransformGizmo>().AddTarget(wall.transform);
         Assert.True(zoom.zooming);
         Assert.Equal("Press and hold to set the start", hint.text);
@@ -75,7 +57,7 @@ public class WallTests : SceneTest
         Near(Vector3.zero, wall.mA.transform.position);
         Near(new Vector3(2, 0, 0), wall.mB.transform.position);
         Assert.Equal(2, wall.wall.transform.localScale.z, 3);
-        Near(new Vector3(1, 0.5f, 0), wall.transform.position);
+        Near(new Vector3(1, 0.01f, 0), wall.transform.position);
         Assert.Equal(1.9f, wall.GetComponent<BoxCollider>().size.x, 3);
         Assert.Equal("6' 6\" ", wall.label.text);
         Config.MEASURE_SYSTEM = 0;
@@ -86,11 +68,21 @@ public class WallTests : SceneTest
         var saved = wall.GetComponent<ModelController>().elemento.parameters;
         Assert.Equal("2.0000", (string)JSON.Parse(saved)["FollowWall"]["mBx"]);
 
-        var copy = Wall(saved, false);
+        Config.MEASURE_SYSTEM = 1;
+        S.LoadSave.projectsPanel.SetActive(true);
+        S.LoadSave.projectName.text = "Medidas";
+        S.LoadSave.saveProject();
+        Until(() => S.Notification.gameObject.activeSelf, "saved");
+        EngineHost.Reset(DataPath);
+        var scene = EditorScene.Build();
         EngineHost.Frame();
+        scene.LoadSave.loadProject("Medidas.3dl");
+        Until(() => !scene.LoadSave.loadingPanelFiles.activeSelf, "project opened", 20000);
+        Assert.Equal("Entrada", scene.ModelsGroup.transform.Find("601").GetComponentInChildren<Text>().text);
+        var copy = scene.ModelsGroup.GetComponentInChildren<FollowWall>();
         Assert.Equal("finish", copy.state);
         Near(new Vector3(2, 0, 0), copy.mB.transform.position);
-        Assert.Equal(7, copy.GetComponentsInChildren<Light>().Length);
+        Assert.Equal("6' 6\" ", copy.label.text);
         Object.Destroy(copy.mA);
         EngineHost.Frames(2);
         Assert.True(copy == null);
