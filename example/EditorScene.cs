@@ -322,7 +322,7 @@ public sealed class EditorScene
         LoadSave.projectsPanel = projects;
         LoadSave.mainGameObject = ModelsGroup;
         LoadSave.loadingPanelFiles = loadingFiles;
-        LoadSave.cancelALLButton = Btn("CancelALL", Canvas, "Cancelar", LoadSave.cancelALL, false).gameObject;
+        LoadSave.cancelALLButton = Btn("CancelALL", loadingFiles, "Cancelar", LoadSave.cancelALL, false).gameObject;
         LoadSave.loadingPanel = Loading;
         LoadSave.generalUi = general;
         LoadSave.notification = Notification;

@@ -1,5 +1,6 @@
 // The start: does the host's part. It starts the backend stand-in on a free loopback port (unless
-// --url names a backend; --app sets Config.APP_NAME, e.g. Structure), points Config.API_URL at it, builds the editor scene, runs the player loop
+// --url names a backend; --app sets Config.APP_NAME, e.g. Structure; --config FIELD=value sets any
+// Config field, e.g. ES3_SAVE=true), points Config.API_URL at it, builds the editor scene, runs the player loop
 // and delivers the user's input read from standard input, one command a line:
 //   event <object path> <Component> <method> [argument]   a UI event, as a scene's UnityEvent holds it
 //   press <object path>                                   a click on a UI button (its onClick)
@@ -32,6 +33,7 @@ public static class Program
             if (args[i] == "--url") url = args[i + 1];
             if (args[i] == "--data") data = args[i + 1];
             if (args[i] == "--app") Config.APP_NAME = args[i + 1];
+            if (args[i] == "--config") SetConfig(args[i + 1]);
         }
         using (var backend = url == null ? Backend.BackendServer.Start() : null)
         {
@@ -53,6 +55,14 @@ public static class Program
             }
         }
         return 0;
+    }
+
+    /// <summary>Sets a Config field from FIELD=value, e.g. ES3_SAVE=true or MEASURE_SYSTEM=0.</summary>
+    static void SetConfig(string setting)
+    {
+        var parts = setting.Split('=', 2);
+        var field = typeof(Config).GetField(parts[0]) ?? throw new ArgumentException("no Config field " + parts[0]);
+        field.SetValue(null, Argument(parts.Length > 1 ? parts[1] : "", field.FieldType));
     }
 
     /// <summary>Runs frames until no request has been pending for a few frames.</summary>

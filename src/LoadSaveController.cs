@@ -229,7 +229,8 @@ public class LoadSaveController : MonoBehaviour
 
     /// <summary>
     /// The .3dl path saves a clone, so the rewrites of elemento below don't touch the live scene
-    /// objects.
+    /// objects. The clone is made, written and destroyed within one frame, so a cancelled save
+    /// never leaves it in the scene.
     /// </summary>
     IEnumerator savingScene(string file)
     {
@@ -284,8 +285,8 @@ public class LoadSaveController : MonoBehaviour
         settings.memberReferenceMode = ES3.ReferenceMode.ByRef;
 
         settings.path = file + ".3dl";
-        yield return null;
         ES3.Save("Models", cloneMain, settings);
+        Destroy(cloneMain);
         ES3.Save("BoundariesSize", boundaries.transform.localScale, settings);
         ES3.Save("BoundariesMaterials", boundariesMaterials.GetComponent<ModelController>(), settings);
 
@@ -702,6 +703,7 @@ public class LoadSaveController : MonoBehaviour
             Destroy(boundariesMat);
         }
         var allModels = capa.GetComponentsInChildren<ModelController>();
+        main.bulkLoad = new List<GameObject>();
         List<Coroutine> cor = new List<Coroutine>();
         foreach (ModelController model in allModels) {
             cor.Add(StartCoroutine(loadModel(model, settings)));
@@ -713,6 +715,18 @@ public class LoadSaveController : MonoBehaviour
                 }
                 cor.Clear();
             }
+        }
+        // As in loadingScene: waits for the downloads (capped at about 5 minutes), then removes
+        // the originals they replaced.
+        int timeout = 150;
+        while (main.bulkLoad.Count > 0 && timeout > 0)
+        {
+            yield return new WaitForSeconds(2f);
+            timeout--;
+        }
+        foreach (var temp in GameObject.FindGameObjectsWithTag("delete"))
+        {
+            DestroyImmediate(temp);
         }
         projectsPanel.SetActive(false);
 
@@ -751,6 +765,7 @@ public class LoadSaveController : MonoBehaviour
                     model.gameObject.transform.parent = mainGameObject.transform;
                 }
                 model.elemento.relatedObject = model.gameObject;
+                main.bulkLoad.Add(model.gameObject);
                 main.cargarProductoDesdeUrl(model.elemento, null);
             }
         }

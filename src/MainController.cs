@@ -165,9 +165,11 @@ public class MainController : MonoBehaviour
 
         if (playerParent != null)
         {
-            // isScene makes processNewModel call clearModel on the imported scene model.
+            // isScene makes processNewModel call clearModel on the imported scene model. The model
+            // goes with the product whose scene loadSceneFromUrl loaded, not with elementoCargado,
+            // which during a bulk load holds whichever product's answer arrived last.
             isScene = true;
-            processNewModel(playerParent);
+            processNewModel(playerParent, modelsInProyect.Last());
 
         }
         loadingController.hideLoader();
@@ -929,9 +931,10 @@ public class MainController : MonoBehaviour
             foreach (Material_Item mat in elementoCargado.appliedmateriales.Values)
             {
                 // Once any runtime material is applied, the config's default materials are not
-                // applied later, so user choices survive a reload.
+                // applied later, so user choices survive a reload. They are already registered in
+                // the dictionary being enumerated, so they are applied without registering again.
                 materialsFromRuntime = true;
-                currentModel.changeTextureTag(mat);
+                currentModel.changeTextureTag(mat, false);
             }
         }
 

@@ -78,6 +78,93 @@ public class ProjectTests : SceneTest
         Assert.Equal("top", scene.Cameras.activeCamera);
     }
 
+    /// <summary>Saves the scene as the project "Gala" (.es3 when Config.ES3_SAVE is set).</summary>
+    void Save()
+    {
+        S.LoadSave.projectsPanel.SetActive(true);
+        S.LoadSave.projectName.text = "Gala";
+        S.LoadSave.saveProject();
+        Until(() => S.Notification.gameObject.activeSelf, "saved");
+    }
+
+    /// <summary>Opens "Gala" in a fresh run; the open must finish within one bounded wait.</summary>
+    EditorScene Reopen()
+    {
+        var scene = Restart();
+        if (Config.ES3_SAVE) scene.LoadSave.loadProjectEs("Gala " + System.DateTime.Now.ToString("MM-dd-yy") + ".es3");
+        else scene.LoadSave.loadProject("Gala.3dl");
+        Until(() => !scene.LoadSave.loadingPanelFiles.activeSelf, "project opened");
+        return scene;
+    }
+
+    [Fact]
+    public void SavingLeavesNoCopyOfTheModelsInTheScene()
+    {
+        SignIn();
+        var lamp = Place("301");
+        Save();
+        Object.Destroy(lamp.gameObject);
+        EngineHost.Frame();
+        Assert.Empty(Object.FindObjectsOfType<ModelController>());
+    }
+
+    [Fact]
+    public void APosterProjectReopensAtItsPlaceWithItsImage()
+    {
+        SignIn();
+        var file = Path.Combine(DataPath, "poster.png");
+        File.WriteAllBytes(file, new Texture2D(4, 3).EncodeToPNG());
+        SFB.StandaloneFileBrowser.HostChoice = new[] { file };
+        var poster = Place("303");
+        Until(() => poster.GetComponent<Renderer>().sharedMaterial.mainTexture != null, "image shown");
+        poster.transform.position = new Vector3(1, 0, 2);
+        Save();
+        var reopened = Models(Reopen(), "303").Single();
+        Assert.Equal(new Vector3(1, 0, 2), reopened.transform.position);
+        Assert.Equal(4, reopened.GetComponent<Renderer>().sharedMaterial.mainTexture.width);
+    }
+
+    [Fact]
+    public void ABundleProjectReopensEveryTimeWithEachProductInOneWait()
+    {
+        SignIn();
+        Place("203").transform.position = new Vector3(3, 0, 0);
+        Place("301");
+        Place("501");
+        Save();
+        for (int run = 0; run < 3; run++)
+        {
+            var scene = Reopen();
+            Assert.Equal(new Vector3(3, 0, 0), Models(scene, "203").Single().transform.position);
+            Assert.Single(Models(scene, "301"));
+            Assert.Single(Models(scene, "501"));
+        }
+    }
+
+    [Fact]
+    public void AnEs3OpenLeavesNoReplacedOriginals()
+    {
+        Config.ES3_SAVE = true;
+        SignIn();
+        Place("501");
+        Save();
+        Assert.Single(Models(Reopen(), "501"));
+        Assert.Empty(GameObject.FindGameObjectsWithTag("delete"));
+    }
+
+    [Fact]
+    public void CancelAllIsOfferedOnlyWhileAnOpenIsUnderWay()
+    {
+        SignIn();
+        Place("301");
+        Save();
+        var scene = Restart();
+        scene.LoadSave.loadProject("Gala.3dl");
+        Assert.True(scene.LoadSave.cancelALLButton.activeInHierarchy);
+        Until(() => !scene.LoadSave.loadingPanelFiles.activeSelf, "project opened");
+        Assert.False(scene.LoadSave.cancelALLButton.activeInHierarchy);
+    }
+
     [Fact]
     public void ProjectsAreListedDeletedAndAnEmptyNameSavesNothing()
     {
