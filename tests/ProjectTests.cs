@@ -26,15 +26,6 @@ public class ProjectTests : SceneTest
         Until(() => chair.GetComponentsInChildren<Renderer>().Any(r => r.name.EndsWith(":mat:908")) && EngineHost.PendingRequests == 0, "fabric applied");
     }
 
-    /// <summary>A fresh run of the start on the same data folder.</summary>
-    EditorScene Restart()
-    {
-        EngineHost.Reset(DataPath);
-        var scene = EditorScene.Build();
-        EngineHost.Frame();
-        return scene;
-    }
-
     [Fact]
     public void ASavedProjectReopensInAFreshRunWithItsModelsPositionsMaterialsAndOptions()
     {
@@ -46,10 +37,7 @@ public class ProjectTests : SceneTest
         var orbit = S.Cameras.photo.GetComponent<Camera3DController>();
         orbit.postionCamera(30, 20, 8);
         orbit.targetOffset = Vector3.up;
-        S.LoadSave.projectsPanel.SetActive(true);
-        S.LoadSave.projectName.text = "Fiesta";
-        S.LoadSave.saveProject();
-        Until(() => S.Notification.gameObject.activeSelf, "saved");
+        Save("Fiesta");
         Assert.Equal("Project saved", S.Notification.title.text);
         Assert.True(File.Exists(Path.Combine(DataPath, "Fiesta.3dl")));
         Assert.True(File.Exists(Path.Combine(DataPath, "Fiesta_background_.jpg")));
@@ -76,15 +64,6 @@ public class ProjectTests : SceneTest
         Assert.Contains(chair.GetComponentsInChildren<Renderer>(), r => r.name.EndsWith(":mat:908") && r.material.mainTexture.width == 256);
         Assert.Empty(GameObject.FindGameObjectsWithTag("delete"));
         Assert.Equal("top", scene.Cameras.activeCamera);
-    }
-
-    /// <summary>Saves the scene as the project "Gala" (.es3 when Config.ES3_SAVE is set).</summary>
-    void Save()
-    {
-        S.LoadSave.projectsPanel.SetActive(true);
-        S.LoadSave.projectName.text = "Gala";
-        S.LoadSave.saveProject();
-        Until(() => S.Notification.gameObject.activeSelf, "saved");
     }
 
     /// <summary>Opens "Gala" in a fresh run; the open must finish within one bounded wait.</summary>

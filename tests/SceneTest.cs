@@ -64,6 +64,24 @@ public abstract class SceneTest : IDisposable
         Until(() => S.Main.main_product_list.items.Count > 0, "catalogue loaded");
     }
 
+    /// <summary>Saves the scene as a project from the projects panel (.es3 when Config.ES3_SAVE is set).</summary>
+    protected void Save(string name = "Gala")
+    {
+        S.LoadSave.projectsPanel.SetActive(true);
+        S.LoadSave.projectName.text = name;
+        S.LoadSave.saveProject();
+        Until(() => S.Notification.gameObject.activeSelf, "saved");
+    }
+
+    /// <summary>A fresh run of the start on the same data folder.</summary>
+    protected EditorScene Restart()
+    {
+        EngineHost.Reset(DataPath);
+        var scene = EditorScene.Build();
+        EngineHost.Frame();
+        return scene;
+    }
+
     public void Dispose()
     {
         EngineHost.Reset(DataPath);

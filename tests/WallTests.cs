@@ -69,13 +69,8 @@ public class WallTests : SceneTest
         Assert.Equal("2.0000", (string)JSON.Parse(saved)["FollowWall"]["mBx"]);
 
         Config.MEASURE_SYSTEM = 1;
-        S.LoadSave.projectsPanel.SetActive(true);
-        S.LoadSave.projectName.text = "Medidas";
-        S.LoadSave.saveProject();
-        Until(() => S.Notification.gameObject.activeSelf, "saved");
-        EngineHost.Reset(DataPath);
-        var scene = EditorScene.Build();
-        EngineHost.Frame();
+        Save("Medidas");
+        var scene = Restart();
         scene.LoadSave.loadProject("Medidas.3dl");
         Until(() => !scene.LoadSave.loadingPanelFiles.activeSelf, "project opened", 20000);
         Assert.Equal("Entrada", scene.ModelsGroup.transform.Find("601").GetComponentInChildren<Text>().text);
