@@ -3,10 +3,10 @@
 // Config field, e.g. ES3_SAVE=true), points Config.API_URL at it, builds the editor scene, runs the player loop
 // and delivers the user's input read from standard input, one command a line:
 //   event <object path> <Component> <method> [argument]   a UI event, as a scene's UnityEvent holds it
-//   press <object path>                                   a click on a UI button (its onClick)
+//   press <object path>                                   a click on a UI button (its onClick), if shown
 //   click <object path>                                   a click on an object in the view
 //   select [object path]                                  a model picked with the selection gizmo of the view (none: cleared)
-//   type <object path> <text>                             text typed into an input field (it gets the focus)
+//   type <object path> <text>                             text typed into an input field (it gets the focus), if shown
 //   key <KeyCode> [down|up]                               a key pressed and released (or held down / let go)
 //   mouse <x> <y> [down|up]                               the pointer moved to screen pixels (left button pressed / released)
 //   scroll <amount>                                       the mouse wheel turned for one frame
@@ -80,6 +80,9 @@ public static class Program
 
     static GameObject Object(string path) => EngineHost.FindPath(path) ?? throw new ArgumentException("no object " + path);
 
+    /// <summary>An object the user sees: one inactive in the hierarchy can't be clicked or typed into.</summary>
+    static GameObject Shown(string path) => Object(path).activeInHierarchy ? Object(path) : throw new ArgumentException("hidden " + path);
+
     static void Run(string line)
     {
         var parts = line.Split(' ');
@@ -92,7 +95,7 @@ public static class Program
                     .First(m => m.Name == parts[3] && m.GetParameters().Length == (parts.Length > 4 ? 1 : 0));
                 method.Invoke(component, parts.Length > 4 ? new[] { Argument(rest(4), method.GetParameters()[0].ParameterType) } : new object[0]);
                 break;
-            case "press": Object(rest(1)).GetComponent<Button>().onClick.Invoke(); break;
+            case "press": Shown(rest(1)).GetComponent<Button>().onClick.Invoke(); break;
             case "click": EngineHost.ClickObject(Object(rest(1))); break;
             case "select":
                 var gizmo = Camera.main.GetComponent<RuntimeGizmos.TransformGizmo>();
@@ -100,7 +103,7 @@ public static class Program
                 if (parts.Length > 1) gizmo.AddTarget(Object(rest(1)).transform);
                 break;
             case "type":
-                var field = Object(parts[1]).GetComponent<InputField>();
+                var field = Shown(parts[1]).GetComponent<InputField>();
                 field.ActivateInputField();
                 field.text = rest(2);
                 break;

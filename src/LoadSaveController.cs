@@ -728,6 +728,11 @@ public class LoadSaveController : MonoBehaviour
         {
             DestroyImmediate(temp);
         }
+        // As in loadingScene, any locked model shows the lock button.
+        if (capa.GetComponentsInChildren<ModelController>().Any(m => m.elemento.isLocked))
+        {
+            main.lockBtn.SetActive(true);
+        }
         projectsPanel.SetActive(false);
 
         loadingPanelFiles.SetActive(false);

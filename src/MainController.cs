@@ -33,6 +33,7 @@ public class MainController : MonoBehaviour
     public ListaNavegacion main_navigation_list;
     public ListaElementos main_product_list;
     public List<Elemento3d> modelsInProyect;
+    private int escenasCargadas = 0;
     public GameObject menuCatalogue, menuPhotoCatalogue;
     public LoadingController loadingController;
     public Elemento3d elementoCargado;
@@ -165,11 +166,12 @@ public class MainController : MonoBehaviour
 
         if (playerParent != null)
         {
-            // isScene makes processNewModel call clearModel on the imported scene model. The model
-            // goes with the product whose scene loadSceneFromUrl loaded, not with elementoCargado,
-            // which during a bulk load holds whichever product's answer arrived last.
+            // isScene makes processNewModel call clearModel on the imported scene model. Scene loads
+            // run in the order loadSceneFromUrl asked for them, so the model goes with the product
+            // added to modelsInProyect for this load, not with elementoCargado, which during a
+            // bulk load holds whichever product's answer arrived last.
             isScene = true;
-            processNewModel(playerParent, modelsInProyect.Last());
+            processNewModel(playerParent, modelsInProyect[escenasCargadas++]);
 
         }
         loadingController.hideLoader();
@@ -1012,6 +1014,18 @@ public class MainController : MonoBehaviour
             elementoCargado.relatedObject.name = "DELETE";
             elementoCargado.relatedObject.tag = "delete";
             player.transform.parent = elementoCargado.relatedObject.transform.parent;
+            // A part downloaded again drops the flag its saved copy no longer had (an Aurora end
+            // placed after another part).
+            if (!elementoCargado.relatedObject.GetComponentsInChildren<Transform>(true).Any(t => t.CompareTag("opcional6")))
+            {
+                foreach (Transform t in player.GetComponentsInChildren<Transform>(true))
+                {
+                    if (t.CompareTag("opcional6"))
+                    {
+                        Destroy(t.gameObject);
+                    }
+                }
+            }
             ModelController[] cs = elementoCargado.relatedObject.GetComponentsInChildren<ModelController>();
             foreach (ModelController controller in cs)
             {

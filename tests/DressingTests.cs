@@ -264,6 +264,20 @@ public class DressingTests : SceneTest
     }
 
     [Fact]
+    public void AReopenedAuroraTentHasAFlagOnItsStartOnly()
+    {
+        SignIn();
+        var group = StartTent();
+        AddPart(group.gameObject, "Aurora Inicio 6m", 1);
+        AddPart(group.gameObject, "Aurora Modulo 6m", 2);
+        AddPart(group.gameObject, "Aurora end 6m", 3);
+        Save();
+        var parts = Reopen().ModelsGroup.transform.Find("Carpa Aurora").Cast<Transform>().ToArray();
+        Assert.Equal(new[] { "811", "812", "813" }, parts.Select(p => p.name).OrderBy(n => n));
+        Assert.Equal(new[] { "811" }, parts.Where(p => p.Find("bandera") != null).Select(p => p.name));
+    }
+
+    [Fact]
     public void EndFirstTurnsAroundAndAnotherCategoryClosesTheGroupWhoseLockedPartsStayLocked()
     {
         SignIn();

@@ -66,16 +66,6 @@ public class ProjectTests : SceneTest
         Assert.Equal("top", scene.Cameras.activeCamera);
     }
 
-    /// <summary>Opens "Gala" in a fresh run; the open must finish within one bounded wait.</summary>
-    EditorScene Reopen()
-    {
-        var scene = Restart();
-        if (Config.ES3_SAVE) scene.LoadSave.loadProjectEs("Gala " + System.DateTime.Now.ToString("MM-dd-yy") + ".es3");
-        else scene.LoadSave.loadProject("Gala.3dl");
-        Until(() => !scene.LoadSave.loadingPanelFiles.activeSelf, "project opened");
-        return scene;
-    }
-
     [Fact]
     public void SavingLeavesNoCopyOfTheModelsInTheScene()
     {
@@ -104,17 +94,18 @@ public class ProjectTests : SceneTest
     }
 
     [Fact]
-    public void ABundleProjectReopensEveryTimeWithEachProductInOneWait()
+    public void ABundleProjectReopensEveryTimeWithEachProductAtItsPlaceInOneWait()
     {
         SignIn();
-        Place("203").transform.position = new Vector3(3, 0, 0);
+        Place("203").transform.position = new Vector3(4, 0, 0);
+        Place("203");
         Place("301");
         Place("501");
         Save();
         for (int run = 0; run < 3; run++)
         {
             var scene = Reopen();
-            Assert.Equal(new Vector3(3, 0, 0), Models(scene, "203").Single().transform.position);
+            Assert.Equal(new[] { 0f, 4f }, Models(scene, "203").Select(m => m.transform.position.x).OrderBy(x => x));
             Assert.Single(Models(scene, "301"));
             Assert.Single(Models(scene, "501"));
         }
@@ -129,6 +120,19 @@ public class ProjectTests : SceneTest
         Save();
         Assert.Single(Models(Reopen(), "501"));
         Assert.Empty(GameObject.FindGameObjectsWithTag("delete"));
+    }
+
+    [Fact]
+    public void UnlockShowsAfterAnEs3OpenWithALockedProduct()
+    {
+        Config.ES3_SAVE = true;
+        SignIn();
+        Place("101").lockModel();
+        Save();
+        var scene = Reopen();
+        Assert.True(scene.Main.lockBtn.activeInHierarchy);
+        scene.Main.lockBtn.GetComponent<Button>().onClick.Invoke();
+        Assert.False(Object.FindObjectsOfType<ModelController>().Single(m => m.name == "101").elemento.isLocked);
     }
 
     [Fact]

@@ -82,6 +82,16 @@ public abstract class SceneTest : IDisposable
         return scene;
     }
 
+    /// <summary>Opens "Gala" in a fresh run; the open must finish within one wait (600 frames, 10 s).</summary>
+    protected EditorScene Reopen()
+    {
+        var scene = Restart();
+        if (Config.ES3_SAVE) scene.LoadSave.loadProjectEs("Gala " + DateTime.Now.ToString("MM-dd-yy") + ".es3");
+        else scene.LoadSave.loadProject("Gala.3dl");
+        Until(() => !scene.LoadSave.loadingPanelFiles.activeSelf, "project opened", 600);
+        return scene;
+    }
+
     public void Dispose()
     {
         EngineHost.Reset(DataPath);
