@@ -152,7 +152,7 @@ public class HiResScreenShoots : MonoBehaviour {
             UnityEngine.Debug.Log(response.Text);
         }).Catch(err =>
         {
-            notification.showNotification("Intenta abrir la app nuevamente","Error de usuario");
+            notification.showNotification("Error de usuario","Intenta abrir la app nuevamente");
             UnityEngine.Debug.Log(err.Message);
         });
     }

@@ -29,17 +29,19 @@ public class ImageCacheLoader {
         yield return www;
         if (www.bytes != null)
         {
-            if (www.responseHeaders["STATUS"].Contains("200") && www.bytes.Length != fileLength)
+            if (www.responseHeaders.TryGetValue("STATUS", out string status) && status.Contains("200") && www.bytes.Length != fileLength)
             {
                 File.WriteAllBytes(Application.persistentDataPath + "/"+ identificador+ "_" + links[links.Length - 1], www.bytes);
                 Debug.Log("Writing Success");
-                img.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+                Texture2D texture = www.texture;
+                img.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
             }
         }
         else
         {
             img.sprite = null;
         }
+        www.Dispose();
     }
  
     static Sprite LoadSprite(string path)

@@ -483,10 +483,10 @@ public class LoadSaveController : MonoBehaviour
             {
                 if (boundariesMat.elemento.appliedmateriales.Count > 0)
                 {
-                    var boundariesModel = boundariesMaterials.AddComponent<ModelController>();
-                    boundariesModel.elemento = boundariesMat.elemento;
                     main.walls = boundariesMaterials;
-                    main.configWalls(boundariesModel.elemento.id);
+                    main.configWalls(boundariesMat.elemento.id);
+                    var boundariesModel = boundariesMaterials.GetComponent<ModelController>();
+                    boundariesModel.elemento = boundariesMat.elemento;
 
                     foreach (var material in boundariesModel.elemento.appliedmateriales.Values)
                     {
@@ -686,10 +686,10 @@ public class LoadSaveController : MonoBehaviour
             {
                 if (boundariesMat.elemento.appliedmateriales.Count > 0)
                 {
-                    var boundariesModel = boundariesMaterials.AddComponent<ModelController>();
-                    boundariesModel.elemento = boundariesMat.elemento;
                     main.walls = boundariesMaterials;
-                    main.configWalls(boundariesModel.elemento.id);
+                    main.configWalls(boundariesMat.elemento.id);
+                    var boundariesModel = boundariesMaterials.GetComponent<ModelController>();
+                    boundariesModel.elemento = boundariesMat.elemento;
 
                     foreach (var material in boundariesModel.elemento.appliedmateriales.Values)
                     {

@@ -339,8 +339,8 @@ public class MainController : MonoBehaviour
     }
 
     /// <summary>
-    /// Searches shorter than two characters show the full list. A null lastModelOpened still
-    /// reaches loadMaterialModels through the else branch, which dereferences it.
+    /// Searches shorter than two characters show the full list; with no model opened there is no
+    /// list.
     /// </summary>
     public void searchMaterials(string value)
     { 
@@ -349,7 +349,7 @@ public class MainController : MonoBehaviour
         {
             loadMaterialModels(lastModelOpened, value.ToLower());
         }
-        else {
+        else if (lastModelOpened != null) {
             loadMaterialModels(lastModelOpened, "");
         }
     }
@@ -460,6 +460,10 @@ public class MainController : MonoBehaviour
                 element.elemento.link_assets_mat = temElement.link_assets_mat;
                 loadingController.hideLoader();
                 loadMaterialsUI(element, search);
+            }).Catch(err =>
+            {
+                Debug.Log(err.Message);
+                loadingController.hideLoader();
             });
         }
         else {
@@ -562,8 +566,8 @@ public class MainController : MonoBehaviour
             // is expected to carry a config with "localizador_elemento".
             var config = JSON.Parse(element.elemento.config);
             optionsModel.buttonLocate.GetComponentInChildren<Text>(true).text = "Set " + config["localizador_elemento"]["name"];
-            // AddListener adds to the existing listeners, so each opening of the panel stacks
-            // another call on the same locate button.
+            // The locate button acts on the model whose panel was opened last.
+            optionsModel.buttonLocate.GetComponent<Button>().onClick.RemoveAllListeners();
             optionsModel.buttonLocate.GetComponent<Button>().onClick.AddListener(() => { accionMenuFotoUbicacion(config["localizador_elemento"]["name"],config["localizador_elemento"]["cat"],element); });
             optionsModel.buttonLocate.SetActive(true);
         }
@@ -575,6 +579,7 @@ public class MainController : MonoBehaviour
         {
             var config = JSON.Parse(element.elemento.config);
             optionsModel.buttonLocate2.GetComponentInChildren<Text>(true).text = "Set " + config["localizador_elemento2"]["name"];
+            optionsModel.buttonLocate2.GetComponent<Button>().onClick.RemoveAllListeners();
             optionsModel.buttonLocate2.GetComponent<Button>().onClick.AddListener(() => { accionMenuFotoUbicacion(config["localizador_elemento2"]["name"], config["localizador_elemento2"]["cat"], element); });
             optionsModel.buttonLocate2.SetActive(true);
         }
@@ -586,6 +591,7 @@ public class MainController : MonoBehaviour
         {
             var config = JSON.Parse(element.elemento.config);
             optionsModel.buttonLocate3.GetComponentInChildren<Text>(true).text = "Set " + config["localizador_elemento3"]["name"];
+            optionsModel.buttonLocate3.GetComponent<Button>().onClick.RemoveAllListeners();
             optionsModel.buttonLocate3.GetComponent<Button>().onClick.AddListener(() => { accionMenuFotoUbicacion(config["localizador_elemento3"]["name"], config["localizador_elemento3"]["cat"], element); });
             optionsModel.buttonLocate3.SetActive(true);
         }
@@ -732,9 +738,9 @@ public class MainController : MonoBehaviour
                 walls.transform.localScale = new Vector3(walls.transform.localScale.x, 0.25f * tempHeight, walls.transform.localScale.z);
             }
         }
-        // AddComponent is called on every call, so repeated calls leave several ModelControllers
-        // on the walls object; GetComponent later returns the first one.
-        ModelController currentModel = walls.AddComponent<ModelController>();
+        // The walls object keeps one ModelController, so later lookups find the current wall.
+        ModelController currentModel = walls.GetComponent<ModelController>();
+        if (currentModel == null) currentModel = walls.AddComponent<ModelController>();
         currentModel.loadingController = loadingController;
         currentModel.elemento = wall;
         
@@ -1419,8 +1425,7 @@ public class MainController : MonoBehaviour
 
     /// <summary>
     /// Returns bounds covering all child renderers. With no renderers the result is empty at the
-    /// origin. Starting from a default Bounds means the origin is always included, e.g. a model
-    /// whose renderers span x 2 to 3 gives bounds x 0 to 3.
+    /// origin.
     /// </summary>
     private Bounds GetChildRendererBounds(GameObject objeto)
     {
@@ -1436,7 +1441,7 @@ public class MainController : MonoBehaviour
                 bounds.Encapsulate(renderers[i].bounds);
             }
 
-            b.Encapsulate(bounds);
+            b = bounds;
         }
         return b;
     }
@@ -1689,6 +1694,7 @@ public class MainController : MonoBehaviour
                     }
                 }
             }
+            www.Dispose();
         }
         Debug.Log(filePath);
         if (System.IO.File.Exists(filePath))
@@ -1724,7 +1730,7 @@ public class MainController : MonoBehaviour
             }   
         }
         else {
-            notification.showNotification("No se pudo cargar el modelo","ERROR");
+            notification.showNotification("ERROR","No se pudo cargar el modelo");
         }
         if (hideLoader)
         {
@@ -1787,9 +1793,8 @@ public class MainController : MonoBehaviour
             
             print("url:" + sceneURL + plataforma);
 
-            // The check is on the assets bundle's error, so a failed asset bundle skips the scene
-            // even if the scene bundle loaded.
-            if (string.IsNullOrEmpty(bundleWWWAsset.error))
+            // The scene opens when its own bundle loaded; the assets bundle is optional.
+            if (assetBundle != null)
             {
                 if (assetBundle.isStreamedSceneAssetBundle)
                 {
@@ -1898,6 +1903,7 @@ public class MainController : MonoBehaviour
                 objeto.GetComponent<Renderer>().material.mainTexture = DownloadHandlerTexture.GetContent(uwr);
                 objeto.GetComponent<Renderer>().material.color = Color.white;
             }
+            uwr.Dispose();
         }
         yield return null;
 
@@ -1947,6 +1953,7 @@ public class MainController : MonoBehaviour
                 Texture2D loadTexture = DownloadHandlerTexture.GetContent(uwr);
                 soloSprite = Sprite.Create(loadTexture, new Rect(0.0f, 0.0f, loadTexture.width, loadTexture.height), new Vector2(0, 0));
             }
+            uwr.Dispose();
         }
         img.sprite = soloSprite;
         img.color = Color.white;
@@ -1984,7 +1991,7 @@ public class MainController : MonoBehaviour
 
     void Update()
     {
-        if (Input.GetKey(KeyCode.Escape))
+        if (Input.GetKeyDown(KeyCode.Escape))
         {
             exitNotification.showNotification("Salir", "Deseas salir?");
         }
@@ -2001,9 +2008,8 @@ public class MainController : MonoBehaviour
         foreach (Renderer v in renderers)
         {
             bool needChange = false;
-            // Slots that do not match stay null in the new array, so on a renderer with a match
-            // those other slots lose their material.
-            Material[] mats = new Material[v.materials.Length];
+            // Slots that do not match keep their current material.
+            Material[] mats = v.materials;
             for (int i = 0; i < v.materials.Length; i++)
             {
                 if (v.materials[i].name.ToLower().Contains(nameOriginalMaterial))
@@ -2167,7 +2173,7 @@ public class MainController : MonoBehaviour
         mc.isTent = true;
         Elemento3d element = new Elemento3d();
         // The width text must parse as a number in the current culture; the parts filter below
-        // parses it again as an integer, so a decimal width throws there.
+        // takes the same width.
         element.ancho =  float.Parse(widthSelect.options[widthSelect.value].text);
         element.categoria = categoriaSelected;
         Debug.Log(element.categoria);
@@ -2175,11 +2181,10 @@ public class MainController : MonoBehaviour
             Debug.Log(temp.nombre);
             element.id = temp.id;
             element.config = temp.config;
-            element.materiales = temp.materiales;
+            element.materiales = new List<Material_Item>(temp.materiales);
             Material_Item matItem = new Material_Item();
             matItem.id = "1";
-            // An extra material with id "1" is added to the catalogue item's own list, so each new
-            // tent adds another to it.
+            // An extra material with id "1" is added to the tent's own copy of the list.
             element.materiales.Add(matItem);
             element.nombre = temp.categoria;
             
@@ -2221,14 +2226,14 @@ public class MainController : MonoBehaviour
             tentGroup.transform.position = new Vector3(cameraController.currentCamera.transform.position.x, tentGroup.transform.position.y, cameraController.currentCamera.transform.position.z);
         }
         mc.isOutlined = !mode3d;
-        loadTentSettings(categoriaSelected, int.Parse(widthSelect.options[widthSelect.value].text), 0);
+        loadTentSettings(categoriaSelected, element.ancho, 0);
         tentButton.transform.parent.gameObject.SetActive(true);
     }
     /// <summary>
     /// Shows one button per catalogue part of the category, sorted by name and filtered by width
     /// and height when they are non-zero.
     /// </summary>
-    public void loadTentSettings(string categoria , int ancho, int alto)
+    public void loadTentSettings(string categoria , float ancho, int alto)
     {
         Debug.Log(categoria);
         Debug.Log(ancho);

@@ -566,7 +566,7 @@ public class ModelController : MonoBehaviour
             {
                 boundsChild.Encapsulate(renderers[i].bounds);
             }
-            bounds.Encapsulate(boundsChild);
+            bounds = boundsChild;
         }
 
         return bounds;
@@ -613,7 +613,7 @@ public class ModelController : MonoBehaviour
         foreach (Renderer rend in rends)
         {
             bool modified = false;
-            Material[] materials = new Material[rend.materials.Length];
+            Material[] materials = rend.materials;
             for (int i = 0; i < rend.materials.Length; i++)
             {
                 if (rend.materials[i].name.ToLower().Contains(nameOriginalMaterial))
@@ -927,6 +927,7 @@ public class ModelController : MonoBehaviour
                         newMat.color = Color.white;
                     }
                 }
+                uwr.Dispose();
             }
         }
         // The renderer's materials array is read, changed and reassigned, because changing the
@@ -952,7 +953,7 @@ public class ModelController : MonoBehaviour
         foreach (Renderer rend in rends)
         {
             bool modified = false;
-            Material[] materials = new Material[rend.materials.Length];
+            Material[] materials = rend.materials;
 
             if (rend.name.ToLower().Contains("sombra"))
             {
@@ -1031,7 +1032,7 @@ public class ModelController : MonoBehaviour
                 foreach (Renderer rend in rends)
                 {
                     bool modified = false;
-                    Material[] materials = new Material[rend.materials.Length];
+                    Material[] materials = rend.materials;
                     Debug.Log("ADDING:" + rend.GetInstanceID().ToString() + " ---" + rend.materials[0].name);
                     // Materials are recorded even for shadow renderers, which are destroyed
                     // immediately afterwards.

@@ -168,10 +168,11 @@ public class ModelSizeController : MonoBehaviour
                 newHeight = float.Parse(heightText, CultureInfo.InvariantCulture.NumberFormat);
             }
 
-            // Axes scale independently, so widening from 2.00 to 3.00 m gives scaleX 1.5.
-            float scaleX = newWidth / originalSize.x;
-            float scaleZ = newDepth / originalSize.z;
-            float scaleY = newHeight / originalSize.y;
+            // Axes scale independently, so widening from 2.00 to 3.00 m gives scaleX 1.5. An axis
+            // whose shown size is zero (a flat part) keeps its scale.
+            float scaleX = originalSize.x == 0 ? 1 : newWidth / originalSize.x;
+            float scaleZ = originalSize.z == 0 ? 1 : newDepth / originalSize.z;
+            float scaleY = originalSize.y == 0 ? 1 : newHeight / originalSize.y;
             foreach (Transform element in elements)
             {
                 // Scale is rounded to two decimals on every call, so repeated resizes can drift

@@ -18,10 +18,10 @@ public class NotificationController : MonoBehaviour
     /// Both strings are translated before display, and the panel is shown only after its texts are
     /// set.
     /// </summary>
-    public void showNotification(string message,string title)
+    public void showNotification(string title,string message)
     {
-        this.title.text = lang.translate(message);
-        this.message.text = lang.translate(title);
+        this.title.text = lang.translate(title);
+        this.message.text = lang.translate(message);
         gameObject.SetActive(true);
     }
 }

@@ -375,5 +375,15 @@ public class DressingTests : SceneTest
         Press(MaterialContent.Find("902"));
         Assert.All(rends, r => Assert.EndsWith(":mat:902", r.name));
         Assert.Equal("902", model.elemento.appliedmateriales["lona"].id);
+
+        // Another wall type and a reopened project use the walls' one controller.
+        Save();
+        S.Main.configWalls("756");
+        Assert.Equal("756", Assert.Single(S.Main.walls.GetComponents<ModelController>()).elemento.id);
+        var scene = Restart();
+        SignIn(scene: scene);
+        scene.LoadSave.loadProject("Gala.3dl");
+        Until(() => !scene.LoadSave.loadingPanelFiles.activeSelf, "project opened", 600);
+        Assert.Equal("902", Assert.Single(scene.Main.walls.GetComponents<ModelController>()).elemento.appliedmateriales["lona"].id);
     }
 }

@@ -47,14 +47,21 @@ public class EditingTests : SceneTest
         Assert.All(new[] { "patas", "mantel" }, p => Assert.True(table.transform.Find(p).GetComponent<MeshCollider>() is { convex: true, isTrigger: true }));
         EngineHost.Frame();
         Assert.Null(table.transform.Find("sombra"));
+        // Slots that match no name keep their material.
+        var top = Part(table, "tablero");
+        top.materials = new[] { top.sharedMaterial, Asset("aluminio") };
+        Model(table).clearModel();
+        Assert.Equal(("madera", Asset("aluminio")), (top.sharedMaterials[0].name, top.sharedMaterials[1]));
 
         var tent = Load(Item("501"));
         var roof = Part(tent, "carpa/techo");
         var frame = Part(tent, "carpa/estructura");
         Assert.Equal("lona (Instance)", roof.sharedMaterial.name);
+        roof.materials = new[] { roof.sharedMaterial, top.sharedMaterial };
         S.Main.switch3dMode(false);
         Until(() => !S.Loading.loadingPanel.activeSelf, "outlines");
         Assert.Same(Asset("outline"), roof.sharedMaterial);
+        Assert.Same(top.sharedMaterial, roof.sharedMaterials[1]);
         Assert.Same(Asset("outline"), Part(tent, "carpa/tensores/cable").sharedMaterial);
         Assert.Same(Asset("white"), frame.sharedMaterial);
         Assert.True(frame.GetComponent<MeshCollider>().convex && frame.GetComponent<MeshCollider>().isTrigger);
@@ -273,6 +280,12 @@ public class EditingTests : SceneTest
             Assert.Null(cancelled.GetComponent<Renderer>().sharedMaterial.mainTexture);
             Assert.Empty(Model(cancelled).elemento.appliedmateriales);
             Assert.False(S.Notification.gameObject.activeSelf);
+            // The image is flat: resizing keeps its scale on the axis it has no size on.
+            var flat = cancelled.transform.localScale;
+            Select(cancelled);
+            Press("Canvas/GeneralUI/ResizeButton");
+            Press("Canvas/DimensionsPanel/Accept");
+            Assert.Equal(flat.z, cancelled.transform.localScale.z);
         }
         finally { Application.logMessageReceived -= log; }
 
@@ -303,6 +316,8 @@ public class EditingTests : SceneTest
         Assert.Equal(Vector3.one, Model(chair).modelSize());
         Object.DestroyImmediate(box);
         Assert.Equal(new Vector3(0.45f, 0.9f, 0.45f), Model(chair).modelSize());
+        chair.transform.position = new Vector3(4, 0, 4);
+        Pointer.Near(new Vector3(0.45f, 0.9f, 0.45f), Model(chair).modelSize());
 
         Model(chair).updateMaterial("Tela", "white");
         Assert.Equal("tela (Instance)", Part(chair, "asiento").sharedMaterial.name);
@@ -310,6 +325,12 @@ public class EditingTests : SceneTest
         Assert.Same(Asset("white"), Part(chair, "asiento").sharedMaterial);
         Assert.Same(Asset("white"), Part(chair, "respaldo/tela").sharedMaterial);
         Assert.StartsWith("madera", Part(chair, "patas").sharedMaterial.name);
+        // On a renderer with several slots only the matching one changes.
+        var legs = Part(chair, "patas");
+        legs.materials = new[] { legs.sharedMaterial, Asset("lona") };
+        Model(chair).updateMaterial("lona", "white");
+        S.Main.updateMaterial(chair, "madera", "aluminio");
+        Assert.Equal(new[] { Asset("aluminio"), Asset("white") }, legs.sharedMaterials);
         S.Main.updateMaterial(folding, "madera", "aluminio");
         Assert.Same(Asset("aluminio"), Part(folding, "patas").sharedMaterial);
 

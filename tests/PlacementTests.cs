@@ -106,6 +106,25 @@ public class PlacementTests : SceneTest
     }
 
     [Fact]
+    public void ABundleWithoutItsAssetsBundleStillOpensItsScene()
+    {
+        var folder = Path.Combine(DataPath, "backend");
+        foreach (var file in Directory.GetFiles(Server.DataDir, "*", SearchOption.AllDirectories))
+        {
+            var copy = Path.Combine(folder, Path.GetRelativePath(Server.DataDir, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(file, copy);
+        }
+        File.Delete(Path.Combine(folder, "files", "bundles", "mesa_assets_windows"));
+        using (var server = Backend.BackendServer.Start(folder))
+        {
+            Config.API_URL = server.ApiUrl;
+            SignIn();
+            Load(Item("203"));
+        }
+    }
+
+    [Fact]
     public void FailedLoadsTellTheUser()
     {
         SignIn();
@@ -119,7 +138,7 @@ public class PlacementTests : SceneTest
         var missing = new Elemento3d("777") { link_assets = Server.BaseUrl + "/files/models/missing.glb" };
         S.Main.StartCoroutine(S.Main.loadGlbFromUrl(missing));
         Until(() => S.Notification.gameObject.activeSelf, "model notification");
-        Assert.Equal("The model could not be loaded", S.Notification.title.text);
+        Assert.Equal(("ERROR", "The model could not be loaded"), (S.Notification.title.text, S.Notification.message.text));
         Assert.False(File.Exists(Path.Combine(DataPath, "777_missing.glb")));
         Assert.Empty(Placed("777"));
     }

@@ -97,7 +97,7 @@ public class QuoteTests : SceneTest
         Config.API_URL = "http://127.0.0.1:9/api";
         S.Cameras.takeCameraScreenshot(7, true);
         Until(() => S.Notification.gameObject.activeSelf, "failed upload notified");
-        Assert.Equal("Try opening the app again", S.Notification.title.text);
+        Assert.Equal(("User error", "Try opening the app again"), (S.Notification.title.text, S.Notification.message.text));
     }
 
     [Fact]

@@ -56,12 +56,13 @@ public abstract class SceneTest : IDisposable
     protected ModelController Place(string id) => Load(Item(id)).GetComponent<ModelController>();
 
     /// <summary>Signs in through the login panel and waits for the catalogue.</summary>
-    protected void SignIn(string user = "demo", string password = "demo123")
+    protected void SignIn(string user = "demo", string password = "demo123", EditorScene scene = null)
     {
-        S.Login.user.text = user;
-        S.Login.password.text = password;
-        S.Login.login();
-        Until(() => S.Main.main_product_list.items.Count > 0, "catalogue loaded");
+        scene = scene ?? S;
+        scene.Login.user.text = user;
+        scene.Login.password.text = password;
+        scene.Login.login();
+        Until(() => scene.Main.main_product_list.items.Count > 0, "catalogue loaded");
     }
 
     /// <summary>Saves the scene as a project from the projects panel (.es3 when Config.ES3_SAVE is set).</summary>
