@@ -1,3 +1,4 @@
+using System.Globalization;
 using SimpleJSON;
 using UnityEngine;
 using UnityEngine.UI;
@@ -291,13 +292,13 @@ public class FollowWall : MonoBehaviour
                 Debug.Log(mc.elemento.parameters);
                 var jsonParameters = JSON.Parse(mc.elemento.parameters);
                 var part = new SimpleJSON.JSONObject();
-                part.Add("mAx", mA.transform.position.x.ToString("F4"));
-                part.Add("mAy", mA.transform.position.y.ToString("F4"));
-                part.Add("mAz", mA.transform.position.z.ToString("F4"));
+                part.Add("mAx", mA.transform.position.x.ToString("F4", CultureInfo.InvariantCulture));
+                part.Add("mAy", mA.transform.position.y.ToString("F4", CultureInfo.InvariantCulture));
+                part.Add("mAz", mA.transform.position.z.ToString("F4", CultureInfo.InvariantCulture));
 
-                part.Add("mBx", mB.transform.position.x.ToString("F4"));
-                part.Add("mBy", mB.transform.position.y.ToString("F4"));
-                part.Add("mBz", mB.transform.position.z.ToString("F4"));
+                part.Add("mBx", mB.transform.position.x.ToString("F4", CultureInfo.InvariantCulture));
+                part.Add("mBy", mB.transform.position.y.ToString("F4", CultureInfo.InvariantCulture));
+                part.Add("mBz", mB.transform.position.z.ToString("F4", CultureInfo.InvariantCulture));
 
                 jsonParameters.Add("FollowWall", part);
                 mc.elemento.parameters = jsonParameters.ToString();

@@ -90,6 +90,7 @@ public class HiResScreenShoots : MonoBehaviour {
             RenderTexture.active = null;
             Destroy(rt);
             byte[] bytes = screenShot.EncodeToPNG();
+            Destroy(screenShot);
             string filename = ScreenShotName(resWidth, resHeight);
             // TakeHiResShot clears nombreArchivo, so those shots get the timestamp name.
             if (nombreArchivo != "")

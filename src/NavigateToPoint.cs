@@ -34,7 +34,7 @@ public class NavigateToPoint : MonoBehaviour {
                 cam.target.transform.position = lookAtObject.transform.position;
 
                 cam.position = moveCameraTo;
-                cam.desiredRotation = toRotation;
+                cam.desiredRotation = Quaternion.LookRotation(lookAtCamera - moveCameraTo);
 
                 lookAtObject = null;
 			}

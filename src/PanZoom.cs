@@ -161,6 +161,6 @@ public class PanZoom : MonoBehaviour
         GetComponent<Camera>().orthographicSize = Mathf.Clamp(Camera.main.orthographicSize - increment, zoomOutMin, zoomOutMax);
 
         if (uiCamera != null)
-            uiCamera.orthographicSize = Mathf.Clamp(Camera.main.orthographicSize - increment, zoomOutMin, zoomOutMax);
+            uiCamera.orthographicSize = GetComponent<Camera>().orthographicSize;
     }
 }

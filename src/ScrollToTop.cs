@@ -15,7 +15,7 @@ public class ScrollToTop : MonoBehaviour
         scroll.normalizedPosition = new Vector2(1f, 1f);
     }
 
-    void onDisable()
+    void OnDisable()
     {
         Debug.Log(scroll.normalizedPosition.x + "-" + scroll.normalizedPosition.y);
     }

@@ -148,6 +148,7 @@ public class wallBuilder : MonoBehaviour
             transform.rotation = CalculateRotationToLookAtCenterAndSnapTo90Degrees(center.position, transform.position, transform.rotation);
         }
 
+        Destroy(center.gameObject);
         return sortedPoints;
     }
 
@@ -180,8 +181,8 @@ public class wallBuilder : MonoBehaviour
     }
 
     /// <summary>
-    /// Returns a new "CenterPoint" GameObject on every call, and nothing here destroys it. An empty
-    /// list divides the zero vector by 0, which gives a NaN position.
+    /// Returns a new "CenterPoint" GameObject on every call; SortTransformsClockwise destroys it
+    /// once sorted. An empty list divides the zero vector by 0, which gives a NaN position.
     /// </summary>
     public Transform GetCenterPoint(List<Transform> points)
     {

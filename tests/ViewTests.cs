@@ -144,6 +144,7 @@ public class ViewTests : SceneTest
         EngineHost.Frame();
         Assert.False(orbit.enabled);
         Assert.Equal(sofa.position, orbit.target.position);
+        Assert.True(Quaternion.Angle(orbit.desiredRotation, Quaternion.LookRotation(sofa.position - orbit.position)) < 1);
         Until(() => nav.lookAtCamera == Vector3.zero, "arrival");
         Near(new Vector3(-11, 6, 3), camera.position, 1);
         Assert.True(Quaternion.Angle(camera.rotation, Quaternion.LookRotation(sofa.position - camera.position)) < 1);

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using SimpleJSON;
 using UnityEngine;
@@ -81,6 +82,22 @@ public class WallTests : SceneTest
         Object.Destroy(copy.mA);
         EngineHost.Frames(2);
         Assert.True(copy == null);
+    }
+
+    [Fact]
+    public void AWallSavedUnderACommaDecimalCultureIsRestoredAtItsPoints()
+    {
+        SignIn();
+        var wall = Place("602").GetComponent<FollowWall>();
+        wall.autoEnable = false;
+        wall.mB.transform.position = new Vector3(2.5f, 0, 1);
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("es-ES");
+        try { Hold(640, 360, 1); }
+        finally { CultureInfo.CurrentCulture = culture; }
+        wall.mB.transform.position = new Vector3(9, 0, 9);
+        wall.init();
+        Near(new Vector3(2.5f, 0, 1), wall.mB.transform.position);
     }
 
     [Fact]

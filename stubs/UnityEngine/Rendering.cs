@@ -24,8 +24,8 @@ namespace UnityEngine
 
         /// <summary>The enabled camera of an active object tagged MainCamera.</summary>
         public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
-        /// <summary>The camera rendering now; nothing renders here, so the main camera.</summary>
-        public static Camera current => main;
+        /// <summary>The camera rendering now, set only while a camera renders; nothing renders here, so none (as in Update).</summary>
+        public static Camera current => null;
 
         float HalfHeight(float depth) => orthographic ? orthographicSize : depth * (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 
