@@ -332,12 +332,13 @@ public class NodeController : MonoBehaviour
                     
 
                     // Axis lock: nodes cloned front or back move only along x, left or right only
-                    // along z, postup or postdown only along y; with an empty clonedirection the
-                    // axis that moved most since the press wins, with ties going to x, then y.
+                    // along z, a selected postup or postdown only along y (one not selected is left
+                    // to follow its top node); with an empty clonedirection the axis that moved
+                    // most since the press wins, with ties going to x, then y.
                     if ((Mathf.Max(diffX,diffY,diffZ)==diffX && clonedirection=="") || (clonedirection=="back" || clonedirection == "front")){
                         
                         this.transform.position = new Vector3(this.transform.position.x,positionStart.y,positionStart.z);
-                    }else if ((Mathf.Max(diffX,diffY,diffZ)==diffY && (clonedirection=="" || clonedirection == "postup" || clonedirection == "postdown"))){
+                    }else if ((Mathf.Max(diffX,diffY,diffZ)==diffY && clonedirection=="") || ((clonedirection == "postup" || clonedirection == "postdown") && this.GetComponent<ModelController>().selected)){
                         this.transform.position = new Vector3(positionStart.x,this.transform.position.y,positionStart.z);
                     }else if ((Mathf.Max(diffX,diffY,diffZ)==diffZ && clonedirection=="") || (clonedirection=="left" || clonedirection == "right")){
                         

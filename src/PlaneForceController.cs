@@ -166,7 +166,8 @@ public class PlaneForceController : MonoBehaviour
 
     /// <summary>
     /// Ear clipping on the x/z projection of the nodes, emitting node indices. Each ear removes one
-    /// index, and n nodes give at most n - 2 triangles within n passes.
+    /// index, and n nodes give n - 2 triangles; a pass that finds no ear moves on, and an ear turns
+    /// up within one round of the remaining nodes, so n * n passes are enough.
     /// </summary>
     private int[] TriangulatePolygon(List<Transform> nodes)
     {
@@ -182,7 +183,7 @@ public class PlaneForceController : MonoBehaviour
 
         // Algoritmo de recorte de puntas de oreja
         int currentIndex = 0;
-        for (int i = 0; indices.Count > 2 && i < n; i++)
+        for (int i = 0; indices.Count > 2 && i < n * n; i++)
         {
             // Encontrar los vecinos del punto actual
             int prevIndex = (currentIndex - 1 + indices.Count) % indices.Count;
@@ -202,6 +203,7 @@ public class PlaneForceController : MonoBehaviour
 
                 // Eliminar el punto actual de los vértices no analizados
                 indices.RemoveAt(currentIndex);
+                currentIndex = currentIndex % indices.Count;
             }
             else
             {
@@ -214,7 +216,8 @@ public class PlaneForceController : MonoBehaviour
     }
 
     /// <summary>
-    /// An ear is a vertex whose triangle with its two neighbours holds no other remaining vertex.
+    /// An ear is a convex vertex, one that turns the way the outline winds (the sign of its area),
+    /// whose triangle with its two neighbours holds no other remaining vertex.
     /// </summary>
     private bool IsEarTip(List<int> indices, int currentIndex, List<Transform> nodes)
     {
@@ -230,6 +233,18 @@ public class PlaneForceController : MonoBehaviour
         Vector2 prevPoint = new Vector2(nodes[prevVertex].position.x, nodes[prevVertex].position.z);
         Vector2 currentPoint = new Vector2(nodes[currentVertex].position.x, nodes[currentVertex].position.z);
         Vector2 nextPoint = new Vector2(nodes[nextVertex].position.x, nodes[nextVertex].position.z);
+
+        float area = 0;
+        for (int i = 0; i < n; i++)
+        {
+            Vector3 a = nodes[indices[i]].position, b = nodes[indices[(i + 1) % n]].position;
+            area += a.x * b.z - b.x * a.z;
+        }
+        // Una esquina reflexa no es punta de oreja
+        if (Sign(currentPoint, nextPoint, prevPoint) * area < 0)
+        {
+            return false;
+        }
 
         for (int i = 0; i < n; i++)
         {

@@ -173,7 +173,7 @@ public class ProfileController : MonoBehaviour
         else
         if ((direction == "right" && relatedPoint.nodeName == "A"))
         {   
-            attachedMa = profile.mB.gameObject;
+            attachedMa = profile.mA.gameObject;
         }
         else
         {

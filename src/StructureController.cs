@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Linq;
 using System;
+using System.Globalization;
 
 public class StructureController : MonoBehaviour
 {
@@ -88,7 +89,7 @@ public class StructureController : MonoBehaviour
     }
     /// <summary>
     /// Removes a node and the node beneath it, then recomputes the structure and moves the gizmo to
-    /// a neighbour. nodes must not be empty after removal, or First() throws.
+    /// a neighbour, or to the first other node; with none left, nothing is selected.
     /// </summary>
     private void modelDeleted(GameObject deletedNode)
     {
@@ -112,7 +113,7 @@ public class StructureController : MonoBehaviour
         }
         if (nextNode == null)
         {
-            nextNode = nodes.First().gameObject;
+            nextNode = nodes.FirstOrDefault(n => n != nodeDeleted)?.gameObject;
         }
 
         nodes.Remove(nodeDeleted);
@@ -125,7 +126,7 @@ public class StructureController : MonoBehaviour
         calculateStructure();
         TransformGizmo top = cameraController.currentCamera.GetComponent<TransformGizmo>();
         top.ClearTargets(false);
-        top.AddTarget(nextNode.transform, false);
+        if (nextNode != null) top.AddTarget(nextNode.transform, false);
     }
     /// <summary>
     /// In the top view, post bottoms are locked and post labels hidden, since they would overlap
@@ -180,25 +181,28 @@ public class StructureController : MonoBehaviour
 
     public void setVelViento(InputField t1)
     {
-        this.windSpeed = float.Parse(t1.text);
+        if (float.TryParse(t1.text.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out float valor)) this.windSpeed = valor;
     }
     public void setStandardLoad(InputField t1)
     {
-        this.standardLoad = float.Parse(t1.text);
+        if (float.TryParse(t1.text.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out float valor)) this.standardLoad = valor;
     }
     public void setFloorQuality(InputField t1)
     {
-        this.floorQuality = float.Parse(t1.text);
+        if (float.TryParse(t1.text.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out float valor)) this.floorQuality = valor;
     }
     /// <summary>
-    /// Height is entered in mm and scene units are metres. The first node is raised and a post
-    /// bottom is cloned that distance below; each call raises it again.
+    /// Height is entered in mm and scene units are metres. The first node is set to that height and,
+    /// while it has no post, a post bottom is cloned that distance below it.
     /// </summary>
     public void setStructureHeight(InputField t1)
     {
         this.structureHeight = float.Parse(t1.text);
-        this.firstNode.transform.position =new Vector3(this.firstNode.transform.position.x, this.firstNode.transform.position.y + (this.structureHeight/1000), this.firstNode.transform.position.z);
-        this.firstNode.cloneNode("postdown", this.structureHeight / 1000f, false);
+        this.firstNode.transform.position =new Vector3(this.firstNode.transform.position.x, this.structureHeight/1000, this.firstNode.transform.position.z);
+        if (this.firstNode.postNode == null)
+            this.firstNode.cloneNode("postdown", this.structureHeight / 1000f, false);
+        else
+            calculateStructure();
     }
 
     /// <summary>
@@ -586,9 +590,9 @@ public class StructureController : MonoBehaviour
 
         if (profile.profileDirection != StructureProfile.direction.post)
         {
-            int mpos = 0;
+            int mpos = standardProfilesList.Count() - 1;
             // Each candidate is applied as it is tried. If none passes, the loop ends with the
-            // largest applied while mpos stays 0, so the part data names the first profile.
+            // largest applied and mpos keeps naming it, so the part data names that profile.
             for (int i = 0; i < standardProfilesList.Count(); i++)
             {
                 LoadResultModel loadresult = CalcProfile(standarWindspeed, profile, standardProfilesList[i]);
@@ -630,7 +634,7 @@ public class StructureController : MonoBehaviour
         {
             if (profile.profileDirection == StructureProfile.direction.post)
             {
-                int mpos = 0;
+                int mpos = standardProfilesList.Count() - 1;
                 for (int i = 0; i < standardProfilesList.Count(); i++)
                 {
                     LoadResultModel loadresult = CalcProfileUpright(standarWindspeed, profile, standardProfilesList[i]);
@@ -770,7 +774,7 @@ public class StructureController : MonoBehaviour
         profile.react = (float)reaction;
         profile.check = check;
         profile.velViento = velViento;
-        if (DL_up_load < A_limit_up)
+        if (check == "CHECKS")
         {
             profile.setColorProfile(Color.green);
         }
@@ -913,7 +917,7 @@ public class StructureController : MonoBehaviour
         profile.react = (float)reaction;
         profile.check = check;
         profile.velViento = velVientoKmn;
-        if (Ldl_load < lim)
+        if (check == "CHECKS")
         {
             profile.setColorProfile(Color.green);
         }

@@ -100,8 +100,8 @@ public class StructureProfile : MonoBehaviour
             Vector3 _direction = (start.transform.position - end.transform.position).normalized;
             float distance = Vector3.Distance(start.transform.position, end.transform.position);
 
-            // Multiplies the current x scale, so calling this twice applies the length twice.
-            profile.transform.localScale = new Vector3(profile.transform.localScale.x * distance, profile.transform.localScale.y, profile.transform.localScale.z);
+            // The x scale is the length, so painting again after a move keeps it at the node distance.
+            profile.transform.localScale = new Vector3(distance, profile.transform.localScale.y, profile.transform.localScale.z);
 
             Quaternion _lookRotation = Quaternion.LookRotation(_direction);
             // Turns by -90 degrees about y because the mesh runs along its local x.
@@ -117,17 +117,17 @@ public class StructureProfile : MonoBehaviour
     {
         foreach (MeshRenderer rend in profile.GetComponentsInChildren<MeshRenderer>())
         {
-            // Each renderer gets a copy of its shared material, so other objects using that
-            // material keep their colour.
-            Material mat = new Material(rend.sharedMaterial);
+            // Each renderer gets its own copy of its shared material once, on first use of material,
+            // so other objects using that material keep their colour and recolouring makes no new one.
+            Material mat = rend.material;
             mat.color = color;
             rend.material = mat;
         }
     }
 
     /// <summary>
-    /// Shows only the child with the given name, by scaling the others to zero, and moves it down
-    /// by that size's offset.
+    /// Shows only the child with the given name, by scaling the others to zero, and sets it that
+    /// size's offset below the profile's axis.
     /// </summary>
     public void setProfile(string name, bool adjustPosition = true)
     {
@@ -162,8 +162,8 @@ public class StructureProfile : MonoBehaviour
                 }
 
                 child.transform.localScale = Vector3.one;
-                // Lowers y by the offset each call, so repeated calls keep moving the child down.
-                child.transform.localPosition = new Vector3(child.transform.localPosition.x, child.transform.localPosition.y - adjust, child.transform.localPosition.z);
+                // Sets y to the offset, so repeated calls leave the child at the same height.
+                child.transform.localPosition = new Vector3(child.transform.localPosition.x, -adjust, child.transform.localPosition.z);
             }
             else
             {

@@ -38,6 +38,18 @@ public class StructureTests : SceneTest
         EngineHost.ClickObject(from.cloneButtons.transform.Find(direction).gameObject);
     }
 
+    /// <summary>The gizmo drags the node: pressed, moved off its axis, held for some frames, released.</summary>
+    void Drag(NodeController node, Vector3 to, int held = 2)
+    {
+        EngineHost.SetMousePosition(new Vector3(640, 360, 0));
+        EngineHost.SetMouseButton(0, true);
+        EngineHost.Frame();
+        node.transform.position = to;
+        EngineHost.Frames(held);
+        EngineHost.SetMouseButton(0, false);
+        EngineHost.Frame();
+    }
+
     /// <summary>Node1 (0,3,0), Node3 (2,3,0), Node5 (2,3,2), Node7 (0,3,2); the even nodes are their post bottoms.</summary>
     void Square(float wind = 100)
     {
@@ -118,13 +130,7 @@ public class StructureTests : SceneTest
         Assert.Contains("VIGAA(6x6)\t 2000mm\tCHECKS\t2188km/h\t0.00cm\t38kg", Table);
 
         // The gizmo drags it off its axis; the node snaps to 0.01 and keeps only x, the post follows.
-        EngineHost.SetMousePosition(new Vector3(640, 360, 0));
-        EngineHost.SetMouseButton(0, true);
-        EngineHost.Frame();
-        node.transform.position = new Vector3(2.5037f, 3.4f, 0.7f);
-        EngineHost.Frames(2);
-        EngineHost.SetMouseButton(0, false);
-        EngineHost.Frame();
+        Drag(node, new Vector3(2.5037f, 3.4f, 0.7f));
         Assert.Equal(new Vector3(2.5f, 3, 0), node.transform.position);
         Assert.Equal(new Vector3(2.5f, 0, 0), post.transform.position);
         Assert.Contains("VIGAA(6x6)\t 2500mm\tCHECKS\t1750km/h\t0.01cm\t59kg", Table);
@@ -158,6 +164,10 @@ public class StructureTests : SceneTest
         Assert.Equal("6x10", p["1"].measure.sublabeltop.text);
         Assert.Equal(Vector3.one, p["1"].profile.transform.Find("6x10").localScale);
         Assert.Equal(Vector3.zero, p["1"].profile.transform.Find("6x6").localScale);
+        // Painting and sizing a member again keep its length and the height of its section.
+        p["A"].paintProfile();
+        p["A"].setProfile("6x8");
+        Assert.Equal((2f, -0.09020371f), (p["A"].profile.transform.localScale.x, p["A"].profile.transform.Find("6x8").localPosition.y));
         Assert.Equal(Color.green, p["A"].profile.GetComponentInChildren<MeshRenderer>().sharedMaterial.color);
         var parts = s.transform.Find("conections").GetComponentsInChildren<ModelController>().Select(m => m.elemento.id).ToList();
         Assert.Equal(new[] { "1467", "1471", "1474" }, parts.Distinct());
@@ -174,6 +184,61 @@ public class StructureTests : SceneTest
 
         var letters = typeof(StructureController).GetMethod("ConvertNumberToLetter", BindingFlags.NonPublic | BindingFlags.Static);
         Assert.Equal(new[] { "A", "Z", "AA", "AB", "AAA" }, new[] { 1, 26, 27, 28, 703 }.Select(i => letters.Invoke(null, new object[] { i })));
+    }
+
+    [Fact]
+    public void AnotherHeightSetsTheFirstNodeAndAPostBottomDragsOnlyUpAndDown()
+    {
+        Open();
+        s.setStructureHeight(Field("2500"));
+        Assert.Equal(new Vector3(0, 2.5f, 0), N(1).transform.position);
+        Assert.Equal(2, s.nodes.Count);
+        Assert.StartsWith("POSTE1(6x6)\t 2500mm", Table.Single());
+
+        S.Cameras.switchCameraState("cam3d");
+        S.Cameras.currentCamera.GetComponent<TransformGizmo>().AddTarget(N(2).transform);
+        // The last move comes with the release, when the top node no longer pulls its post bottom.
+        Drag(N(2), new Vector3(0.7f, 0.2f, 0.4f), held: 0);
+        Assert.Equal(new Vector3(0, 0.2f, 0), N(2).transform.position);
+    }
+
+    /// <summary>Nothing passes: a 2 m beam at 2700 km/h fails its stress with little deflection, and so do the posts under a 12 m beam at 500 km/h.</summary>
+    [Theory]
+    [InlineData(2700f, 2f)]
+    [InlineData(500f, 12f)]
+    public void AMemberThatNoProfilePassesTakesTheLargestPartAndShowsItsCheck(float wind, float length)
+    {
+        Open(wind);
+        Gizmo.AddTarget(N(1).transform);
+        Grow(N(1), "back");
+        Drag(N(3), new Vector3(length, 3, 0));
+        var colours = new Dictionary<string, Color> { ["CHECKS"] = Color.green, ["DEFLECTS"] = Color.yellow, ["FAIL"] = Color.red };
+        Assert.Contains(Profiles().Values, p => p.check == "FAIL" && p.AuDl < p.Alimit);
+        Assert.All(Profiles().Values, p => Assert.Equal((colours[p.check], "6x12", "1464"), (p.profile.GetComponentInChildren<MeshRenderer>().sharedMaterial.color,
+            p.GetComponent<ModelController>().elemento.nombre, p.GetComponent<ModelController>().elemento.id)));
+    }
+
+    [Fact]
+    public void AConcaveOutlineGetsAPanelThatCoversItExactly()
+    {
+        // A U (0,0) (6,0) (6,3) (4,3) (4,2) (2,2) (2,4) (0,4): 18 m² in six triangles.
+        Open();
+        Gizmo.AddTarget(N(1).transform);
+        Grow(N(1), "back");
+        Drag(N(3), new Vector3(6, 3, 0));
+        Grow(N(3), "right");
+        Drag(N(5), new Vector3(6, 3, 3));
+        Grow(N(5), "front");
+        Grow(N(7), "left");
+        Drag(N(9), new Vector3(4, 3, 2));
+        Grow(N(9), "front");
+        Grow(N(11), "right");
+        Grow(N(13), "front");
+        var mesh = Panel.GetComponent<MeshFilter>().mesh;
+        Vector3[] v = mesh.vertices;
+        int[] t = mesh.triangles;
+        float area = Enumerable.Range(0, t.Length / 3).Sum(i => Mathf.Abs(Vector3.Cross(v[t[3 * i + 1]] - v[t[3 * i]], v[t[3 * i + 2]] - v[t[3 * i]]).y) / 2);
+        Assert.Equal((18, 18f), (t.Length, area));
     }
 
     [Fact]
