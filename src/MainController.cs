@@ -1790,6 +1790,8 @@ public class MainController : MonoBehaviour
             WWW bundleWWW = WWW.LoadFromCacheOrDownload(sceneURL + plataforma, 1);
             yield return bundleWWW;
             assetBundle = bundleWWW.assetBundle;
+            bundleWWWAsset.Dispose();
+            bundleWWW.Dispose();
             
             print("url:" + sceneURL + plataforma);
 
