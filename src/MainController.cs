@@ -114,7 +114,7 @@ public class MainController : MonoBehaviour
                 // every other camera shows all children.
                 if((cameraController.activeCamera == "catalogue" && !menu_item.ref3.Contains("NO_CATALOG")) || cameraController.activeCamera != "catalogue")
                 {
-                    GameObject itemMenuBack = Instantiate(menuItem) as GameObject;
+                    GameObject itemMenuBack = Instantiate(menuItem);
                     itemMenuBack.name = "btn_" + menu_item.id;
                     itemMenuBack.SetActive(true);
                     itemMenuBack.tag = "btn_dynamic";
@@ -367,7 +367,7 @@ public class MainController : MonoBehaviour
             // Search matching is on the lowercased name; callers pass an already lowercased term,
             // and an empty search matches everything.
             if (!materialButtons.ContainsKey(producto.id + ":" + producto.aplicacion + ":" +element.elemento.id) && producto.nombre.ToLower().Contains(search)){
-                GameObject itemMaterial = Instantiate(menuMaterialButton, menuMaterialButton.transform.parent) as GameObject;
+                GameObject itemMaterial = Instantiate(menuMaterialButton, menuMaterialButton.transform.parent);
                 itemMaterial.name = producto.id;
                 itemMaterial.SetActive(true);
                 itemMaterial.GetComponentInChildren<Text>().text = producto.nombre.ToUpper();
@@ -398,7 +398,7 @@ public class MainController : MonoBehaviour
                     }
                     else if (producto.nombre.ToLower().Contains(search))
                     {
-                        GameObject itemMaterial = Instantiate(menuMaterialButton, menuMaterialButton.transform.parent) as GameObject;
+                        GameObject itemMaterial = Instantiate(menuMaterialButton, menuMaterialButton.transform.parent);
                         itemMaterial.name = producto.id;
                         itemMaterial.SetActive(true);
                         itemMaterial.transform.GetChild(0).GetComponent<Text>().text = (producto.nombre.ToUpper());
@@ -1482,7 +1482,7 @@ public class MainController : MonoBehaviour
             data.nombre = elem.nombre;
             data.referencia = elem.referencia;
             data.link_imagen = elem.link_imagen;
-            GameObject itemMenuBack = Instantiate(menuPhotoItem, menuPhotoItem.transform.parent) as GameObject;
+            GameObject itemMenuBack = Instantiate(menuPhotoItem, menuPhotoItem.transform.parent);
             data.parameters = "{}";
             itemMenuBack.name = data.id;
             itemMenuBack.SetActive(true);
