@@ -33,7 +33,7 @@ public static class Config
     public static Color getHexColor(string color)
     {
         var c = Color.black;
-        var tmp = ColorUtility.TryParseHtmlString(color,out c);
+        ColorUtility.TryParseHtmlString(color,out c);
         return c;
     }
 }

@@ -641,7 +641,6 @@ public class MainController : MonoBehaviour
     /// </summary>
     public void sendQuote() {
         loadingController.showLoader(false);
-        var lv = new ListaElementos();
         Dictionary<string, QuoteElement3d> quoteElements = new Dictionary<string, QuoteElement3d>();
         foreach(ModelController element in modelsGroup.GetComponentsInChildren<ModelController>()){
             // Skipped are objects with no element or id, and those parked at x = -1000, which is
@@ -1032,8 +1031,7 @@ public class MainController : MonoBehaviour
                     }
                 }
             }
-            ModelController[] cs = elementoCargado.relatedObject.GetComponentsInChildren<ModelController>();
-            foreach (ModelController controller in cs)
+            foreach (ModelController controller in elementoCargado.relatedObject.GetComponentsInChildren<ModelController>())
             {
                 Debug.Log(controller.name);
             }
@@ -1380,8 +1378,7 @@ public class MainController : MonoBehaviour
         {
             if (mode3DSet)
             {
-                ModelController currentController = element.GetComponent<ModelController>();
-                coroutines.Add(StartCoroutine(currentController.AsyncTo3d()));
+                coroutines.Add(StartCoroutine(element.GetComponent<ModelController>().AsyncTo3d()));
             }
             else
             {
@@ -1466,7 +1463,6 @@ public class MainController : MonoBehaviour
             btn_dynamic.SetActive(false);
         }
         photoButtons.Clear();
-        List<string> selected = new List<string>();
         var busqueda = main_product_list.items.Where(element => element.categoria_id == menu.ref2 && element.nombre.ToLower().Contains(search));
         yield return null;
         // ToList fixes the result so the query is not re-run while iterating over frames.
@@ -1704,8 +1700,7 @@ public class MainController : MonoBehaviour
             // Only the first animation clip is played, looped, using legacy Animation.
             if (clips.Length > 0)
             {
-                GameObject AniPlayer = importedObject;
-                var animation = AniPlayer.AddComponent<Animation>();
+                var animation = importedObject.AddComponent<Animation>();
                 clips[0].legacy = true;
                 animation.AddClip(clips[0], clips[0].name);
                 animation.wrapMode = WrapMode.Loop;
@@ -1805,7 +1800,6 @@ public class MainController : MonoBehaviour
                     String sceneName = Path.GetFileNameWithoutExtension(asset[0]);
                     loadingController.hideLoader();
                     modelsInProyect.Add(producto);
-                    Scene scene = SceneManager.GetActiveScene();
                     SceneManager.LoadScene(sceneName, LoadSceneMode.Single);
                 }
                 else {
