@@ -385,16 +385,16 @@ public class MainController : MonoBehaviour
 
         // GetComponentsInChildren includes the element itself, so its own materials are met again
         // here; the existing button then gets a second listener for the same change.
-        ModelController[] modelConfigs = element.GetComponentsInChildren<ModelController>();
-        for (int i = 0; i < modelConfigs.Length; i++)
+        ModelController[] modelControllers = element.GetComponentsInChildren<ModelController>();
+        for (int i = 0; i < modelControllers.Length; i++)
         {
-            ModelController t = modelConfigs[i];
-            if (t.elemento.materiales.Count > 0)
+            ModelController nestedModel = modelControllers[i];
+            if (nestedModel.elemento.materiales.Count > 0)
             {
-                foreach (Material_Item producto in t.elemento.materiales)
+                foreach (Material_Item producto in nestedModel.elemento.materiales)
                 {
-                    if (materialButtons.ContainsKey(producto.id + ":" + producto.aplicacion + ":" + t.elemento.id)){
-                        materialButtons[producto.id + ":" + producto.aplicacion + ":" + t.elemento.id].gameObject.GetComponent<Button>().onClick.AddListener(() => { changeMaterialModel(t, producto); });
+                    if (materialButtons.ContainsKey(producto.id + ":" + producto.aplicacion + ":" + nestedModel.elemento.id)){
+                        materialButtons[producto.id + ":" + producto.aplicacion + ":" + nestedModel.elemento.id].gameObject.GetComponent<Button>().onClick.AddListener(() => { changeMaterialModel(nestedModel, producto); });
                     }
                     else if (producto.nombre.ToLower().Contains(search))
                     {
@@ -402,11 +402,11 @@ public class MainController : MonoBehaviour
                         itemMaterial.name = producto.id;
                         itemMaterial.SetActive(true);
                         itemMaterial.transform.GetChild(0).GetComponent<Text>().text = (producto.nombre.ToUpper());
-                        itemMaterial.transform.GetChild(1).GetComponent<Text>().text = (producto.aplicacion.ToUpper() + ":" + t.elemento.nombre.ToUpper());
-                        itemMaterial.GetComponent<Button>().onClick.AddListener(() => { changeMaterialModel(t, producto); });
+                        itemMaterial.transform.GetChild(1).GetComponent<Text>().text = (producto.aplicacion.ToUpper() + ":" + nestedModel.elemento.nombre.ToUpper());
+                        itemMaterial.GetComponent<Button>().onClick.AddListener(() => { changeMaterialModel(nestedModel, producto); });
                         StartCoroutine(loadImageFromUrl(producto.miniatura_url, itemMaterial.transform.GetChild(3).GetComponent<Image>(), "producto" + producto.id));
                         itemMaterial.tag = "btn_dynamic";
-                        materialButtons.Add(producto.id + ":" + producto.aplicacion + ":" + t.elemento.id, itemMaterial);
+                        materialButtons.Add(producto.id + ":" + producto.aplicacion + ":" + nestedModel.elemento.id, itemMaterial);
                     }
                     
                 }
@@ -454,10 +454,10 @@ public class MainController : MonoBehaviour
 
                 // Only materials and asset links are copied from the server copy; the rest of the
                 // local element, including applied materials, is kept.
-                Elemento3d temElement = JsonUtility.FromJson<Elemento3d>(N["data"].ToString());
-                element.elemento.materiales = temElement.materiales;
-                element.elemento.link_assets = temElement.link_assets;
-                element.elemento.link_assets_mat = temElement.link_assets_mat;
+                Elemento3d serverElement = JsonUtility.FromJson<Elemento3d>(N["data"].ToString());
+                element.elemento.materiales = serverElement.materiales;
+                element.elemento.link_assets = serverElement.link_assets;
+                element.elemento.link_assets_mat = serverElement.link_assets_mat;
                 loadingController.hideLoader();
                 loadMaterialsUI(element, search);
             }).Catch(err =>
@@ -752,14 +752,14 @@ public class MainController : MonoBehaviour
                 foreach (KeyValuePair<string, JSONNode> matTag in mats)
                 {
                     Debug.Log(matTag.Value);
-                    Material_Item temp = new Material_Item();
-                    temp.image_url = matTag.Value["url"];
-                    temp.tag = matTag.Value["object"];
+                    Material_Item configMaterial = new Material_Item();
+                    configMaterial.image_url = matTag.Value["url"];
+                    configMaterial.tag = matTag.Value["object"];
                     // Missing wall parts for a material tag are logged and skipped so the other
                     // tags still apply.
                     try
                     {
-                        currentModel.changeTextureTag(temp, true);
+                        currentModel.changeTextureTag(configMaterial, true);
                     }
                     catch (Exception e) { Debug.Log("Walls Not found"); }
                 }
@@ -787,9 +787,9 @@ public class MainController : MonoBehaviour
     public void triggerNewProject() {
         if (Config.APP_NAME == "Structure")
         {
-            Elemento3d wall = new Elemento3d();
-            wall.id = "1388";
-            cargarProductoDesdeUrl(wall);
+            Elemento3d structure = new Elemento3d();
+            structure.id = "1388";
+            cargarProductoDesdeUrl(structure);
         }
     }
     /// <summary>
@@ -1051,10 +1051,10 @@ public class MainController : MonoBehaviour
                 foreach (KeyValuePair<string, JSONNode> matTag in configMaterials)
                 {
                     Debug.Log(matTag.Value);
-                    Material_Item temp = new Material_Item();
-                    temp.image_url = matTag.Value["url"];
-                    temp.tag = matTag.Value["object"];
-                    currentModel.changeTextureTag(temp, true);
+                    Material_Item configMaterial = new Material_Item();
+                    configMaterial.image_url = matTag.Value["url"];
+                    configMaterial.tag = matTag.Value["object"];
+                    currentModel.changeTextureTag(configMaterial, true);
                 }
             }
 
@@ -1155,17 +1155,17 @@ public class MainController : MonoBehaviour
                             Destroy(child.gameObject);
                         }
 
-                        GameObject gmo = UnityEngine.Object.Instantiate<GameObject>(player);
-                        gmo.transform.position = locationObject.transform.position; 
-                        gmo.transform.rotation = locationObject.transform.rotation;
-                        gmo.transform.localScale = locationObject.transform.localScale;
-                        gmo.transform.parent = locationObject.transform;
-                        gameObjects.Add(gmo);
+                        GameObject copy = UnityEngine.Object.Instantiate<GameObject>(player);
+                        copy.transform.position = locationObject.transform.position; 
+                        copy.transform.rotation = locationObject.transform.rotation;
+                        copy.transform.localScale = locationObject.transform.localScale;
+                        copy.transform.parent = locationObject.transform;
+                        gameObjects.Add(copy);
                         // The template's texture downloads end with it, so each copy loads its own.
-                        gmo.GetComponent<ModelController>().applyMaterials();
+                        copy.GetComponent<ModelController>().applyMaterials();
                         if (!mode3d)
                         {
-                            gmo.GetComponent<ModelController>().modelToOutlines();
+                            copy.GetComponent<ModelController>().modelToOutlines();
                         }
                     }
                     // Only the first copy is kept as the slot element.
@@ -1222,29 +1222,29 @@ public class MainController : MonoBehaviour
                                 }
                             }
                         }
-                        Transform transform = null;
+                        Transform attachPoint = null;
                         foreach (GameObject go in GameObject.FindGameObjectsWithTag("localizador_modelo"))
                         {
                             Debug.Log(go.name);
                             if (IsParetnOf(go.transform, tentGroup.transform)){
-                                transform = go.transform;
+                                attachPoint = go.transform;
                             }
                         }
 
-                        if (transform == null)
+                        if (attachPoint == null)
                         {
                             foreach (Transform child in tentGroup.GetComponentsInChildren<Transform>())
                             {
                                 Debug.Log(child.name);
                                 if (child.name == "fin")
                                 {
-                                    transform = child;
+                                    attachPoint = child;
                                 }
                             }
                         }
                         // Throws if the group has neither a "localizador_modelo" locator nor a
                         // child named "fin".
-                        transform.transform.Rotate(Vector3.up, 180);
+                        attachPoint.transform.Rotate(Vector3.up, 180);
                     }
                     
                 }
@@ -1252,31 +1252,31 @@ public class MainController : MonoBehaviour
                 {
                     // Later parts snap to the last found attach point of the group; since several
                     // parts each bring a locator, the last one in scene order wins.
-                    Transform transform = null;
+                    Transform attachPoint = null;
                     foreach (GameObject go in GameObject.FindGameObjectsWithTag("localizador_modelo"))
                     {
                         Debug.Log(go.name);
                         if (IsParetnOf(go.transform, tentGroup.transform))
                         {
-                            transform = go.transform;
+                            attachPoint = go.transform;
                         }
                     }
 
-                    if (transform == null)
+                    if (attachPoint == null)
                     {
                         foreach (Transform child in tentGroup.GetComponentsInChildren<Transform>())
                         {
                             if (child.name == "fin")
                             {
-                                transform = child;
+                                attachPoint = child;
                             }
                         }
                     }
-                    if (transform!=null && elementoCargado.relatedObject == null)
+                    if (attachPoint!=null && elementoCargado.relatedObject == null)
                     {
                         player.transform.parent = tentGroup.transform;
-                        player.transform.position = transform.position;
-                        player.transform.rotation = transform.rotation;
+                        player.transform.position = attachPoint.position;
+                        player.transform.rotation = attachPoint.rotation;
                     }
                     
                     // A part whose name contains "end" finishes the tent and closes the group.
@@ -1566,17 +1566,17 @@ public class MainController : MonoBehaviour
             var N = JSON.Parse(response.Text);
             Debug.Log(N["data"]);
 
-            Elemento3d temElement = JsonUtility.FromJson<Elemento3d>(N["data"].ToString());
-            producto.materiales = temElement.materiales;
-            producto.categoria = temElement.categoria;
-            producto.categoria_id = temElement.categoria_id;
-            producto.link_assets = temElement.link_assets;
-            producto.link_assets_mat = temElement.link_assets_mat;
-            producto.config = temElement.config;
+            Elemento3d serverElement = JsonUtility.FromJson<Elemento3d>(N["data"].ToString());
+            producto.materiales = serverElement.materiales;
+            producto.categoria = serverElement.categoria;
+            producto.categoria_id = serverElement.categoria_id;
+            producto.link_assets = serverElement.link_assets;
+            producto.link_assets_mat = serverElement.link_assets_mat;
+            producto.config = serverElement.config;
             // A non-empty alternative asset link replaces the main link.
-            if (temElement.link_assets_alt != null && temElement.link_assets_alt != "")
+            if (serverElement.link_assets_alt != null && serverElement.link_assets_alt != "")
             {
-                producto.link_assets = temElement.link_assets_alt;
+                producto.link_assets = serverElement.link_assets_alt;
             }
             elementoCargado = producto;
             Debug.Log(producto);
@@ -1653,15 +1653,15 @@ public class MainController : MonoBehaviour
         string filePath = Application.persistentDataPath + "/" + identificador + "_" + RemoveDiacritics(WWW.UnEscapeURL(links[links.Length -1]));
         Debug.Log(filePath);
         int fileLength = 0;
-        var s = (System.IO.File.Exists(filePath));
-        Debug.Log(s);
+        var fileExists = (System.IO.File.Exists(filePath));
+        Debug.Log(fileExists);
         Debug.Log(forceReload);
-        if (s)
+        if (fileExists)
         {
             var currentFileBytes = System.IO.File.ReadAllBytes(filePath);
             fileLength = currentFileBytes.Length;
         }
-        if (!s || forceReload)
+        if (!fileExists || forceReload)
         {
             yield return null;
             UnityWebRequest www = UnityWebRequest.Get(url);
@@ -1795,9 +1795,9 @@ public class MainController : MonoBehaviour
             {
                 if (assetBundle.isStreamedSceneAssetBundle)
                 {
-                    var asset = assetBundle.GetAllScenePaths();
+                    var scenePaths = assetBundle.GetAllScenePaths();
 
-                    String sceneName = Path.GetFileNameWithoutExtension(asset[0]);
+                    String sceneName = Path.GetFileNameWithoutExtension(scenePaths[0]);
                     loadingController.hideLoader();
                     modelsInProyect.Add(producto);
                     SceneManager.LoadScene(sceneName, LoadSceneMode.Single);
@@ -2001,14 +2001,14 @@ public class MainController : MonoBehaviour
     public void updateMaterial(GameObject objectToChange, string nameOriginalMaterial, string toMaterialName)
     {
         Renderer[] renderers = objectToChange.GetComponentsInChildren<Renderer>();
-        foreach (Renderer v in renderers)
+        foreach (Renderer childRenderer in renderers)
         {
             bool needChange = false;
             // Slots that do not match keep their current material.
-            Material[] mats = v.materials;
-            for (int i = 0; i < v.materials.Length; i++)
+            Material[] mats = childRenderer.materials;
+            for (int i = 0; i < childRenderer.materials.Length; i++)
             {
-                if (v.materials[i].name.ToLower().Contains(nameOriginalMaterial))
+                if (childRenderer.materials[i].name.ToLower().Contains(nameOriginalMaterial))
                 {
                     needChange = true;
                     mats[i] = Resources.Load(toMaterialName, typeof(Material)) as Material;
@@ -2016,7 +2016,7 @@ public class MainController : MonoBehaviour
             }
             if (needChange)
             {
-                v.materials = mats;
+                childRenderer.materials = mats;
             }
         }
     }
@@ -2029,9 +2029,9 @@ public class MainController : MonoBehaviour
     {
         Debug.Log(ref1);
         Debug.Log(ref2);
-        ModelConfig temp = mc.modelConfigs.Find(e => e.name == ref1);
+        ModelConfig slotConfig = mc.modelConfigs.Find(e => e.name == ref1);
             locateOnce = true;
-            locations = temp;
+            locations = slotConfig;
             Navegacion menu = new Navegacion();
             menu.ref1 = ref1;
             menu.ref2 = ref2;
@@ -2173,16 +2173,16 @@ public class MainController : MonoBehaviour
         element.ancho =  float.Parse(widthSelect.options[widthSelect.value].text);
         element.categoria = categoriaSelected;
         Debug.Log(element.categoria);
-        foreach (Elemento3d temp in main_product_list.items.Where(el => el.nombre == categoriaSelected+" [MAIN]")){
-            Debug.Log(temp.nombre);
-            element.id = temp.id;
-            element.config = temp.config;
-            element.materiales = new List<Material_Item>(temp.materiales);
+        foreach (Elemento3d mainItem in main_product_list.items.Where(el => el.nombre == categoriaSelected+" [MAIN]")){
+            Debug.Log(mainItem.nombre);
+            element.id = mainItem.id;
+            element.config = mainItem.config;
+            element.materiales = new List<Material_Item>(mainItem.materiales);
             Material_Item matItem = new Material_Item();
             matItem.id = "1";
             // An extra material with id "1" is added to the tent's own copy of the list.
             element.materiales.Add(matItem);
-            element.nombre = temp.categoria;
+            element.nombre = mainItem.categoria;
             
         }
         
@@ -2211,8 +2211,8 @@ public class MainController : MonoBehaviour
             var N = JSON.Parse(response.Text);
             Debug.Log(N["data"]);
 
-            Elemento3d temElement = JsonUtility.FromJson<Elemento3d>(N["data"].ToString());
-            element.materiales = temElement.materiales;
+            Elemento3d serverElement = JsonUtility.FromJson<Elemento3d>(N["data"].ToString());
+            element.materiales = serverElement.materiales;
             loadingController.hideLoader(); 
         });
 
