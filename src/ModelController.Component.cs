@@ -340,8 +340,8 @@ public class ModelController : MonoBehaviour
     {
         List<GameObject> optionals = new List<GameObject>();
         var childrens = GetComponentsInChildren<Transform>();
-        bool ub = false;
-        bool ul = false;
+        bool dropFarthestFlag = false;
+        bool dropNearestFlag = false;
         foreach (Transform item in childrens)
         {
             if (item.CompareTag(tag))
@@ -383,11 +383,11 @@ public class ModelController : MonoBehaviour
                 // dropped.
                 if (elemento.nombre.Contains("Aurora"))
                 {
-                    ub = true;
+                    dropFarthestFlag = true;
                 }
                 else
                 {
-                    ul = true;
+                    dropNearestFlag = true;
                 }
 
 
@@ -450,12 +450,12 @@ public class ModelController : MonoBehaviour
 
         // Sorting is by world distance to this object's pivot. Each filter runs only with at least
         // two candidates, so a single flag is never removed.
-        if (ub && optionals.Count >= 2)
+        if (dropFarthestFlag && optionals.Count >= 2)
         {
             optionals = optionals.OrderBy(go => Vector3.Distance(go.transform.position, transform.position)).ToList();
             optionals.RemoveAt(optionals.Count - 1);
         }
-        if (ul && optionals.Count >= 2)
+        if (dropNearestFlag && optionals.Count >= 2)
         {
             optionals = optionals.OrderBy(go => Vector3.Distance(go.transform.position, transform.position)).ToList();
             optionals.RemoveAt(0);
@@ -788,7 +788,7 @@ public class ModelController : MonoBehaviour
             {
                 for (int i = 0; i < rend.materials.Length; i++)
                 {
-                    Material sharedMaterial = rend.materials[i];
+                    Material currentMaterial = rend.materials[i];
                     // Normalizes material names for comparison, for example "Lona (Instance)"
                     // becomes "lona", which is then compared against the tag with spaces removed.
                     string matName = rend.materials[i].name.ToLower().Replace(" ", "").Replace("(instance)", "");
@@ -811,7 +811,7 @@ public class ModelController : MonoBehaviour
                             rend.name = rend.name.Split(new string[] { ":mat:" }, StringSplitOptions.None)[0];
                         }
                         rend.name = rend.name + ":mat:" + mat.id;
-                        StartCoroutine(loadTextureFromUrl(mat, rend.gameObject, mat.id, sharedMaterial, i));
+                        StartCoroutine(loadTextureFromUrl(mat, rend.gameObject, mat.id, currentMaterial, i));
                         materialModified = true;
                     }
                 }
