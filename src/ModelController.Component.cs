@@ -587,8 +587,7 @@ public class ModelController : MonoBehaviour
         }
         else
         {
-            Bounds boundsRendererChild = GetChildRendererBounds();
-            return boundsRendererChild.size;
+            return GetChildRendererBounds().size;
         }
     }
 
