@@ -56,9 +56,9 @@ public class LoadSaveController : MonoBehaviour
     public bool insertIntoCurrentProject;
 
 
-    public void setInsertIntoCurrentProject(bool i)
+    public void setInsertIntoCurrentProject(bool insert)
     {
-        insertIntoCurrentProject = i;
+        insertIntoCurrentProject = insert;
     }
 
     public GameObject maincapa;
@@ -245,11 +245,11 @@ public class LoadSaveController : MonoBehaviour
         }
         var allTransforms = cloneMain.GetComponentsInChildren<Transform>();
         int total = allTransforms.Length;
-        int ib = 0;
+        int processed = 0;
         foreach (Transform model in allTransforms)
         {
-            ib += 1;
-            float progress = (float)ib / (float)total;
+            processed += 1;
+            float progress = (float)processed / (float)total;
             loadingPanel.updateMsj(Mathf.Round(progress * 100).ToString() +"%");
 
             
@@ -455,19 +455,19 @@ public class LoadSaveController : MonoBehaviour
                 }
             }
         }
-        var camera3D = ES3.Load("3dconfig", Vector3.zero, settings);
+        var camera3DConfig = ES3.Load("3dconfig", Vector3.zero, settings);
         var camera3Doff = ES3.Load("3doffset", Vector3.zero, settings);
         // The camera config vector is packed as (alpha, beta, radius), matching what savingScene
         // stored under "3dconfig".
-        if (camera3D != Vector3.zero)
+        if (camera3DConfig != Vector3.zero)
         {
 
-            var c = main.cameraController.photo.GetComponent<Camera3DController>();
-            c.targetOffset = camera3Doff;
-            c.alpha = camera3D.x;
-            c.beta = camera3D.y;
-            c.radius = camera3D.z;
-            c.changePosition = true;
+            var camera3DController = main.cameraController.photo.GetComponent<Camera3DController>();
+            camera3DController.targetOffset = camera3Doff;
+            camera3DController.alpha = camera3DConfig.x;
+            camera3DController.beta = camera3DConfig.y;
+            camera3DController.radius = camera3DConfig.z;
+            camera3DController.changePosition = true;
 
         }
         // Room bounds and wall materials are restored only when replacing the scene, not when
@@ -501,21 +501,21 @@ public class LoadSaveController : MonoBehaviour
         }
 
         main.bulkLoad = new List<GameObject>();
-        foreach (ModelController model2 in capa.GetComponentsInChildren<ModelController>())
+        foreach (ModelController model in capa.GetComponentsInChildren<ModelController>())
         {
 
             // A model with a config and no asset link is built locally. One with an asset link,
             // and no asset-bearing ancestor, is downloaded.
-            if (model2.elemento.config != "" && model2.elemento.link_assets == "")
+            if (model.elemento.config != "" && model.elemento.link_assets == "")
             {
-                model2.init(model2.elemento);
+                model.init(model.elemento);
             }
-            else if (CheckParentHasAsset(model2.transform.parent) == false && model2.elemento.link_assets != "")
+            else if (CheckParentHasAsset(model.transform.parent) == false && model.elemento.link_assets != "")
             {
                 // bulkLoad is expected to shrink as downloads finish. The loop below waits on it.
-                main.bulkLoad.Add(model2.gameObject);
+                main.bulkLoad.Add(model.gameObject);
 
-                main.cargarProductoDesdeUrl(model2.elemento, null);
+                main.cargarProductoDesdeUrl(model.elemento, null);
             }
         }
 
@@ -531,40 +531,40 @@ public class LoadSaveController : MonoBehaviour
         }
 
 
-        foreach (ModelController model4 in capa.GetComponentsInChildren<ModelController>())
+        foreach (ModelController model in capa.GetComponentsInChildren<ModelController>())
         {
             // Objects whose relatedObject was replaced by a download, and tents, get their
             // optional configs reapplied from the loaded object.
-            if (model4.elemento.relatedObject != model4.gameObject || model4.isTent == true)
+            if (model.elemento.relatedObject != model.gameObject || model.isTent == true)
             {
 
 
-                if (model4.elemento.relatedObject != null)
+                if (model.elemento.relatedObject != null)
                 {
-                    if (model4.elemento.relatedObject.GetComponent<ModelController>().modelConfigs != null)
+                    if (model.elemento.relatedObject.GetComponent<ModelController>().modelConfigs != null)
                     {
 
-                        if (model4.isTent == true)
+                        if (model.isTent == true)
                         {
                             // Objects tagged "delete" under this tent are moved under
                             // "DeletedModels" before init rebuilds the tent.
                             var deletegameObjects = GameObject.FindGameObjectsWithTag("delete");
                             foreach (var deleteELem in deletegameObjects)
                             {
-                                if (main.IsParetnOf(deleteELem.transform, model4.transform))
+                                if (main.IsParetnOf(deleteELem.transform, model.transform))
                                 {
                                     deleteELem.transform.SetParent(GameObject.Find("DeletedModels").transform);
                                 }
                             }
-                            model4.init(model4.elemento);
-                            main.reloadWalls(model4);
+                            model.init(model.elemento);
+                            main.reloadWalls(model);
 
                         }
-                        foreach (ModelConfig mconf in model4.elemento.relatedObject.GetComponent<ModelController>().modelConfigs)
+                        foreach (ModelConfig mconf in model.elemento.relatedObject.GetComponent<ModelController>().modelConfigs)
                         {
                             if (mconf.name == "")
                             {
-                                model4.optionalEnable(mconf.status, mconf.key);
+                                model.optionalEnable(mconf.status, mconf.key);
                             }
 
                             if (mconf.elemento != null)
@@ -573,7 +573,7 @@ public class LoadSaveController : MonoBehaviour
                                 // Sets the placement slot for the next download. It relies on
                                 // cargarProductoDesdeUrl reading main.locations before the next
                                 // iteration overwrites it.
-                                main.locations = model4.modelConfigs.Find(e => e.key == mconf.key);
+                                main.locations = model.modelConfigs.Find(e => e.key == mconf.key);
                                 main.bulkLoad.Add(mconf.elemento.elemento.relatedObject);
                                 main.cargarProductoDesdeUrl(mconf.elemento.elemento, main.locations);
                             }
@@ -592,13 +592,13 @@ public class LoadSaveController : MonoBehaviour
             timeout--;
         }
         bool lockBtn = false;
-        foreach (ModelController model3 in capa.GetComponentsInChildren<ModelController>())
+        foreach (ModelController model in capa.GetComponentsInChildren<ModelController>())
         {
             // If any loaded model is locked, the lock button is shown.
-            lockBtn = lockBtn || model3.elemento.isLocked;
-            if (model3.isTent)
+            lockBtn = lockBtn || model.elemento.isLocked;
+            if (model.isTent)
             {
-                model3.applyMaterials();
+                model.applyMaterials();
             }
         }
         if (lockBtn)
@@ -612,17 +612,17 @@ public class LoadSaveController : MonoBehaviour
             DestroyImmediate(temp);
         }
         yield return new WaitForSeconds(2f);
-        var l = new List<Transform>();
+        var children = new List<Transform>();
         // Children are collected first because reparenting while iterating capa.transform would
         // skip entries. The "shadow" child stays under capa.
         foreach (Transform c in capa.transform)
         {
             if (c.name != "shadow")
             {
-                l.Add(c);
+                children.Add(c);
             }
         }
-        foreach (Transform c in l)
+        foreach (Transform c in children)
         {
             Debug.Log("child" + c.name);
             c.SetParent(mainGameObject.transform);
