@@ -143,9 +143,7 @@ public class LoadSaveController : MonoBehaviour
         settings.path = file + ".es3";
         ES3.Save("Models", mainGameObject, settings);
 
-        var modelsComp = mainGameObject.GetComponentsInChildren<ModelController>();
-        var allModels = modelsComp;
-        var total = allModels.Length;
+        var allModels = mainGameObject.GetComponentsInChildren<ModelController>();
         savedGLB = new List<string>();
         foreach (ModelController model in allModels) {
             // All models start together. Each saveModel yields only once at its end, so the writes
@@ -295,7 +293,6 @@ public class LoadSaveController : MonoBehaviour
         // its Vector3.zero default.
         if (camera3D.positionConfig != Vector3.zero)
         {
-            var blockAxis = camera3D.positionConfig;
             ES3.Save("3doffset", camera3D.targetOffset, settings);
             ES3.Save("3dconfig", camera3D.positionConfig, settings);
             
@@ -427,7 +424,7 @@ public class LoadSaveController : MonoBehaviour
             Debug.Log(texture.height);
             Debug.Log(texture.width);
             var rendererBackground = main.cameraController.photo.GetComponent<PhotoCameraController>().backgroud.gameObject.GetComponent<Renderer>();
-            var image2 = rendererBackground.material;
+            _ = rendererBackground.material;
             try
             {
                 rendererBackground.material.mainTexture = texture;
@@ -746,8 +743,7 @@ public class LoadSaveController : MonoBehaviour
         {
             if (ES3.KeyExists(model.elemento.id + "::" + item.name, settings))
             {
-                Material[] mc = ES3.Load<Material[]>(model.elemento.id + "::" + item.name, settings);
-                item.materials = mc;
+                item.materials = ES3.Load<Material[]>(model.elemento.id + "::" + item.name, settings);
             }
             // The collider is restored only when the model has none, and always as a trigger with
             // the saved size and center.
