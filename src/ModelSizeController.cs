@@ -87,17 +87,17 @@ public class ModelSizeController : MonoBehaviour
      
         // Feet and inches come from the unrounded size: 1.6 m is 5.249 ft, giving 5 ft and 0.249 ×
         // 12 = 2.99 in.
-        float feetAndInches = Mathf.Floor(combinedBounds.size.x * 3.28084f);
-        widthFeet.text = feetAndInches.ToString();     
-        widthInch.text = ((Mathf.Round((combinedBounds.size.x * 3.28084f - feetAndInches) * 12f * 100f)) / 100f).ToString();
+        float feet = Mathf.Floor(combinedBounds.size.x * 3.28084f);
+        widthFeet.text = feet.ToString();     
+        widthInch.text = ((Mathf.Round((combinedBounds.size.x * 3.28084f - feet) * 12f * 100f)) / 100f).ToString();
         
-        feetAndInches = Mathf.Floor(combinedBounds.size.y * 3.28084f);
-        heightFeet.text = (feetAndInches).ToString();
-        heightInch.text= ((Mathf.Round((combinedBounds.size.y * 3.28084f - feetAndInches) * 12f * 100f)) / 100f).ToString();
+        feet = Mathf.Floor(combinedBounds.size.y * 3.28084f);
+        heightFeet.text = (feet).ToString();
+        heightInch.text= ((Mathf.Round((combinedBounds.size.y * 3.28084f - feet) * 12f * 100f)) / 100f).ToString();
 
-        feetAndInches = Mathf.Floor(combinedBounds.size.z * 3.28084f);
-        depthFeet.text = (feetAndInches).ToString();
-        depthInch.text=((Mathf.Round((combinedBounds.size.z * 3.28084f - feetAndInches) * 12f * 100f)) / 100f).ToString();
+        feet = Mathf.Floor(combinedBounds.size.z * 3.28084f);
+        depthFeet.text = (feet).ToString();
+        depthInch.text=((Mathf.Round((combinedBounds.size.z * 3.28084f - feet) * 12f * 100f)) / 100f).ToString();
     }
 
     /// <summary>
@@ -106,22 +106,22 @@ public class ModelSizeController : MonoBehaviour
     /// </summary>
     public static string convertToFeetInch(float measure)
     {
-        string product = (Mathf.Round(measure * 10f) / 10f).ToString();
+        string formatted = (Mathf.Round(measure * 10f) / 10f).ToString();
         if (Config.MEASURE_SYSTEM == 1)
         {
             int inches = (int)(measure*100/2.54);
 
             int feet = (inches - (inches % 12)) / 12;
             int remaining_inches = (inches % 12);
-            product = ""+feet + "' " + remaining_inches + "\" ";
+            formatted = ""+feet + "' " + remaining_inches + "\" ";
         }
         else
         {
-            product += " m";
+            formatted += " m";
             
         }
         //5'3"
-        return product;
+        return formatted;
 
 
     }
@@ -201,10 +201,10 @@ public class ModelSizeController : MonoBehaviour
         // Option order fixes the indices, 0 for metres and 1 for feet-inches, the same values
         // Config.MEASURE_SYSTEM uses.
         kind.ClearOptions();
-        List<string> range = new List<string>();
-        range.Add(lang.translate("Metros"));
-        range.Add(lang.translate("Pies - Pulgadas"));
-        kind.AddOptions(range);
+        List<string> options = new List<string>();
+        options.Add(lang.translate("Metros"));
+        options.Add(lang.translate("Pies - Pulgadas"));
+        kind.AddOptions(options);
         kind.value = Config.MEASURE_SYSTEM;
     }
 
