@@ -79,21 +79,21 @@ public class SelectionController : MonoBehaviour
     private void CheckSelectionOverlap()
     {
         TransformGizmo transformGizmo = cameraController.currentCamera.GetComponent<TransformGizmo>();
-        ModelController[] objects = main.modelsGroup.GetComponentsInChildren<ModelController>();
-        foreach (ModelController ob in objects)
+        ModelController[] models = main.modelsGroup.GetComponentsInChildren<ModelController>();
+        foreach (ModelController model in models)
         {
             // Only an object's pivot point is tested against the box, not its bounds. The box is
             // in GUI coordinates, so the screen point's y is flipped to a top-left origin.
-            Vector3 screenPoint = Camera.main.WorldToScreenPoint(ob.transform.position);
+            Vector3 screenPoint = Camera.main.WorldToScreenPoint(model.transform.position);
             if (selectionRect.Contains(new Vector2(screenPoint.x, Screen.height - screenPoint.y)))
             {
-                Debug.Log(ob.name);
+                Debug.Log(model.name);
 
                 
 
-                if (transformGizmo != null && ob.transform.tag == "Player")
+                if (transformGizmo != null && model.transform.tag == "Player")
                 {
-                    transformGizmo.AddTarget(ob.transform, false);
+                    transformGizmo.AddTarget(model.transform, false);
                 }
 
             }
