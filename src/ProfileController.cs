@@ -40,7 +40,7 @@ public class ProfileController : MonoBehaviour
 
             // Label rounds to one decimal, e.g. 2.46 becomes 2.5.
             float distance = Vector3.Distance(mA.transform.position, mB.transform.position);
-            if(label != null) label.text = ((float)(Mathf.Round(distance*10)) / 10).ToString() + "";
+            if(label != null) label.text = (Mathf.Round(distance*10) / 10).ToString() + "";
 
             strctureBody.transform.position = mA.gameObject.transform.position;
             // The body is scaled along its local z, so the prefab's z length must be one unit for
@@ -213,7 +213,7 @@ public class ProfileController : MonoBehaviour
             mA.transform.rotation = _lookRotation;
             mB.transform.rotation = _lookRotation;
 
-            if (label != null) label.text = ((float)(Mathf.Round(distance*10))/10).ToString() + "";
+            if (label != null) label.text = (Mathf.Round(distance*10)/10).ToString() + "";
 
             if (label != null && Config.MEASURE_SYSTEM == 1) {
                 // Feet and inches, truncated. For example, 2 m is 78.7 inches, cut to 78, which

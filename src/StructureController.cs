@@ -767,11 +767,11 @@ public class StructureController : MonoBehaviour
         // about 14.5 km/h.
         float velViento = Mathf.RoundToInt(Mathf.Sqrt(minss * 10f / 0.613f) / (1000f / 3600f));
 
-        profile.Wy = (float)wy_up;
-        profile.Alimit = (float)A_limit_up;
-        profile.AuDl = (float)DL_up_load;
-        profile.Ise1 = (float)Vse1_up;
-        profile.react = (float)reaction;
+        profile.Wy = wy_up;
+        profile.Alimit = A_limit_up;
+        profile.AuDl = DL_up_load;
+        profile.Ise1 = Vse1_up;
+        profile.react = reaction;
         profile.check = check;
         profile.velViento = velViento;
         if (check == "CHECKS")
@@ -906,15 +906,15 @@ public class StructureController : MonoBehaviour
 
         // The limit is rounded to two decimals only after the check and before it is stored.
         lim = (Mathf.Round(lim * 100)) / 100;
-        profile.SSIx = (float)ssx;
-        profile.SSIy = (float)ssywind;
-        profile.SSIt = (float)ssitemp;
-        profile.Wy = (float)rx;
-        profile.Alimit = (float)lim;
-        profile.AuDl = (float)Ldl_load;
-        profile.Ise1 = (float)vse1;
-        profile.Ise1 = (float)vse1;
-        profile.react = (float)reaction;
+        profile.SSIx = ssx;
+        profile.SSIy = ssywind;
+        profile.SSIt = ssitemp;
+        profile.Wy = rx;
+        profile.Alimit = lim;
+        profile.AuDl = Ldl_load;
+        profile.Ise1 = vse1;
+        profile.Ise1 = vse1;
+        profile.react = reaction;
         profile.check = check;
         profile.velViento = velVientoKmn;
         if (check == "CHECKS")
