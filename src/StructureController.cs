@@ -70,10 +70,10 @@ public class StructureController : MonoBehaviour
     private void elementSelected(GameObject item, TransformGizmo gz)
     {
          Debug.Log("EXEC ELEMENT SELECTED");
-        Transform t = gz.mainTargetRoot;
-        if (t != null)
+        Transform targetRoot = gz.mainTargetRoot;
+        if (targetRoot != null)
         {
-            if (t.parent.gameObject == this.gameObject)
+            if (targetRoot.parent.gameObject == this.gameObject)
             {
                 gz.transformTypeMOVE();
             }
@@ -97,11 +97,11 @@ public class StructureController : MonoBehaviour
         GameObject nextNode = nodeDeleted.nextNode();
         if (nodeDeleted.measurePostDOWN.mB != null)
         {
-            NodeController auxNode = nodeDeleted.measurePostDOWN.mB.GetComponent<NodeController>();
-            if (auxNode != null)
+            NodeController nodeBelow = nodeDeleted.measurePostDOWN.mB.GetComponent<NodeController>();
+            if (nodeBelow != null)
             {
-                nodes.Remove(auxNode);
-                Destroy(auxNode.gameObject);
+                nodes.Remove(nodeBelow);
+                Destroy(nodeBelow.gameObject);
             }
 
         }
@@ -124,9 +124,9 @@ public class StructureController : MonoBehaviour
             node.relatedAxisNodes();
         }
         calculateStructure();
-        TransformGizmo top = cameraController.currentCamera.GetComponent<TransformGizmo>();
-        top.ClearTargets(false);
-        if (nextNode != null) top.AddTarget(nextNode.transform, false);
+        TransformGizmo gizmo = cameraController.currentCamera.GetComponent<TransformGizmo>();
+        gizmo.ClearTargets(false);
+        if (nextNode != null) gizmo.AddTarget(nextNode.transform, false);
     }
     /// <summary>
     /// In the top view, post bottoms are locked and post labels hidden, since they would overlap
@@ -179,25 +179,25 @@ public class StructureController : MonoBehaviour
 
     }
 
-    public void setVelViento(InputField t1)
+    public void setVelViento(InputField input)
     {
-        if (float.TryParse(t1.text.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out float valor)) this.windSpeed = valor;
+        if (float.TryParse(input.text.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out float valor)) this.windSpeed = valor;
     }
-    public void setStandardLoad(InputField t1)
+    public void setStandardLoad(InputField input)
     {
-        if (float.TryParse(t1.text.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out float valor)) this.standardLoad = valor;
+        if (float.TryParse(input.text.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out float valor)) this.standardLoad = valor;
     }
-    public void setFloorQuality(InputField t1)
+    public void setFloorQuality(InputField input)
     {
-        if (float.TryParse(t1.text.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out float valor)) this.floorQuality = valor;
+        if (float.TryParse(input.text.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out float valor)) this.floorQuality = valor;
     }
     /// <summary>
     /// Height is entered in mm and scene units are metres. The first node is set to that height and,
     /// while it has no post, a post bottom is cloned that distance below it.
     /// </summary>
-    public void setStructureHeight(InputField t1)
+    public void setStructureHeight(InputField input)
     {
-        this.structureHeight = float.Parse(t1.text);
+        this.structureHeight = float.Parse(input.text);
         this.firstNode.transform.position =new Vector3(this.firstNode.transform.position.x, this.structureHeight/1000, this.firstNode.transform.position.z);
         if (this.firstNode.postNode == null)
             this.firstNode.cloneNode("postdown", this.structureHeight / 1000f, false);
@@ -249,10 +249,10 @@ public class StructureController : MonoBehaviour
         if (Input.GetMouseButtonUp(0))
         {
             gz = cameraController.currentCamera.GetComponent<TransformGizmo>();
-            Transform t = gz.mainTargetRoot;
-            if (t != null)
+            Transform targetRoot = gz.mainTargetRoot;
+            if (targetRoot != null)
             {
-                if (t.parent.gameObject == this.gameObject)
+                if (targetRoot.parent.gameObject == this.gameObject)
                 {
                     foreach (var n in nodes)
                     {
@@ -282,10 +282,10 @@ public class StructureController : MonoBehaviour
         if (Input.GetMouseButtonDown(0) || Input.GetMouseButtonUp(0))
         {
             gz = cameraController.currentCamera.GetComponent<TransformGizmo>();
-            Transform t = gz.mainTargetRoot;
-            if (t != null)
+            Transform targetRoot = gz.mainTargetRoot;
+            if (targetRoot != null)
             {
-                if (t.parent.gameObject == this.gameObject)
+                if (targetRoot.parent.gameObject == this.gameObject)
                 {
                     this.calculateStructure();
                 }
@@ -424,9 +424,9 @@ public class StructureController : MonoBehaviour
         {
             string cyclename = string.Join(" -> ", chordlessCycle.Select(node => node.name));
             Debug.Log(cyclename);
-            GameObject go = new GameObject(cyclename);
-            go.transform.parent = cyclesPlanes.transform;
-            PlaneForceController plane = go.AddComponent<PlaneForceController>();
+            GameObject planeObject = new GameObject(cyclename);
+            planeObject.transform.parent = cyclesPlanes.transform;
+            PlaneForceController plane = planeObject.AddComponent<PlaneForceController>();
             plane.structurecontroller = this;
             plane.nodes = chordlessCycle.Select(x=> x.transform).ToList();
             plane.loadtype = PlaneForceController.loadType.Uniform;
@@ -537,9 +537,9 @@ public class StructureController : MonoBehaviour
     {
         Elemento3d data=new Elemento3d();
         data.id = id;
-         GameObject go=new GameObject("conection");
-        go.transform.parent = parent.transform;
-        go.AddComponent<ModelController>().init(data);
+         GameObject connectionObject=new GameObject("conection");
+        connectionObject.transform.parent = parent.transform;
+        connectionObject.AddComponent<ModelController>().init(data);
     }
 
     /// <summary>
@@ -619,10 +619,10 @@ public class StructureController : MonoBehaviour
                 modelcontroller.elemento.categoria = "VIGA";
                 // Length is stored in mm; getLenght is multiplied by 1000.
                 modelcontroller.elemento.largo = profile.getLenght() * 1000;
-                var obj = new SimpleJSON.JSONObject();
-                obj.Add("largo", modelcontroller.elemento.largo.ToString("F4"));
-                obj.Add("tipo", modelcontroller.elemento.categoria);
-                modelcontroller.elemento.parameters = obj.ToString();
+                var parameters = new SimpleJSON.JSONObject();
+                parameters.Add("largo", modelcontroller.elemento.largo.ToString("F4"));
+                parameters.Add("tipo", modelcontroller.elemento.categoria);
+                modelcontroller.elemento.parameters = parameters.ToString();
                 modelcontroller.elemento.descripcion = modelcontroller.elemento.categoria+" "+ modelcontroller.elemento.largo + " mm";
             }
         }
@@ -676,10 +676,10 @@ public class StructureController : MonoBehaviour
                     modelcontroller.elemento.nombre = standardProfilesList[mpos].Name;
                     modelcontroller.elemento.largo = profile.getLenght() * 1000;
                     modelcontroller.elemento.categoria = "POSTE";
-                    var obj = new SimpleJSON.JSONObject();
-                    obj.Add("largo", modelcontroller.elemento.largo.ToString("F4"));
-                    obj.Add("tipo", modelcontroller.elemento.categoria);
-                    modelcontroller.elemento.parameters = obj.ToString();
+                    var parameters = new SimpleJSON.JSONObject();
+                    parameters.Add("largo", modelcontroller.elemento.largo.ToString("F4"));
+                    parameters.Add("tipo", modelcontroller.elemento.categoria);
+                    modelcontroller.elemento.parameters = parameters.ToString();
                     modelcontroller.elemento.descripcion = modelcontroller.elemento.categoria+" "+ modelcontroller.elemento.largo + " mm";
                 }
             }
@@ -988,7 +988,7 @@ public class StructureController : MonoBehaviour
         Debug.Log(minss);
 
         float loadresultanteWind = minss * 10f / 0.613f;
-        float asd = Mathf.Round(Mathf.Sqrt(loadresultanteWind) / 0.2777778f);
+        float velViento = Mathf.Round(Mathf.Sqrt(loadresultanteWind) / 0.2777778f);
 
         LoadResultModel calc = new LoadResultModel
         {
@@ -997,7 +997,7 @@ public class StructureController : MonoBehaviour
             Ise1 = Vse1_up,
             React = calcResult.React,
             Check = check,
-            VelViento = asd,
+            VelViento = velViento,
         };
         Debug.Log(calc);
         return calc;
@@ -1006,12 +1006,12 @@ public class StructureController : MonoBehaviour
     /// <summary>
     /// Inclusive range test that accepts either bound order, so 2 lies in both (1,3) and (3,1).
     /// </summary>
-    bool isInside(float target, float num1, float num2)
+    bool isInside(float target, float bound1, float bound2)
     {
-        float num3 = Math.Min(num1, num2);
-        float num4 = Math.Max(num1, num2);
+        float lower = Math.Min(bound1, bound2);
+        float upper = Math.Max(bound1, bound2);
 
-        return target >= num3 && target <= num4;
+        return target >= lower && target <= upper;
     }
 
     /// <summary>
@@ -1033,7 +1033,7 @@ public class StructureController : MonoBehaviour
         gruposDePerfilesX = new Dictionary<float, List<Tuple<NodeController, NodeController>>>();
         gruposDePerfilesZ = new Dictionary<float, List<Tuple<NodeController, NodeController>>>();
         gruposDePerfilesUp = new Dictionary<float, List<Tuple<NodeController, NodeController>>>();
-        foreach (Tuple<NodeController, NodeController> point in pairs)
+        foreach (Tuple<NodeController, NodeController> segment in pairs)
         {
             string perfile = "x";
             float centralValue = 0;
@@ -1041,22 +1041,22 @@ public class StructureController : MonoBehaviour
             // Same x and height means the segment runs along z, but it is filed under "x", keyed
             // by its x coordinate. The tests use exact float equality, so nodes must share
             // coordinates exactly.
-            if (point.Item1.transform.position.x == point.Item2.transform.position.x && point.Item1.transform.position.y == point.Item2.transform.position.y)
+            if (segment.Item1.transform.position.x == segment.Item2.transform.position.x && segment.Item1.transform.position.y == segment.Item2.transform.position.y)
             {
                 perfile = "x";
-                centralValue = point.Item1.transform.position.x;
+                centralValue = segment.Item1.transform.position.x;
                 close = true;
             }
-            else if (point.Item1.transform.position.z == point.Item2.transform.position.z && point.Item1.transform.position.y == point.Item2.transform.position.y)
+            else if (segment.Item1.transform.position.z == segment.Item2.transform.position.z && segment.Item1.transform.position.y == segment.Item2.transform.position.y)
             {
                 perfile = "z";
-                centralValue = point.Item1.transform.position.z;
+                centralValue = segment.Item1.transform.position.z;
                 close = true;
             }
-            else if (point.Item1.transform.position.z == point.Item2.transform.position.z && point.Item1.transform.position.x == point.Item2.transform.position.x)
+            else if (segment.Item1.transform.position.z == segment.Item2.transform.position.z && segment.Item1.transform.position.x == segment.Item2.transform.position.x)
             {
                 perfile = "up";
-                centralValue = point.Item1.transform.position.y;
+                centralValue = segment.Item1.transform.position.y;
                 close = true;
             }
             // Diagonal segments match no case and get no profile.
@@ -1066,12 +1066,12 @@ public class StructureController : MonoBehaviour
                 {
                     if (gruposDePerfilesX.ContainsKey(centralValue))
                     {
-                        gruposDePerfilesX[centralValue].Add(point);
+                        gruposDePerfilesX[centralValue].Add(segment);
                     }
                     else
                     {
                         List<Tuple<NodeController, NodeController>> addtogroup = new List<Tuple<NodeController, NodeController>>();
-                        addtogroup.Add(point);
+                        addtogroup.Add(segment);
                         gruposDePerfilesX.Add(centralValue, addtogroup);
                     }
                 }
@@ -1079,12 +1079,12 @@ public class StructureController : MonoBehaviour
                 {
                     if (gruposDePerfilesZ.ContainsKey(centralValue))
                     {
-                        gruposDePerfilesZ[centralValue].Add(point);
+                        gruposDePerfilesZ[centralValue].Add(segment);
                     }
                     else
                     {
                         List<Tuple<NodeController, NodeController>> addtogroup = new List<Tuple<NodeController, NodeController>>();
-                        addtogroup.Add(point);
+                        addtogroup.Add(segment);
                         gruposDePerfilesZ.Add(centralValue, addtogroup);
                     }
                 }
@@ -1092,15 +1092,15 @@ public class StructureController : MonoBehaviour
                 {
                     // Posts are created at once; gruposDePerfilesUp is filled but not used for
                     // merging here.
-                    createProfile(point.Item1,point.Item2,StructureProfile.direction.post,0, new List<PlaneForceController>());
+                    createProfile(segment.Item1,segment.Item2,StructureProfile.direction.post,0, new List<PlaneForceController>());
                     if (gruposDePerfilesUp.ContainsKey(centralValue))
                     {
-                        gruposDePerfilesUp[centralValue].Add(point);
+                        gruposDePerfilesUp[centralValue].Add(segment);
                     }
                     else
                     {
                         List<Tuple<NodeController, NodeController>> addtogroup = new List<Tuple<NodeController, NodeController>>();
-                        addtogroup.Add(point);
+                        addtogroup.Add(segment);
                         gruposDePerfilesUp.Add(centralValue, addtogroup);
                     }
                 }
@@ -1118,49 +1118,49 @@ public class StructureController : MonoBehaviour
             float load = 0;
             float addload = 0;
             List<PlaneForceController> currentPlanes = new List<PlaneForceController>();
-            foreach (var group in organizedpoints)
+            foreach (var segment in organizedpoints)
             {
                 if (addStart)
                 {
-                    start = group.Item1;
-                    end = group.Item2;
+                    start = segment.Item1;
+                    end = segment.Item2;
                     addStart = false;
                     addload = 0;
-                    GetLoadProfile(group.Item1, group.Item2, StructureProfile.direction.x, currentPlanes, out addload, out currentPlanes);
+                    GetLoadProfile(segment.Item1, segment.Item2, StructureProfile.direction.x, currentPlanes, out addload, out currentPlanes);
                     load += addload;
-                    if (!mergedInX.Contains(group.Item1))
+                    if (!mergedInX.Contains(segment.Item1))
                     {
-                        mergedInX.Add(group.Item1);
+                        mergedInX.Add(segment.Item1);
                     }
                 }
                 else
                 {
                     // Counts the segments touching this joint. Four or more means a cross joint.
-                    int postcount = pairs.Count((e) => { return e.Item1 == group.Item1 || e.Item2 == group.Item1; });
+                    int segmentCount = pairs.Count((e) => { return e.Item1 == segment.Item1 || e.Item2 == segment.Item1; });
 
                     // Extend only when segments connect and neither joint has a post below it; a
                     // post splits the beam there.
-                    if (group.Item1 == end && group.Item1.measurePostDOWN.mB==null && end.measurePostDOWN.mB==null )
+                    if (segment.Item1 == end && segment.Item1.measurePostDOWN.mB==null && end.measurePostDOWN.mB==null )
                     {
                         // At a cross joint already claimed by a z beam, the x beam is split so the
                         // two directions do not both run through it.
-                        if (postcount < 4 || !mergedInZ.Contains(group.Item1))
+                        if (segmentCount < 4 || !mergedInZ.Contains(segment.Item1))
                         {
-                            end = group.Item2;
+                            end = segment.Item2;
                             addload = 0;
-                            GetLoadProfile(group.Item1, group.Item2, StructureProfile.direction.x, currentPlanes, out addload, out currentPlanes);
+                            GetLoadProfile(segment.Item1, segment.Item2, StructureProfile.direction.x, currentPlanes, out addload, out currentPlanes);
                             load += addload;
 
                         }
                         else
                         {
                             createProfile(start, end, StructureProfile.direction.x, load, currentPlanes);
-                            start = group.Item1;
-                            end = group.Item2;
+                            start = segment.Item1;
+                            end = segment.Item2;
                             load = 0;
                             currentPlanes = new List<PlaneForceController>();
                             addload = 0;
-                            GetLoadProfile(group.Item1, group.Item2, StructureProfile.direction.x, currentPlanes, out addload, out currentPlanes);
+                            GetLoadProfile(segment.Item1, segment.Item2, StructureProfile.direction.x, currentPlanes, out addload, out currentPlanes);
                             load += addload;
                         }
                     }
@@ -1169,17 +1169,17 @@ public class StructureController : MonoBehaviour
                         // A gap or a post ends the current member; a new one starts at this
                         // segment with its own load and plane list.
                         createProfile(start, end, StructureProfile.direction.x, load, currentPlanes);
-                        start = group.Item1;
-                        end = group.Item2;
+                        start = segment.Item1;
+                        end = segment.Item2;
                         load = 0;
                         currentPlanes =  new List<PlaneForceController>();
                         addload = 0;
-                        GetLoadProfile(group.Item1, group.Item2, StructureProfile.direction.x, currentPlanes, out addload, out currentPlanes);
+                        GetLoadProfile(segment.Item1, segment.Item2, StructureProfile.direction.x, currentPlanes, out addload, out currentPlanes);
                         load += addload;
                     }
-                    if (!mergedInX.Contains(group.Item1))
+                    if (!mergedInX.Contains(segment.Item1))
                     {
-                        mergedInX.Add(group.Item1);
+                        mergedInX.Add(segment.Item1);
                     }
                 }
             }
@@ -1206,60 +1206,60 @@ public class StructureController : MonoBehaviour
             float load = 0;
             float addload = 0;
             List<PlaneForceController> currentPlanes = new List<PlaneForceController>();
-            foreach (var group in organizedpoints)
+            foreach (var segment in organizedpoints)
             {
                 if (addStart)
                 {
-                    start = group.Item1;
-                    end = group.Item2;
+                    start = segment.Item1;
+                    end = segment.Item2;
                     addStart = false;
                     addload = 0;
-                    GetLoadProfile(group.Item1, group.Item2, StructureProfile.direction.z, currentPlanes, out addload, out currentPlanes);
+                    GetLoadProfile(segment.Item1, segment.Item2, StructureProfile.direction.z, currentPlanes, out addload, out currentPlanes);
                     load += addload;
-                    if (!mergedInZ.Contains(group.Item1))
+                    if (!mergedInZ.Contains(segment.Item1))
                     {
-                        mergedInZ.Add(group.Item1);
+                        mergedInZ.Add(segment.Item1);
                     }
                 }
                 else
                 {
-                    int postcount = pairs.Count((e) => { return e.Item1 == group.Item1 || e.Item2 == group.Item1; });
+                    int segmentCount = pairs.Count((e) => { return e.Item1 == segment.Item1 || e.Item2 == segment.Item1; });
 
-                    if (group.Item1 == end && group.Item1.measurePostDOWN.mB==null && end.measurePostDOWN.mB==null)
+                    if (segment.Item1 == end && segment.Item1.measurePostDOWN.mB==null && end.measurePostDOWN.mB==null)
                     {
-                        if (postcount < 4 || !mergedInX.Contains(group.Item1))
+                        if (segmentCount < 4 || !mergedInX.Contains(segment.Item1))
                         {
-                            end = group.Item2;
+                            end = segment.Item2;
                             addload = 0;
-                            GetLoadProfile(group.Item1, group.Item2, StructureProfile.direction.z, currentPlanes, out addload, out currentPlanes);
+                            GetLoadProfile(segment.Item1, segment.Item2, StructureProfile.direction.z, currentPlanes, out addload, out currentPlanes);
                             load += addload;
                         }
                         else
                         {
                             createProfile(start, end, StructureProfile.direction.z, load, currentPlanes);
-                            start = group.Item1;
-                            end = group.Item2;
+                            start = segment.Item1;
+                            end = segment.Item2;
                             load = 0;
                             currentPlanes = new List<PlaneForceController>();
                             addload = 0;
-                            GetLoadProfile(group.Item1, group.Item2, StructureProfile.direction.z, currentPlanes, out addload, out currentPlanes);
+                            GetLoadProfile(segment.Item1, segment.Item2, StructureProfile.direction.z, currentPlanes, out addload, out currentPlanes);
                             load += addload;
                         }
                     }
                     else
                     {
                         createProfile(start, end, StructureProfile.direction.z, load, currentPlanes);
-                        start = group.Item1;
-                        end = group.Item2;
+                        start = segment.Item1;
+                        end = segment.Item2;
                         load = 0;
                         currentPlanes = new List<PlaneForceController>();
                         addload = 0;
-                        GetLoadProfile(group.Item1, group.Item2, StructureProfile.direction.z, currentPlanes, out addload, out currentPlanes);
+                        GetLoadProfile(segment.Item1, segment.Item2, StructureProfile.direction.z, currentPlanes, out addload, out currentPlanes);
                         load += addload;
                     }
-                    if (!mergedInZ.Contains(group.Item1))
+                    if (!mergedInZ.Contains(segment.Item1))
                     {
-                        mergedInZ.Add(group.Item1);
+                        mergedInZ.Add(segment.Item1);
                     }
                 }
             }
@@ -1331,43 +1331,43 @@ public class StructureController : MonoBehaviour
         profile.name = "perfil:" + startNode.name + " - " + endNode.name;
         profile.transform.parent = profiles.transform;
         profile.AddComponent<ModelController>().init(new Elemento3d());
-        StructureProfile profile1 = profile.GetComponent<StructureProfile>();
-        profile1.measure.mA = startNode.gameObject;
-        profile1.measure.mB = endNode.gameObject;
-        profile1.start = startNode;
-        profile1.planes = loads;
-        profile1.end = endNode;
-        profile1.profileDirection = direction;
-        profile1.load = load;
+        StructureProfile structureProfile = profile.GetComponent<StructureProfile>();
+        structureProfile.measure.mA = startNode.gameObject;
+        structureProfile.measure.mB = endNode.gameObject;
+        structureProfile.start = startNode;
+        structureProfile.planes = loads;
+        structureProfile.end = endNode;
+        structureProfile.profileDirection = direction;
+        structureProfile.load = load;
         if (direction == StructureProfile.direction.post)
         {
-            profile1.profileID = this.postNo.ToString();
+            structureProfile.profileID = this.postNo.ToString();
             postNo++;
             // New post labels stay hidden in the top camera, as cameraChanged does for existing
             // ones.
             if (cameraController.activeCamera == "top")
             {
-                profile1.measure.gameObject.SetActive(false);
+                structureProfile.measure.gameObject.SetActive(false);
             }
         }
         else
         {
-            profile1.profileID = ConvertNumberToLetter(this.beamNo);
+            structureProfile.profileID = ConvertNumberToLetter(this.beamNo);
             beamNo++;
         }
-        profile1.measure.name = profile1.profileID;
-        profile1.paintProfile();
-        profile1.measure.updateMeasure();
+        structureProfile.measure.name = structureProfile.profileID;
+        structureProfile.paintProfile();
+        structureProfile.measure.updateMeasure();
 
         // The key is the component's hash, so each new instance normally gets its own entry.
-        if (listProfiles.ContainsKey(profile1.GetHashCode()))
+        if (listProfiles.ContainsKey(structureProfile.GetHashCode()))
         {
-            StructureProfile p = listProfiles[profile1.GetHashCode()];
+            StructureProfile p = listProfiles[structureProfile.GetHashCode()];
         }
         else
         {
 
-            listProfiles.Add(profile1.GetHashCode(), profile1);
+            listProfiles.Add(structureProfile.GetHashCode(), structureProfile);
         }
 
 
