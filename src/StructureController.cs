@@ -716,7 +716,6 @@ public class StructureController : MonoBehaviour
 
 
 
-        float area_up = material.Area;
         float f_y_up = fy;
 
 
@@ -724,7 +723,6 @@ public class StructureController : MonoBehaviour
 
 
 
-        area_up = material.Area;
         f_y_up = fy;
 
 
@@ -735,8 +733,6 @@ public class StructureController : MonoBehaviour
         float y_up = material.Ixx;
 
         float DL_up_load = 0.2f * wy_up * Mathf.Pow(profile.getLenght() * 100, 3) / (3 * y_up * 700000f);
-        float L_up_load = profile.getLenght() / 2;
-        float s_up = 1.2f * L_up_load * 100 / Mathf.Sqrt(y_up / area_up);
 
         float x8 = 0.9f * (Ms_up * 0.9f) / (1.6f * profile.getLenght() * (profile.getLenght() / 2)) / 0.1f * 2/ afferenceDivisionDist;
 
@@ -748,11 +744,9 @@ public class StructureController : MonoBehaviour
         else if (DL_up_load > A_limit_up)
             check = "DEFLECTS";
 
-        float x22 = Msd_up / (profile.getLenght() * (profile.getLenght()/ 2) * 1.6f) / 0.1f * 2 / afferenceDivisionDist;
 
         float angle1 = 0f;
         float cosenoalfa = Mathf.Cos(angle1 * Mathf.PI / 180);
-        float senoalfa = Mathf.Sin(angle1 * Mathf.PI / 180);
         float ssx4 = Mathf.Abs(((x8 / (afferenceDivisionDist / alimit) / cosenoalfa) - 1.2f * (deadload_up) - 0) / 0.5f);
         float ssx1 = Mathf.Abs(((x8 / (afferenceDivisionDist / alimit) / cosenoalfa) - 1.2f * (deadload_up) - 0f) / 1f);
         float sstemp = Mathf.Abs(((x8 / (afferenceDivisionDist / alimit) / cosenoalfa) - 0.9f * (deadload_up)) / 1.3f);
@@ -868,8 +862,6 @@ public class StructureController : MonoBehaviour
 
 
         float y = material.Ixx;
-        // I_load and Ldl_load are the same expression; only Ldl_load is used below.
-        float I_load = (servicewindload + service_deadload) * (afferenceDivisionDist / alfa) * Mathf.Pow(length, 2) / 8 * 100 * (Mathf.Pow(length * 100, 2)) / (9.6f * y * 700000);
         float Ldl_load = (service_deadload + servicewindload) * (afferenceDivisionDist / alfa) * Mathf.Pow(length, 2) / 8 * 100 * (Mathf.Pow(length * 100, 2)) / (9.6f * y * 700000);
         float lim = (length * 100 / 240) ;
         float vse1 = Ldl_load / lim;
@@ -943,14 +935,12 @@ public class StructureController : MonoBehaviour
 
         float f_y_up = 0;
 
-        float area_up = profile.Area;
 
 
         float sumswickTemp = 1.6f * loadresultante * length * (length / 2);
 
 
 
-        area_up = profile.Area;
 
 
         float Ms_up = profile.Zxx * f_y_up / 100;
@@ -960,8 +950,6 @@ public class StructureController : MonoBehaviour
         float y_up = profile.Ixx;
 
         float DL_up_load = 0.2f * calcResult.Wy * Mathf.Pow(length * 100, 3) / (3 * y_up * alimit);
-        float L_up_load = length / 2;
-        float s_up = 1.2f * L_up_load * 100 / Mathf.Sqrt(y_up / area_up);
 
         float x8 = 0.9f * (Ms_up * 0.9f) / (1.6f * length * (length / 2)) / 0.1f * 2 / supportingLength;
 
@@ -972,11 +960,9 @@ public class StructureController : MonoBehaviour
             check = "DEFLECTS";
         A_limit_up = (float)Math.Round(length * 100 / 240 * 100) / 100;
 
-        float x22 = Msd_up / (length * (length / 2) * 1.6f) / 0.1f * 2 / supportingLength;
 
         float angle1 = 0f;
         float cosenoalfa = Mathf.Cos(angle1 * Mathf.PI / 180);
-        float senoalfa = Mathf.Sin(angle1 * Mathf.PI / 180);
         float ssx4 = Mathf.Abs(((x8 / (supportingLength / afferenceDivision) / cosenoalfa) - 1.2f * deadload - 0) / 0.5f);
         float ssx1 = Mathf.Abs(((x8 / (supportingLength / afferenceDivision) / cosenoalfa) - 1.2f * deadload - 0f) / 1f);
         float sstemp = Mathf.Abs(((x8 / (supportingLength / afferenceDivision) / cosenoalfa) - 0.9f * deadload) / 1.3f);
@@ -1362,7 +1348,6 @@ public class StructureController : MonoBehaviour
         // The key is the component's hash, so each new instance normally gets its own entry.
         if (listProfiles.ContainsKey(structureProfile.GetHashCode()))
         {
-            StructureProfile p = listProfiles[structureProfile.GetHashCode()];
         }
         else
         {
