@@ -56,9 +56,9 @@ public class NodeController : MonoBehaviour
     /// linked.
     /// </summary>
     public GameObject nextNode(){
-        foreach(string ke in measures.Keys){
-            if (measures[ke].mB!=null && !ke.Contains("post")){
-                return measures[ke].mB;
+        foreach(string direction in measures.Keys){
+            if (measures[direction].mB!=null && !direction.Contains("post")){
+                return measures[direction].mB;
             }
         }
         return null;
@@ -80,7 +80,7 @@ public class NodeController : MonoBehaviour
 
     public void relatedAxisNodes(){
 
-        Dictionary<string,NodeController> ncs = new Dictionary<string, NodeController>();
+        Dictionary<string,NodeController> closestNodes = new Dictionary<string, NodeController>();
         Dictionary<string,float> distances = new Dictionary<string, float>();
 
         distances.Add("up",float.PositiveInfinity);
@@ -99,10 +99,10 @@ public class NodeController : MonoBehaviour
                     if (nc.transform.position.y!=0 || (nc.transform.position.y==0 && (conDirect=="postup" || conDirect=="postdown"))){
                         float distanceTo = Vector3.Distance(this.transform.position,nc.transform.position);
                         if (distanceTo < distances[conDirect]){
-                            if (ncs.ContainsKey(conDirect)){
-                                ncs[conDirect] = nc;    
+                            if (closestNodes.ContainsKey(conDirect)){
+                                closestNodes[conDirect] = nc;    
                             }else{
-                                ncs.Add(conDirect,nc);
+                                closestNodes.Add(conDirect,nc);
                             }
                             distances[conDirect] = distanceTo;
                         }
@@ -147,8 +147,8 @@ public class NodeController : MonoBehaviour
         foundNodes = 0;
         foreach(KeyValuePair<string,MeasureController> conection in measures){
             
-            if (ncs.ContainsKey(conection.Key)){
-                NodeController node = ncs[conection.Key];
+            if (closestNodes.ContainsKey(conection.Key)){
+                NodeController node = closestNodes[conection.Key];
                 // Clearing the neighbour's opposite measure leaves one measure per pair;
                 // "postdown" maps to "none", which is no key, so the lower node keeps its
                 // measures.

@@ -114,7 +114,7 @@ public class PlaneForceController : MonoBehaviour
     /// recalculates the structure's profiles on every change.
     /// </summary>
     public void setMaterialLoad() {
-        GameObject mesh = gameObject;
+        GameObject planeObject = gameObject;
         Material mt=Resources.Load<Material>("Prefabs/Structure/PlaneForce");
         if (loadtype==loadType.Uniform)
         {
@@ -128,7 +128,7 @@ public class PlaneForceController : MonoBehaviour
         {
             mt = Resources.Load<Material>("Prefabs/Structure/PlaneForceY");
         }
-        mesh.GetComponent<MeshRenderer>().material=mt;
+        planeObject.GetComponent<MeshRenderer>().material=mt;
     
         structurecontroller.calculateProfiles();
     }

@@ -127,16 +127,16 @@ public class ProfileController : MonoBehaviour
         
         // A temporary copy of the node is used only to find the offset point. It is destroyed
         // below.
-        GameObject aux = Instantiate(relatedPoint.gameObject, transform.parent);
+        GameObject offsetPoint = Instantiate(relatedPoint.gameObject, transform.parent);
         
         float size = 1f;
         if (direction == "front")
         {
-            aux.transform.Translate(new Vector3(-size, 0, 0), Space.Self);
+            offsetPoint.transform.Translate(new Vector3(-size, 0, 0), Space.Self);
         }
         if (direction == "back")
         {
-            aux.transform.Translate(new Vector3(size, 0, 0), Space.Self);
+            offsetPoint.transform.Translate(new Vector3(size, 0, 0), Space.Self);
         }
 
         if ((direction == "left" && relatedPoint.nodeName == "B"))
@@ -153,14 +153,14 @@ public class ProfileController : MonoBehaviour
 
         if (direction == "left")
         {
-            aux.transform.Translate(new Vector3(0, 0, -size), Space.Self);
+            offsetPoint.transform.Translate(new Vector3(0, 0, -size), Space.Self);
         }
         if (direction == "right")
         {
-            aux.transform.Translate(new Vector3(0, 0, size), Space.Self);
+            offsetPoint.transform.Translate(new Vector3(0, 0, size), Space.Self);
         }
 
-        profile.mA.transform.position = aux.transform.position;
+        profile.mA.transform.position = offsetPoint.transform.position;
         // The clone's own mB is dropped and the existing node is used, so both beams move with it.
         Destroy(profile.mB.gameObject);
         profile.mB = relatedPoint;
@@ -181,7 +181,7 @@ public class ProfileController : MonoBehaviour
         }
 
 
-        Destroy(aux);
+        Destroy(offsetPoint);
 
         RuntimeGizmos.TransformGizmo transformGizmo = cameraController.currentCamera.GetComponent<RuntimeGizmos.TransformGizmo>();
         // Selects the clone's new free end so it can be dragged straight away.
