@@ -1348,6 +1348,7 @@ public class StructureController : MonoBehaviour
         // The key is the component's hash, so each new instance normally gets its own entry.
         if (listProfiles.ContainsKey(structureProfile.GetHashCode()))
         {
+            StructureProfile p = listProfiles[structureProfile.GetHashCode()];
         }
         else
         {
