@@ -40,7 +40,7 @@ public class ProfileController : MonoBehaviour
 
             // Label rounds to one decimal, e.g. 2.46 becomes 2.5.
             float distance = Vector3.Distance(mA.transform.position, mB.transform.position);
-            if(label != null) label.text = ((float)(Mathf.Round(distance*10)) / 10).ToString() + "";
+            if(label != null) label.text = (Mathf.Round(distance*10) / 10).ToString() + "";
 
             strctureBody.transform.position = mA.gameObject.transform.position;
             // The body is scaled along its local z, so the prefab's z length must be one unit for
@@ -127,16 +127,16 @@ public class ProfileController : MonoBehaviour
         
         // A temporary copy of the node is used only to find the offset point. It is destroyed
         // below.
-        GameObject aux = Instantiate(relatedPoint.gameObject, transform.parent);
+        GameObject offsetPoint = Instantiate(relatedPoint.gameObject, transform.parent);
         
         float size = 1f;
         if (direction == "front")
         {
-            aux.transform.Translate(new Vector3(-size, 0, 0), Space.Self);
+            offsetPoint.transform.Translate(new Vector3(-size, 0, 0), Space.Self);
         }
         if (direction == "back")
         {
-            aux.transform.Translate(new Vector3(size, 0, 0), Space.Self);
+            offsetPoint.transform.Translate(new Vector3(size, 0, 0), Space.Self);
         }
 
         if ((direction == "left" && relatedPoint.nodeName == "B"))
@@ -153,14 +153,14 @@ public class ProfileController : MonoBehaviour
 
         if (direction == "left")
         {
-            aux.transform.Translate(new Vector3(0, 0, -size), Space.Self);
+            offsetPoint.transform.Translate(new Vector3(0, 0, -size), Space.Self);
         }
         if (direction == "right")
         {
-            aux.transform.Translate(new Vector3(0, 0, size), Space.Self);
+            offsetPoint.transform.Translate(new Vector3(0, 0, size), Space.Self);
         }
 
-        profile.mA.transform.position = aux.transform.position;
+        profile.mA.transform.position = offsetPoint.transform.position;
         // The clone's own mB is dropped and the existing node is used, so both beams move with it.
         Destroy(profile.mB.gameObject);
         profile.mB = relatedPoint;
@@ -181,7 +181,7 @@ public class ProfileController : MonoBehaviour
         }
 
 
-        Destroy(aux);
+        Destroy(offsetPoint);
 
         RuntimeGizmos.TransformGizmo transformGizmo = cameraController.currentCamera.GetComponent<RuntimeGizmos.TransformGizmo>();
         // Selects the clone's new free end so it can be dragged straight away.
@@ -213,7 +213,7 @@ public class ProfileController : MonoBehaviour
             mA.transform.rotation = _lookRotation;
             mB.transform.rotation = _lookRotation;
 
-            if (label != null) label.text = ((float)(Mathf.Round(distance*10))/10).ToString() + "";
+            if (label != null) label.text = (Mathf.Round(distance*10)/10).ToString() + "";
 
             if (label != null && Config.MEASURE_SYSTEM == 1) {
                 // Feet and inches, truncated. For example, 2 m is 78.7 inches, cut to 78, which
