@@ -99,7 +99,7 @@ public class FollowWall : MonoBehaviour
         // Floor of distance over interval. The loop places points + 1 copies, ends included. For
         // example, 1.0 units at 0.3 gives 3 steps and 4 copies at t = 0, 1/3, 2/3 and 1. With 0
         // steps a single copy sits at A.
-        int points = (int)Mathf.FloorToInt(Vector3.Distance(A,B)/interval );
+        int points = Mathf.FloorToInt(Vector3.Distance(A,B)/interval );
         instantiatedElements = new GameObject("elements");
         instantiatedElements.transform.parent= this.transform;
         
