@@ -220,9 +220,9 @@ public class FollowWall : MonoBehaviour
             {
                 // The pointer is projected onto y = 0. mB stays 1 unit along +x, so the wall
                 // direction is never zero during the first step.
-                Vector3 v2 = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-                mA.transform.position = new Vector3(v2.x, 0, v2.z);
-                mB.transform.position = new Vector3(v2.x + 1, 0, v2.z);
+                Vector3 pointerWorld = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+                mA.transform.position = new Vector3(pointerWorld.x, 0, pointerWorld.z);
+                mB.transform.position = new Vector3(pointerWorld.x + 1, 0, pointerWorld.z);
                 if (confirmState == "none")
                 {
                     cameras.zoomCamera.setText("Mantenga presionado para definir inicio");
@@ -234,8 +234,8 @@ public class FollowWall : MonoBehaviour
 
             if (state == "second")
             {
-                Vector3 v2 = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-                mB.transform.position = new Vector3(v2.x, 0, v2.z);
+                Vector3 pointerWorld = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+                mB.transform.position = new Vector3(pointerWorld.x, 0, pointerWorld.z);
                 updateMeasure();
                 if (confirmState == "secondReady")
                 {
