@@ -42,10 +42,10 @@ public class MeasureController : MonoBehaviour
             //calculate the new distance between a and b
             var newdist = Vector3.Distance(mA.transform.position, mB.transform.position);
 
-            var dircam2b = (mB.transform.position - mA.transform.position).normalized;
+            var direction = (mB.transform.position - mA.transform.position).normalized;
 
 
-            _lookRotation = Quaternion.LookRotation(dircam2b);
+            _lookRotation = Quaternion.LookRotation(direction);
 
             // Metres are shown as millimetres rounded to 0.1. For example, 1.23456 m gives 1234.6.
             string labelValue = (Mathf.Round(newdist * 1000 * 10) / 10f).ToString() ?? "";
