@@ -202,11 +202,11 @@ public class CameraController : MonoBehaviour
         }
     }
 
-    public void switchCameraLiveEnabled(bool mode3d)
+    public void switchCameraLiveEnabled(bool liveMode)
     {
-        // Despite the parameter name, this toggles the live view. It also turns the ARSession on,
+        // This toggles the live view. It also turns the ARSession on,
         // and leaving goes to top with AR off.
-        if (mode3d)
+        if (liveMode)
         {
             this.switchCameraState("live");
             ar.enabled = true;
@@ -222,7 +222,7 @@ public class CameraController : MonoBehaviour
     {
 
         // Frame rate of the last frame only; e.g. 0.05 s gives 20 fps.
-        float current = 1/Time.deltaTime;
+        float frameRate = 1/Time.deltaTime;
 
         // The top view is never throttled.
         if (activeCamera != "top")
@@ -231,7 +231,7 @@ public class CameraController : MonoBehaviour
             // Each frame under 30 fps adds one to the count. Above 20 shadows go off, and above 30
             // post-processing on the current camera goes off. Fast frames lower the count only
             // while it is above 5.
-            if (current < 30)
+            if (frameRate < 30)
             {
                 failcounter++;
 
@@ -259,14 +259,14 @@ public class CameraController : MonoBehaviour
 
     public void takeCameraScreenshot(int id,bool upload,bool share = false)
     {
-        HiResScreenShoots analizer;
+        HiResScreenShoots screenShoots;
         // Needs HiResScreenShoots on this object. Its fields must be set before TakeHiResShot
         // runs.
-        analizer = GetComponent<HiResScreenShoots>();
-        analizer.id = id;
-        analizer.share = share;
-        analizer.upload= upload;
-        analizer.TakeHiResShot();
+        screenShoots = GetComponent<HiResScreenShoots>();
+        screenShoots.id = id;
+        screenShoots.share = share;
+        screenShoots.upload= upload;
+        screenShoots.TakeHiResShot();
        
     }
 
