@@ -74,10 +74,10 @@ public class BoudariesController : MonoBehaviour
                 // Both cameras move forward along their own axis by the shorter side, and the
                 // photo camera moves 1.5 times as far. E.g. a 4 x 3 m floor moves them 3 m and 4.5
                 // m. These moves add up on every successful call.
-                float aux = w < d ? w : d;
-                aux *= 1f;
-                cam2.transform.Translate(new Vector3(0, 0, aux), Space.Self);
-                cam3photo.transform.Translate(new Vector3(0, 0, aux*1.5f), Space.Self);
+                float shorterSide = w < d ? w : d;
+                shorterSide *= 1f;
+                cam2.transform.Translate(new Vector3(0, 0, shorterSide), Space.Self);
+                cam3photo.transform.Translate(new Vector3(0, 0, shorterSide*1.5f), Space.Self);
 
                 Unity3DZoomFit.ZoomFit(cam, gameObject, false);
                 sizePanel.SetActive(false);
