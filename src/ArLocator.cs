@@ -48,9 +48,9 @@ public class ArLocator : MonoBehaviour
     {
         // Rays start 20% up from the bottom of the viewport, not the centre; e.g. a 1080x1920
         // screen gives (540, 384).
-        var screenCentre = Camera.main.ViewportToScreenPoint(new Vector3(0.5f,  0.2f));
+        var screenPoint = Camera.main.ViewportToScreenPoint(new Vector3(0.5f,  0.2f));
         var hits = new List<ARRaycastHit>();
-        aRRaycastManager.Raycast(screenCentre, hits, TrackableType.Planes);
+        aRRaycastManager.Raycast(screenPoint, hits, TrackableType.Planes);
 
         placementPoseIsValid = hits.Count > 0;
 
