@@ -7,8 +7,8 @@ public class PanelController : MonoBehaviour
     /// <summary>
     /// The GameObject parameter lets a UI event pass the panel as its argument.
     /// </summary>
-    public void openPanel(GameObject p)
+    public void openPanel(GameObject panel)
     {
-        p.SetActive(true);
+        panel.SetActive(true);
     }
 }
