@@ -111,7 +111,7 @@ public class HiResScreenShoots : MonoBehaviour {
             if (upload)
             {
                 // The upload name is id followed directly by the timestamp.
-                UploadFileCo(bytes,id + System.DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss"));  
+                UploadFile(bytes,id + System.DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss"));  
                 upload = false;
             }
             share = true;
@@ -124,7 +124,7 @@ public class HiResScreenShoots : MonoBehaviour {
     /// bearer token from PlayerPrefs "api_token". The request finishes asynchronously, and a
     /// failure shows a notification.
     /// </summary>
-    void UploadFileCo(byte[] bytes,string name)
+    void UploadFile(byte[] bytes,string name)
     {
         Debug.Log(bytes.Length);
         WWWForm form=new WWWForm();
