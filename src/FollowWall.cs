@@ -99,7 +99,7 @@ public class FollowWall : MonoBehaviour
         // Floor of distance over interval. The loop places points + 1 copies, ends included. For
         // example, 1.0 units at 0.3 gives 3 steps and 4 copies at t = 0, 1/3, 2/3 and 1. With 0
         // steps a single copy sits at A.
-        int points = (int)Mathf.FloorToInt(Vector3.Distance(A,B)/interval );
+        int points = Mathf.FloorToInt(Vector3.Distance(A,B)/interval );
         instantiatedElements = new GameObject("elements");
         instantiatedElements.transform.parent= this.transform;
         
@@ -220,9 +220,9 @@ public class FollowWall : MonoBehaviour
             {
                 // The pointer is projected onto y = 0. mB stays 1 unit along +x, so the wall
                 // direction is never zero during the first step.
-                Vector3 v2 = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-                mA.transform.position = new Vector3(v2.x, 0, v2.z);
-                mB.transform.position = new Vector3(v2.x + 1, 0, v2.z);
+                Vector3 pointerWorld = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+                mA.transform.position = new Vector3(pointerWorld.x, 0, pointerWorld.z);
+                mB.transform.position = new Vector3(pointerWorld.x + 1, 0, pointerWorld.z);
                 if (confirmState == "none")
                 {
                     cameras.zoomCamera.setText("Mantenga presionado para definir inicio");
@@ -234,8 +234,8 @@ public class FollowWall : MonoBehaviour
 
             if (state == "second")
             {
-                Vector3 v2 = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-                mB.transform.position = new Vector3(v2.x, 0, v2.z);
+                Vector3 pointerWorld = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+                mB.transform.position = new Vector3(pointerWorld.x, 0, pointerWorld.z);
                 updateMeasure();
                 if (confirmState == "secondReady")
                 {
