@@ -133,21 +133,21 @@ public class ModelController : MonoBehaviour
                 {
                     List<GameObject> gameObjectList = findOptional("opcional" + i);
                     configs.Add(configNode["opcional" + i], gameObjectList);
-                    ModelConfig aux = new ModelConfig();
-                    aux.key = configNode["opcional" + i];
-                    aux.objects = gameObjectList;
+                    ModelConfig modelConfig = new ModelConfig();
+                    modelConfig.key = configNode["opcional" + i];
+                    modelConfig.objects = gameObjectList;
                     // The initial status comes from the current scale of the parts, so a part
                     // already shrunk to zero starts as off.
-                    aux.status = optionalIsEnabled(aux.key);
+                    modelConfig.status = optionalIsEnabled(modelConfig.key);
                     //agregar a opcionales
-                    var match = modelConfigs.Find(c => c.key == aux.key);
+                    var match = modelConfigs.Find(c => c.key == modelConfig.key);
                     if (match == null)
                     {
-                        modelConfigs.Add(aux);
+                        modelConfigs.Add(modelConfig);
                     }
                     else
                     {
-                        match.objects = aux.objects;
+                        match.objects = modelConfig.objects;
                     }
                     
                 }
@@ -166,79 +166,79 @@ public class ModelController : MonoBehaviour
                     List<GameObject> gameObjectList = findChildByName((string)node["element"]);
                     configs.Add((string)node["name"], gameObjectList);
 
-                    ModelConfig aux = new ModelConfig();
-                    aux.key = (string)node["name"];
-                    aux.objects = gameObjectList;
-                    aux.status = optionalIsEnabled(aux.key);
+                    ModelConfig modelConfig = new ModelConfig();
+                    modelConfig.key = (string)node["name"];
+                    modelConfig.objects = gameObjectList;
+                    modelConfig.status = optionalIsEnabled(modelConfig.key);
                     //agregar a opcionales
-                    var match = modelConfigs.Find(c => c.key == aux.key);
+                    var match = modelConfigs.Find(c => c.key == modelConfig.key);
                     if (match == null)
                     {
-                        modelConfigs.Add(aux);
+                        modelConfigs.Add(modelConfig);
                     }
                     else
                     {
-                        match.objects = aux.objects;
+                        match.objects = modelConfig.objects;
                     }
                 }
             }
             if (configNode["localizador_elemento"] != null)
             {
                 objectPositions = findOptional("localizador_elemento");
-                ModelConfig aux = new ModelConfig();
-                aux.key = "localizador_elemento";
-                aux.name = configNode["localizador_elemento"]["name"];
-                aux.objects = objectPositions;
+                ModelConfig modelConfig = new ModelConfig();
+                modelConfig.key = "localizador_elemento";
+                modelConfig.name = configNode["localizador_elemento"]["name"];
+                modelConfig.objects = objectPositions;
                 // Placement-point groups are always reported as enabled, because they are not user
                 // toggles.
-                aux.status = true;
+                modelConfig.status = true;
                 //agregar a opcionales
-                var match = modelConfigs.Find(c => c.key == aux.key);
+                var match = modelConfigs.Find(c => c.key == modelConfig.key);
                 if (match == null)
                 {
-                    modelConfigs.Add(aux);
+                    modelConfigs.Add(modelConfig);
                 }
                 else
                 {
-                    match.objects = aux.objects;
+                    match.objects = modelConfig.objects;
                 }
             }
             if (configNode["localizador_elemento2"] != null)
             {
                 objectPositions2 = findOptional("localizador_elemento2");
-                ModelConfig aux = new ModelConfig();
-                aux.key = "localizador_elemento2";
-                aux.name = configNode["localizador_elemento2"]["name"];
-                aux.objects = objectPositions2;
-                aux.status = true;
+                ModelConfig modelConfig = new ModelConfig();
+                modelConfig.key = "localizador_elemento2";
+                modelConfig.name = configNode["localizador_elemento2"]["name"];
+                modelConfig.objects = objectPositions2;
+                modelConfig.status = true;
                 //agregar a opcionales
-                var match = modelConfigs.Find(c => c.key == aux.key);
+                var match = modelConfigs.Find(c => c.key == modelConfig.key);
                 if (match == null)
                 {
-                    modelConfigs.Add(aux);
+                    modelConfigs.Add(modelConfig);
                 }
                 else
                 {
-                    match.objects = aux.objects;
+                    match.objects = modelConfig.objects;
                 }
             }
             if (configNode["localizador_elemento3"] != null)
             {
                 objectPositions3 = findOptional("localizador_elemento3");
-                ModelConfig aux = new ModelConfig();
-                aux.key = "localizador_elemento3";
-                aux.name = configNode["localizador_elemento3"]["name"];
-                aux.objects = objectPositions3;
-                aux.status = true;
+                ModelConfig modelConfig = new ModelConfig();
+                modelConfig.key = "localizador_elemento3";
+                modelConfig.name = configNode["localizador_elemento3"]["name"];
+                modelConfig.objects = objectPositions3;
+                modelConfig.status = true;
                 //agregar a opcionales
-                var match = modelConfigs.Find(c => c.key == aux.key);
+                var match = modelConfigs.Find(c => c.key == modelConfig.key);
                 if (match == null)
                 {
-                    modelConfigs.Add(aux);
+                    modelConfigs.Add(modelConfig);
                 }
                 else
                 {
-                    match.objects = aux.objects;
+                    match.objects = modelConfig.objects;
                 }
 
             }
